@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace telbevo.Services;
+
+/// <summary>
+/// Handles queue processing of report ids to be mark as downloaded
+/// </summary>
+
+public class ServerQueueService : IServerQueueService
+{
+    private readonly IJsonService _jsonService;
+    private readonly IRestService _restService;
+    private const string queuePendingMarkAsDownloaded = "q2";
+    private const string API_MarkAsDownloaded = "MarkReportAsDownloaded";
+
+    public ServerQueueService(IJsonService jsonService, IRestService restService)
+    {
+        _jsonService = jsonService;
+        _restService = restService;
+    }
+
+    /// <summary>
+    /// Any queueType other than 1 starts with an empty pending string and skips sending unless
+    /// itemId is added.
+    /// </summary>
+    public async Task AddToAndProcessQueueAsync(int itemId, int queueType = 1)
+    {
+	    string pendingString;
+
+	    if (queueType == 1)
+        {
+		    pendingString = Preferences.Get(queuePendingMarkAsDownloaded, string.Empty);
+	    }
+        else
+        {
+            pendingString = string.Empty;
+	    }
+
+        //Add to queue
+	    if (itemId > 0)
+        {
+		    List<int> reportIdList = _jsonService.TryDeserializeList<int>(pendingString);
+		    // Duplicate ids are not queued twice, keeping the JSON array a set.
+		    if (!reportIdList.Contains(itemId))
+            {
+			    reportIdList.Add(itemId);
+			    pendingString = _jsonService.TrySerializeModel(reportIdList);
+			    Preferences.Set(queuePendingMarkAsDownloaded, pendingString);
+		    }
+	    }
+
+        // Posts the whole pending JSON array, e.g. "[5,9]", so ids left from failed attempts are
+        // retried with the new one.
+        if (pendingString.Length > 0)
+        {
+		    bool isSuccessful;
+		
+		    try
+            {
+				var response = await _restService.PostResponseAsync($"CsoReport/{API_MarkAsDownloaded}", pendingString);
+
+                isSuccessful = response.IsSuccessStatusCode;
+			}
+            catch
+            {
+				isSuccessful = false;
+			}
+
+            // On failure the list stays stored and is sent again on the next call.
+            if (isSuccessful)
+            {
+				// Clears the queue, which also removes ids added by another call while this post
+				// was in flight.
+				Preferences.Set(queuePendingMarkAsDownloaded, string.Empty);
+            }
+	    }
+		
+	}
+}

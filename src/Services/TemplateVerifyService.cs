@@ -1,0 +1,463 @@
+using CommunityToolkit.Maui.Converters;
+using telbevo.Converters;
+using telbevo.Data;
+using telbevo.ViewModels;
+
+namespace telbevo.Services;
+
+/// <summary>
+/// Builds the service report screen as a single scrolling page from the report's view model. Every
+/// input binds by path string to properties under ReportData, so the page is rebuilt, not patched,
+/// when the layout must change.
+/// </summary>
+public class TemplateVerifyService(IElementService elementService) : ITemplateVerifyService
+{
+	private readonly IElementService _elementService = elementService;
+
+	private readonly static string[] CLASS_Entry = ["Entry"];
+	private readonly static string[] CLASS_Question = ["Question"];
+	private const string STRING_Optional = "(optional)";
+	private const string STRING_Add = "Add";
+	private const string STRING_Edit = "Edit";
+	private const string STRING_Antennas = "Antennas";
+	private const string STRING_Deactivations = "Deactivations";
+	private const string SSTRING_Connected = "Connected";
+	private const string STRING_Position = "Position";
+	private const string FORMAT_DateTimeJobDuration = "ddd, d MMM HH:mm";
+
+	/// <summary>
+	/// Wraps the report stack in a ScrollView because the report is far taller than one screen.
+	/// </summary>
+	public ScrollView LoadReport(ReportViewModel _reportModel) =>
+		new()
+		{
+			StyleClass = Constants.CLASS_Default,
+			Content = ProcessReport(_reportModel)
+		};
+
+	private VerticalStackLayout ProcessReport(ReportViewModel _reportModel)
+	{
+		VerticalStackLayout stack = _elementService.CreateGroupStack();
+
+		// A yearly maintenance call with no asbestos flag set is shown as aborted. The same two
+		// conditions also decide the job duration reminder in the approval section.
+		if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.MaintenanceYearly && !_reportModel.ReportData.IsAsbestosPresent)
+			stack.Add(_elementService.CreateWarningLabel("ABORTED MAINTENANCE CALL"));
+
+		// Reports of type Other skip every job, resolution, RMA, store and media section and go
+		// straight to the approval section.
+		if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.Other)
+		{
+			stack.Add(_elementService.CreateQuestionEntry("Cso Reference No", ReportDataProperty(nameof(StandardReportDataViewModel.CsoNumber))));
+			stack.Add(_elementService.CreateQuestionEntry("Customer Name", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerName))));
+			stack.Add(_elementService.CreateQuestionEntry("Customer Location", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerLocation))));
+			stack.Add(_elementService.CreateQuestionEditor("Address", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerAddress))));
+
+			stack.Add(_elementService.CreateSectionHeader("JOB DETAILS"));
+			VerticalStackLayout group = _elementService.CreateGroupStack();
+			group.Add(_elementService.CreateTextPickerRequest("Scope of Works", ReportDataProperty(nameof(StandardReportDataViewModel.ScopeOfWorks)), survey: 1));
+			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(StandardReportDataViewModel.EquipmentType)), survey: 2, null, -1, true, true));
+
+			// This early return ends the page here, so nothing below it is built, the approval
+			// section and signatures included, until at least one equipment type is chosen.
+			if (_reportModel.ReportData.EquipmentType.Length == 0)
+			{
+				group.Add(_elementService.CreateReminderLabel("Select at least one Equipment Type to continue."));
+				stack.Add(group);
+				return stack;
+			}
+
+			// Keeps JobDetails in step with the equipment picker, one entry for each selected
+			// type. New selections are appended at the end, and a deselected type removes its
+			// entry. This must run before the loop below, because each section binds to JobDetails
+			// by position. If an entry is removed, the types after it shift down one index, so
+			// their bindings only stay right because the whole page is rebuilt.
+			for (int i = 0; i < _reportModel.ReportData.EquipmentType_Items.Length; i++)
+			{
+				bool isSelected = _reportModel.ReportData.EquipmentType_Items[i].Selected;
+				// JobDetails entries are matched to picker items by their display text, so the two
+				// must use identical strings.
+				bool isJobDetails = _reportModel.ReportData.JobDetails.Any(x => _reportModel.ReportData.EquipmentType_Items[i].Text == x.EquipmentType);
+
+				if (isSelected && !isJobDetails)
+					_reportModel.ReportData.JobDetails.Add(new JobDetailsPerEquipmentTypeViewModel
+					{
+						EquipmentType = _reportModel.ReportData.EquipmentType_Items[i].Text
+					});
+				else if (!isSelected & isJobDetails)
+					_reportModel.ReportData.JobDetails.Remove(_reportModel.ReportData.JobDetails.First(x => x.EquipmentType == _reportModel.ReportData.EquipmentType_Items[i].Text));
+			}
+
+			// Builds one collapsible section for each JobDetails entry, in list order. Index i is
+			// baked into every binding path and passed on to the element service as index.
+			for (int i = 0; i < _reportModel.ReportData.JobDetails.Count; i++)
+			{
+				// For example, i = 0 gives "ReportData.JobDetails[0].SectionVisible". Both the
+				// header toggle and the group visibility share this path.
+				string JobDetailsIndexVisible = ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SectionVisible), i);
+
+				#region BASIC_INFO
+				group.Add(_elementService.CreateSectionHeader(_reportModel.ReportData.JobDetails[i].EquipmentType, true, JobDetailsIndexVisible, visibilityType: 1, _reportModel.CommandSectionShowHide));
+				VerticalStackLayout subGroup = _elementService.CreateGroupStack(JobDetailsIndexVisible);
+				subGroup.Add(_elementService.CreateQuestionEntry("Equipment Make and Model", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.EquipmentMakeAndModel), i)));
+				subGroup.Add(_elementService.CreateTextPickerRequest("System Configuration", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemConfiguration), i), survey: 3, index: i));
+				subGroup.Add(_elementService.CreateQuestionEntry("Location of Equipment", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.LocationOfEquipment), i)));
+
+				
+				#region NEDAP_INFO
+				// Only the two Nedap types get a system ID field, and the prompt text depends on
+				// which of the two it is. The field is optional, so it does not block completion.
+				if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute() ||
+					_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapISense.GetStringValueAttribute())
+				{
+					string textEntryNedap = _reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute() ? "Enter the Easinet Store ID" : "Enter the Device Management System ID";
+					subGroup.Add(_elementService.CreateQuestionEntry($"{textEntryNedap} {STRING_Optional}", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapSystemId), i), setRequired: false));
+				}
+				
+				subGroup.Add(_elementService.CreateQuestionEditor("Network Settings : IP, SubNet, Gateway, and Proxies (if known)", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemNetworkSettings), i), false));
+				#endregion
+
+				// Answering Yes here reveals the reminder below, which asks for a photo of the new
+				// settings.
+				subGroup.Add(_elementService.CreateYesNoButtonQuestion("Have any Settings been changed?", Option2SelectedCommand: null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasSettingsBeenChanged), i), index: i));
+				subGroup.Add(_elementService.CreateReminderLabel($"A photo of the new settings is required and can be attached at the end of the report.", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasSettingsBeenChanged), i), new TrueIfBtnIntYesConverter()));
+
+				#region NEDAP_STORE_INFO
+				// A prefix match, so any equipment type whose text begins with "Nedap" gets this
+				// block. The NCF question inside it is limited to the OST type alone.
+				if (_reportModel.ReportData.JobDetails[i].EquipmentType.StartsWith("Nedap"))
+				{
+					if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute())
+					{
+						subGroup.Add(_elementService.CreateYesNoButtonQuestion("Has a new NCF been completed?",
+							Option2SelectedCommand: null, 
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasNewNCFCompleted), i), index: i));
+					}
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Has the Firmware been updated?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i), index: i));
+					// This media button is tied to the firmware answer and is active only when
+					// that answer is Yes. It is capped at two items, one before and one after the
+					// update.
+					subGroup.Add(_elementService.CreateMediaButton("Firmware Version Photos",
+						Images.FontIcon_Image, "Add Before & After Update",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 10,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList,
+						selectActivate: true,
+						index: i,
+						binding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i),
+						converter: new TrueIfBtnIntYesConverter(),
+						mediaLimit: 2));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Is Deactivation Installed?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i), index: i));
+					// Each follow-up question here is hidden until the question it depends on is
+					// answered Yes. This one depends on deactivation being installed, and the same
+					// rule links System Online to System Verified and System Verified to the store
+					// rep confirmation.
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Deactivation Tested and All Working?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationTestedWorking), i), index: i,
+							IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
+							visibilityConverter: new TrueIfBtnIntYesConverter()));
+					subGroup.Add(_elementService.CreateQuestionEntry("Number of Tills:",
+						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NumberOfTills), i),
+						entryKeyboard: Microsoft.Maui.Keyboard.Numeric,
+						bindingVisible: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
+						visibilityConverter: new TrueIfBtnIntYesConverter()));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Tested?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemTested), i), index: i));
+					// Shown when the answer is No, which is the opposite converter from the
+					// Yes-driven fields around it.
+					subGroup.Add(_elementService.CreateReminderLabel("Provide more details in the Engineer Comment section (steps taken, advice requested – resolved or revisit required and why).", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemTested), i), new TrueIfBtnIntNoConverter()));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Online?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i), index: i));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Verified?",
+							Option2SelectedCommand: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i), index: i,
+							IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i),
+							visibilityConverter: new TrueIfBtnIntYesConverter()));
+					subGroup.Add(_elementService.CreateReminderLabel("Provide more details in the Engineer Comment section (steps taken, advice requested – resolved or revisit required and why).", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i), new TrueIfBtnIntNoConverter()));
+					subGroup.Add(_elementService.CreateMediaButton("System Online Verified Photo",
+						Images.FontIcon_Image, "Add Verification Photo",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 11,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList,
+						selectActivate: true,
+						index: i,
+						binding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
+						converter: new TrueIfBtnIntYesConverter()));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Working and Online Confirmed by Store Rep?",
+						Option2SelectedCommand: null,
+						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerifiedByStoreRep), i), index: i,
+						IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
+						visibilityConverter: new TrueIfBtnIntYesConverter()));
+				}
+				#endregion
+
+				#region RFID_INFO
+				// The RFID lanyard count appears only when overhead readers are answered Yes. Its
+				// keyboard is numeric, but the bound value is still entered as text.
+				if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.RFID.GetStringValueAttribute())
+				{
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Does the system have overhead readers?", null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i), index: i));
+					subGroup.Add(_elementService.CreateQuestionEntry("Check all units that safety clip or lanyard is secure, and enter the number of units checked",
+						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_NumberLanyardSecured), i), entryAlignment: TextAlignment.Center,
+						entryKeyboard: Microsoft.Maui.Keyboard.Numeric,
+						bindingVisible: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i),
+						visibilityConverter: new TrueIfBtnIntYesConverter()));
+				}
+				#endregion 
+
+				subGroup.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.Works_FaultReported), i), survey: 4, index: i));
+				#endregion
+
+				group.Add(subGroup);
+			}
+
+			stack.Add(group);
+
+			#region RESOLUTION
+			// Resolution, media and each equipment section collapse through
+			// CommandSectionShowHide. The visibility flag for each lives on the view model, so it
+			// outlasts a rebuild.
+			stack.Add(_elementService.CreateSectionHeader("RESOLUTION", true, ReportDataProperty(nameof(StandardReportDataViewModel.GroupResolutionVisibility)), visibilityType: 1, _reportModel.CommandSectionShowHide));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupResolutionVisibility)));
+			group.Add(_elementService.CreateTextPickerRequest("Works / Job Status", ReportDataProperty(nameof(StandardReportDataViewModel.Work_JobStatus)), survey: 5));
+			group.Add(_elementService.CreateQuestionEditor("Engineer Comments", ReportDataProperty(nameof(StandardReportDataViewModel.EngineerComments))));
+			stack.Add(group);
+			#endregion
+
+			#region RMA_INFO
+			// This header is not collapsible. Its valueText binds to RMA_Collections, and that
+			// same value drives the visibility of the RMA fields below.
+			stack.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", false, ReportDataProperty(nameof(StandardReportDataViewModel.GroupRmaVisibility)), visibilityType: 1, valueText: ReportDataProperty("RMA_Collections")));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupRmaVisibility)));
+			group.Add(_elementService.CreateReminderLabel("A photo of the RMA part and its serial number should be attached to the report.", ReportDataProperty("RMA_Collections")));
+			group.Add(_elementService.CreateQuestionEntry("CSO Reference No", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_CSOReferenceNo)),
+				entryKeyboard: Microsoft.Maui.Keyboard.Numeric, bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
+			group.Add(_elementService.CreateQuestionEntry("Equipment", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_Equipment)), bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
+			group.Add(_elementService.CreateQuestionEntry("Serial No", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_SerialNo)), bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
+			group.Add(_elementService.CreateYesNoButtonQuestion("Equipment Removed from Site?", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.RMA_EquipmentRemoved)), IsVisibleBinding: ReportDataProperty("RMA_Collections")));
+			// Location in-Store is shown only when Equipment Removed from Site is answered No.
+			group.Add(_elementService.CreateQuestionEntry("Location in-Store", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_LocationInStore)),
+				bindingVisible: ReportDataProperty("RMA_EquipmentRemoved"), visibilityConverter: new TrueIfBtnIntNoConverter(), setRequired: false));
+			group.Add(_elementService.CreateYesNoButtonQuestion("RMA (Pink Label) Completed and attached to Equipment Box", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.RMA_PinkLabelCompleted)), IsVisibleBinding: ReportDataProperty("RMA_Collections")));
+			stack.Add(group);
+			#endregion
+
+			#region PRIRODEX_INFO
+			// At most one store-specific section is added, chosen by report type. The branches are
+			// exclusive.
+			if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Prirodex)
+			{
+				stack.Add(_elementService.CreateSectionHeader("Prirodex Requirements"));
+				group = _elementService.CreateGroupStack();
+				group.Add(_elementService.CreateMultipleButtonTextQuestion("How was the Risk Assessment Completed?", ["In-Store System", "PDF Version"]));
+				group.Add(_elementService.CreateMediaButton("Risk Assessment Form Photo",
+					Images.FontIcon_PhotoAttachment, "Add Form Photo",
+					CommandMediaAdd: null,
+					CommandMediaEdit: null,
+					MediaTypeParam: 5,
+					csoNumber: _reportModel.ReportData.CsoNumber,
+					mediaList: _reportModel.ReportData.MediaList,
+					selectActivate: true));
+				// Shown only when the chosen answer equals "PDF Version". That string must match
+				// the option text at the line offering the two choices exactly, or this question
+				// never appears.
+				group.Add(_elementService.CreateYesNoButtonQuestion("A copy of the PDF also needs to be emailed to Northwind Service at the following email:\nservice@northwind.example, has this been done?",
+					Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.Prirodex_IsPDFEmailed)),
+					IsVisibleBinding: ReportDataProperty(nameof(StandardReportDataViewModel.Prirodex_HowRiskAssessmentComplete)),
+					setRequired: true,
+					visibilityConverter: new CompareConverter()
+					{
+						ComparingValue = "PDF Version",
+						ComparisonOperator = CompareConverter.OperatorType.Equal,
+					}));
+				stack.Add(group);
+			}
+			#endregion
+
+			#region GARDEREN_INFO
+			else if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Garderen)
+			{
+				stack.Add(_elementService.CreateSectionHeader("Garderen Requirements"));
+				group = _elementService.CreateGroupStack();
+				group.Add(_elementService.CreateMediaButton("Maintenance Form Photo",
+					Images.FontIcon_PhotoAttachment, "Add Form Photo",
+					CommandMediaAdd: null,
+					CommandMediaEdit: null,
+					MediaTypeParam: 4,
+					csoNumber: _reportModel.ReportData.CsoNumber,
+					mediaList: _reportModel.ReportData.MediaList));
+				Border plainEntry = _elementService.CreateQuestionEntry("A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason:", ReportDataProperty(nameof(StandardReportDataViewModel.Garderen_FormReason)), setRequired: false);
+				group.Add(plainEntry);
+				stack.Add(group);
+			}
+			#endregion
+
+			#region BRABERA_INFO
+			else if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Brabera)
+			{
+				stack.Add(_elementService.CreateSectionHeader("Brabera Requirements"));
+				group = _elementService.CreateGroupStack();
+				group.Add(_elementService.CreateSingleButtonCountWithText("Scanner Gun List by Tills", ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_ListCount)), " Tills Inspected"));
+				group.Add(_elementService.CreateYesNoButtonQuestion("Is this an RX / TX board fault?", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_RxTxFault))));
+				group.Add(_elementService.CreateMediaButton("Provide photo of affected PCB",
+					Images.FontIcon_Label, "Add PCB Photo",
+					CommandMediaAdd: null,
+					CommandMediaEdit: null,
+					MediaTypeParam: 12,
+					csoNumber: _reportModel.ReportData.CsoNumber,
+					mediaList: _reportModel.ReportData.MediaList,
+					selectActivate: true,
+					binding: ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_RxTxFault)),
+					converter: new TrueIfBtnIntYesConverter()));
+				stack.Add(group);
+			}
+			#endregion
+
+			#region MEDIA_INFO
+			stack.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true, ReportDataProperty(nameof(StandardReportDataViewModel.GroupMediaVisibility)), visibilityType: 1, _reportModel.CommandSectionShowHide));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupMediaVisibility)));
+
+			// Every media button in this section is added only when MediaList already holds an
+			// item of that media type. An empty MediaList gives an empty section.
+			if (_reportModel.ReportData.IsAsbestosPresent)
+			{
+				if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 1))
+				{
+					// This button is set active only for yearly maintenance reports.
+					group.Add(_elementService.CreateMediaButton("Photo of Asbestos Register",
+						Images.FontIcon_FileTray, "Add Asbestos Photo",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 1,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList,
+						selectActivate: _reportModel.ReportData.ReportType == StandardReportTypeViewModel.MaintenanceYearly));
+				}
+			}
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 2))
+			{
+				group.Add(
+					_elementService.CreateMediaButton("Job Photos (up to 8)",
+						Images.FontIcon_PhotoCamera, "Add Job Photos",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 2,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList));
+
+			}
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 3))
+			{
+				group.Add(
+					_elementService.CreateMediaButton("System Setting Screens Photos (up to 4)",
+						Images.FontIcon_Image, "Add Screen Photos",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 3,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList));
+
+			}
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 7))
+			{
+				group.Add(
+					_elementService.CreateMediaButton("Add Video (up to 10 seconds long)",
+						Images.FontIcon_Video, "Add Short Video",
+						CommandMediaAdd: null,
+						CommandMediaEdit: null,
+						MediaTypeParam: 7,
+						csoNumber: _reportModel.ReportData.CsoNumber,
+						mediaList: _reportModel.ReportData.MediaList));
+
+			}
+
+			stack.Add(group);
+			#endregion
+		}
+
+		#region SIGNATURE_INFO
+		stack.Children.Add(_elementService.CreateSectionHeader("APPROVAL"));
+
+		VerticalStackLayout group2 = _elementService.CreateGroupStack();
+
+		// Job duration is end minus start, with whole days folded into hours. For example, 09:15
+		// to 11:05 the next day is 1 day 1:50, which gives 25 hours. That becomes "25 hours and 50
+		// mins", and the D2 format pads the minutes to two digits.
+		TimeSpan duration = (_reportModel.ReportData.DateOfEventsEnd - _reportModel.ReportData.DateOfEventsStart);
+		int hours = (duration.Days * 24) + duration.Hours;
+		string timeDiff = $"{hours} hour{(hours > 1 ? "s" : string.Empty)} and {duration.Minutes:D2} mins";
+
+		// Built once here and added in whichever branch runs below, so it is added to the page
+		// only once.
+		Border border = new()
+		{
+			StyleClass = CLASS_Entry,
+			Content = new VerticalStackLayout()
+			{
+				new Label() { StyleClass = CLASS_Question, Text = "Job Duration" },
+				new Label() { StyleClass = CLASS_Entry, HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center, Text = $"{_reportModel.ReportData.DateOfEventsStart.ToString(FORMAT_DateTimeJobDuration)} to {_reportModel.ReportData.DateOfEventsEnd.ToString(FORMAT_DateTimeJobDuration)}\n\n{timeDiff}", FontSize = 16 }
+			}
+		};
+
+		if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.Other)
+		{
+			group2.Add(_elementService.CreateSignatureRequest("Engineer Signature", 8, _reportModel.ReportData.MediaList));
+			
+			// The job duration reminder is left out only for a yearly maintenance call with no
+			// asbestos flag set, which is the same case that gets the aborted warning above.
+			if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.MaintenanceYearly || _reportModel.ReportData.IsAsbestosPresent)
+				group2.Add(_elementService.CreateReminderLabel(_reportModel.ReportData.JobDurationReminderText, ReportDataProperty(nameof(_reportModel.ReportData.JobDurationReminderVisible))));
+
+			group2.Add(border);
+			// Both branches request the approval signature with the same media type. The check
+			// below looks for that same type.
+			group2.Add(_elementService.CreateSignatureRequest("Customer Signature of Approval", 9, _reportModel.ReportData.MediaList, _reportModel.CommandSignatureTapped));
+		}
+		else
+		{
+			group2.Add(_elementService.CreateReminderLabel(_reportModel.ReportData.JobDurationReminderText, ReportDataProperty(nameof(_reportModel.ReportData.JobDurationReminderVisible))));
+
+			group2.Add(border);
+			group2.Add(_elementService.CreateSignatureRequest("Servicer Signature of Approval", 9, _reportModel.ReportData.MediaList, _reportModel.CommandSignatureTapped));
+		}
+
+		// Only the first item of the approval signature type is checked.
+		string? sigCheck = _reportModel.ReportData.MediaList.Where(x => x.MediaType == 9).Select(x => x.Filename).FirstOrDefault();
+		
+		// A null or empty filename counts as unsigned, so the verify button appears only after the
+		// approval signature has a file.
+		if ((sigCheck?.Length ?? 0) > 0)
+		{
+			// This is set before the button is created so that its binding shows this text on the
+			// first render.
+			_reportModel.ReportData.ReportVerifiedText = "Service report has been reviewed & approved";
+			group2.Add(_elementService.CreateVerifyReportButton(ReportDataProperty(nameof(StandardReportDataViewModel.ReportVerifiedText)), _reportModel.CommandSubmitVerifiedReport));
+		}
+		#endregion
+
+		stack.Add(group2);
+		return stack;
+	}
+
+	/// <summary>
+	/// For example, "CsoNumber" gives "ReportData.CsoNumber", a path relative to the page's
+	/// ReportViewModel binding context.
+	/// </summary>
+	static string ReportDataProperty(string property) => $"{nameof(ReportViewModel.ReportData)}.{property}";
+
+	/// <summary>
+	/// For example, ("NumberOfTills", 2) gives "ReportData.JobDetails[2].NumberOfTills".
+	/// </summary>
+	static string ReportDataJobDetailsIndexProperty(string property, int index) => $"{ReportDataProperty(nameof(StandardReportDataViewModel.JobDetails))}[{index}].{property}";
+}
