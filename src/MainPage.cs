@@ -2,8 +2,8 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Mvvm.Messaging;
+using telbevo.Converters;
 using telbevo.Data;
-using telbevo.Enums;
 using telbevo.Helpers;
 using telbevo.Models;
 using telbevo.Services;
@@ -218,7 +218,7 @@ namespace telbevo
                     };
 
                     // The note border is hidden when the engineer note is null or empty.
-                    mainPageCsoNoteBorder.SetBinding(Border.IsVisibleProperty, "AdditionalEngineerNotes", converter: new IsStringNotNullOrEmptyConverter());
+                    mainPageCsoNoteBorder.SetBinding(Border.IsVisibleProperty, "AdditionalEngineerNotes", converter: new TrueIfStringIsNotEmptyConverter());
 
                     var listLine = new BoxView
                     {
@@ -549,7 +549,7 @@ namespace telbevo
                                             // ticked from the text of ScopeOfWorks, so each item
                                             // is selected when its label appears anywhere in that
                                             // text.
-                                            if (rd.ReportType == (int)ReportTypes.KitInstallationServicing)
+                                            if (rd.ReportType == EnumReportTypes.Unskilled)
                                             {
                                                 rd.CD_HardCopyRequested = 0;
                                                 rd.ScopeOfWorks_Items = new PickerItemViewModel[]
@@ -596,7 +596,7 @@ namespace telbevo
                                             }
 
                                             // Store / go
-                                            if (rd.ReportType != (int)ReportTypes.KitInstallationServicing)
+                                            if (rd.ReportType != EnumReportTypes.Unskilled)
                                             {
                                                 await MainThread.InvokeOnMainThreadAsync(async () =>
                                                 {
@@ -814,7 +814,7 @@ namespace telbevo
 
                     await Task.Run(async () =>
                     {
-                        await this._dataService.DeleteAllByCsoAsync(item.Cso);
+                        await this._dataService.DeleteAllByCsoAsync(item.Cso, true);
 
                         this.ViewModel.List.Remove(item);
 
@@ -853,7 +853,7 @@ namespace telbevo
                     {
                         var i = m.Value;
 
-                        ToggleMenu();
+                        ToggleMenu(ViewModel.MenuId);
 
                         // Menu entries are chosen by number; 1 to 3 run off the main thread and
                         // release the busy flag afterwards, the others navigate.

@@ -52,29 +52,28 @@ public static class MauiProgram
         builder.Services.AddTransient<IComparerService, ComparerService>();
         builder.Services.AddTransient<IFileService, FileService>();
 
-        // Pages are registered together with their view models so each page can receive its view
-        // model by constructor injection; the same lifetime keeps a page and its view model paired
-        // for as long as the scope lives.
+        // Pages are registered alone: each receives its view model through navigation, under the
+        // "model" key. Transient gives every navigation a fresh page; Shell keeps its root pages.
         builder.Services.AddScoped<LoadingPage>();
-        builder.Services.AddScoped<LoginPage, LoginViewModel>();
-        builder.Services.AddScoped<ForgotPasswordPage, ForgotPasswordViewModel>();
-        builder.Services.AddScoped<MainPage, MainPageViewModel>();
-        builder.Services.AddScoped<AboutAppPage, AboutAppViewModel>();
-        builder.Services.AddScoped<CalendarAddEventPage, CalendarAddEventViewModel>();
-        builder.Services.AddScoped<CalendarPage, CalendarViewModel>();
-        builder.Services.AddScoped<CreateReportPage, CreateReportViewModel>();
-        builder.Services.AddScoped<FileRepositoryPage, FileRepositoryViewModel>();
-        builder.Services.AddScoped<ReportPage, ReportViewModel>();
-        builder.Services.AddScoped<MediaChangerPage, MediaChangerViewModel>();
-        builder.Services.AddScoped<PickerPage, PickerViewModel>();
-        builder.Services.AddScoped<ReportSignaturePage, ReportSignatureViewModel>();
-        builder.Services.AddScoped<ReportUploadPage, ReportUploadViewModel>();
-        builder.Services.AddScoped<ReportVanStockUsagePage, ReportVanStockUsageViewModel>();
-        builder.Services.AddScoped<ReportBraberaInspectionPage, ReportBraberaInspectionViewModel>();
-        builder.Services.AddScoped<ReportSiteEquipmentPage, ReportSiteEquipmentViewModel>();
-        builder.Services.AddScoped<ReportBraberaInspectionEditPage, ReportBraberaInspectionEditViewModel>();
-        builder.Services.AddScoped<FullEditorPage, FullEditorViewModel>();
-        builder.Services.AddScoped<VanStockPage, VanStockViewModel>();
+        builder.Services.AddTransient<LoginPage>();
+        builder.Services.AddTransient<ForgotPasswordPage>();
+        builder.Services.AddTransient<MainPage>();
+        builder.Services.AddTransient<AboutAppPage>();
+        builder.Services.AddTransient<CalendarAddEventPage>();
+        builder.Services.AddTransient<CalendarPage>();
+        builder.Services.AddTransient<CreateReportPage>();
+        builder.Services.AddTransient<FileRepositoryPage>();
+        builder.Services.AddTransient<ReportPage>();
+        builder.Services.AddTransient<MediaChangerPage>();
+        builder.Services.AddTransient<PickerPage>();
+        builder.Services.AddTransient<ReportSignaturePage>();
+        builder.Services.AddTransient<ReportUploadPage>();
+        builder.Services.AddTransient<ReportVanStockUsagePage>();
+        builder.Services.AddTransient<ReportBraberaInspectionPage>();
+        builder.Services.AddTransient<ReportSiteEquipmentPage>();
+        builder.Services.AddTransient<ReportBraberaInspectionEditPage>();
+        builder.Services.AddTransient<FullEditorPage>();
+        builder.Services.AddTransient<VanStockPage>();
 
 
 

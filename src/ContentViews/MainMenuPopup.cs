@@ -9,8 +9,8 @@ namespace telbevo.ContentViews
     {
         public MainMenuPopup(IThemeService themeService, Microsoft.Maui.Graphics.Size size) : base(themeService)
         {
-            VerticalOptions = LayoutAlignment.Start;
-            HorizontalOptions = LayoutAlignment.Start;
+            VerticalOptions = Microsoft.Maui.Primitives.LayoutAlignment.Start;
+            HorizontalOptions = Microsoft.Maui.Primitives.LayoutAlignment.Start;
             // The caller supplies the size, which fixes the popup width and height.
             Size = size;
 

@@ -8,8 +8,8 @@ namespace telbevo.ContentViews
     {
         public ReportMenuPopup(IThemeService themeService, Microsoft.Maui.Graphics.Size size) : base(themeService)
         {
-            VerticalOptions = LayoutAlignment.Start;
-            HorizontalOptions = LayoutAlignment.Start;
+            VerticalOptions = Microsoft.Maui.Primitives.LayoutAlignment.Start;
+            HorizontalOptions = Microsoft.Maui.Primitives.LayoutAlignment.Start;
             Size = size;
 
             Color = _themeService.GetMenuPopupBackgroundColor;

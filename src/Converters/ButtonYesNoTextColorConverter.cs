@@ -4,8 +4,8 @@ using telbevo.ViewModels;
 namespace telbevo.Converters;
 
 /// <summary>
-/// Text colour for a Yes or No button. The bound value is the whole SiteEquipmentViewModel, and its
-/// ProcessButtonValue is compared with the button code.
+/// Text colour for a Yes or No button. The bound value is the current answer code, and the parameter
+/// is the button's own code, as for the background and icon converters.
 /// </summary>
 public class ButtonYesNoTextColorConverter : IValueConverter
 {
@@ -13,7 +13,7 @@ public class ButtonYesNoTextColorConverter : IValueConverter
     {
         // A null parameter never equals an int, so it takes the unselected branch.
         var buttonInt = (int?)parameter;
-        if (buttonInt != ((SiteEquipmentViewModel)value!).ProcessButtonValue)
+        if (buttonInt != (int?)value)
         {
             // An unselected button uses dark text on light themes, including when there is no
             // current application.

@@ -171,6 +171,11 @@ internal static class Constants
     internal const string ICON_Check                            = "\ue914";
     internal const string ICON_Add                              = "\ue90a";
     internal const string ICON_Edit                             = "\ue92d";
+    internal const string FONT_ICON_Image                       = "\ue90f";
+    internal const string FONT_ICON_Media                       = "\ue91a";
+    internal const string FONT_ICON_Asbestos                    = "\ue918";
+    internal const string FONT_ICON_Chip                        = "\ue91f";
+    internal const string FONT_ICON_Video                       = "\ue911";
 
     /// <summary>
     /// Push notification data key and Android notification channel id.

@@ -10,6 +10,11 @@ namespace telbevo.Data
         internal const int Mirovo = 3;
         internal const int Prirodex = 7;
         internal const int Garderen = 10;
+        /// <summary>
+        /// The job log, which like TAG and Generic carries no customer name (CreateReportPage); its
+        /// verified report needs no customer review.
+        /// </summary>
+        internal const int JobLog = 17;
         internal const int Brabera = 18;
         internal const int Unskilled = 255;
     }

@@ -5,7 +5,7 @@ namespace telbevo.Data;
 /// </summary>
 internal static class EnumSubmitReportTypes
 {
-    internal static string Normal   = "a";
-    internal static string Unskilled = "b";
-    internal static string Verified = "c";
+    internal const string Normal   = "a";
+    internal const string Unskilled = "b";
+    internal const string Verified = "c";
 }

@@ -31,7 +31,7 @@ namespace telbevo.Services
         /// Returns an error message only on an exception; a failed status or bad JSON gives an
         /// empty message and null items.
         /// </summary>
-        public async Task<(string Message, List<CalendarTimelineModel>? Items)> GetEngineerCalendarAsync()
+        public async Task<(string Message, List<CalendarTimelineModel>? Model)> GetEngineerCalendarAsync()
         {
             CalendarDetailsByEngineerModel? result = null!;
             List<CalendarTimelineModel>? items = null;

@@ -134,7 +134,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_MULTI_BUTTON
+                RegularValidation = EnumRegularValidations.MultipleButtons
             });
 
             // Visibility is bound on the outer border, so the question label is hidden together
@@ -213,7 +213,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_MULTI_BUTTON
+                RegularValidation = EnumRegularValidations.MultipleButtons
             });
 
             if (bindVisibilityTo.Length > 0) b.SetBinding(VisualElement.IsVisibleProperty, bindVisibilityTo);
@@ -310,7 +310,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_MULTI_BUTTON,
+                RegularValidation = EnumRegularValidations.MultipleButtons,
                 RequiredBtnYesProperty = bindVisibilityTo,
                 CompareValue = converterVisibility is CompareConverter compareConverter
                     ? (string)compareConverter.ComparingValue
@@ -469,7 +469,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_MEDIA,
+                RegularValidation = EnumRegularValidations.Media,
                 MinimumItemRequired = minimumItemsRequired,
                 RequiredBtnYesProperty = bindVisibilityTo
             });
@@ -511,7 +511,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_SINGLE_BUTTON
+                RegularValidation = EnumRegularValidations.ButtonCount
             });
 
             if (bindVisibilityTo.Length > 0) b.SetBinding(VisualElement.IsVisibleProperty, new Binding(bindVisibilityTo, converter: bindVisibilityToConverter));
@@ -554,7 +554,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_SINGLE_BUTTON
+                RegularValidation = EnumRegularValidations.ButtonCount
             });
 
             return b;
@@ -647,7 +647,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = b,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_SIGNATURE
+                RegularValidation = EnumRegularValidations.Signature
             });
 
             return b;
@@ -684,7 +684,7 @@ namespace telbevo.Services
         /// <param name="isRequired">Searches for value is true otherwise, doesn't add entry to validation array.</param>
         /// <returns>QuestionBorderwith'Entry' wrapped in it</returns>
         public Border CreateQuestionEntry(string question, string entryTextBinding, bool isRequired = true, 
-            ICommand commandOnFocused = null, string placeholder = "", TextAlignment horizentalTextAlignment = TextAlignment.Start, 
+            ICommand commandOnFocused = null, string placeholder = "", TextAlignment horizontalTextAlignment = TextAlignment.Start, 
             Keyboard keyboard = null, string bindingVisibility = "", bool isVisible = true, bool isLargeText = false, 
             bool isReadOnly = false, IValueConverter convertVisibilty = null, int maxLength = 3900, bool isPassword = false,
             IValueConverter convertEntryText = null)
@@ -695,7 +695,7 @@ namespace telbevo.Services
             {
                 StyleClass = CLASS_Entry,
                 Placeholder = placeholder,
-                HorizontalTextAlignment = horizentalTextAlignment,
+                HorizontalTextAlignment = horizontalTextAlignment,
                 Keyboard = keyboard ?? Keyboard.Default,
                 IsVisible = isVisible,
                 IsReadOnly = isReadOnly,
@@ -751,7 +751,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_EDITOR,
+                RegularValidation = EnumRegularValidations.Editor,
                 RequiredBtnYesProperty = bindingVisibility
             });
 
@@ -830,7 +830,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_ENTRY,
+                RegularValidation = EnumRegularValidations.Entry,
                 RequiredBtnYesProperty = bindingVisibility
             });
 
@@ -905,7 +905,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_DATEPICKER
+                RegularValidation = EnumRegularValidations.StackLayoutDatePicker
             });
 
             return border;
@@ -969,7 +969,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_DATEPICKERRANGE
+                RegularValidation = EnumRegularValidations.DateRange
             });
 
             return border;
@@ -1011,7 +1011,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_DATETIMEPICKERRANGE
+                RegularValidation = EnumRegularValidations.DateTimeRange
             });
 
             return border;
@@ -1112,7 +1112,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_PICKER,
+                RegularValidation = EnumRegularValidations.EntryPicker,
                 IsPickerEquipmentType = pickerType == 2
             });
 
@@ -1149,7 +1149,7 @@ namespace telbevo.Services
             if (isRequired) AddToProperValidationList(new RegularValidationModel()
             {
                 View = border,
-                RegularValidation = (int)RegularViewType.DATA_VALIDATION_PICKER_NATIVE
+                RegularValidation = EnumRegularValidations.NativePicker
             });
 
             return border;

@@ -19,7 +19,7 @@ namespace telbevo.Services
         /// <summary>
         /// quality is 0.0–1.0 and defaults to 0.9.
         /// </summary>
-        Task SaveImageAsync(IImage image, string filename, ImageFormat imageFormat, float quality = 0.9F);
+        Task SaveImageAsync(Microsoft.Maui.Graphics.IImage image, string filename, ImageFormat imageFormat, float quality = 0.9F);
         Task<string> SaveImageFromDrawingViewAsync(Stream stream, int cso);
         Task<bool> MoveFileAsync(string sourcePath, string destinationPath);
     }

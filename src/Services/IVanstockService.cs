@@ -9,7 +9,7 @@ namespace telbevo.Services
     {
         Task<EngAppCurrentVanStockGroupModel> GetVanStockFromSMSAsync();
         /// <summary>
-        /// This returns one bool per submitted stock item.
+        /// [0] is true when the server took the request, [1] when this call stored the stock.
         /// </summary>
         Task<bool[]> SubmitVanStockAsync(ObservableCollection<EngAppCurrentVanStockViewModel> vanStockCollection);
     }

@@ -90,7 +90,7 @@ namespace telbevo.Services
             {
                 // On this path the engineer signature is placed straight after the essential
                 // fields. On the skilled path it sits inside RESOLUTION instead.
-                reportLayout.Add(_elementService.CreateSignatureRequest("Engineer Signature", Constants.MAX_ATTACH_SIGNATURE,
+                reportLayout.Add(_elementService.CreateSignatureRequest("Engineer Signature", EnumReportMediaTypes.SignatureEngineer,
                     _reportModel.ReportData.MediaList, _reportModel.CommandSignatureTapped));
 
                 //------
@@ -121,7 +121,7 @@ namespace telbevo.Services
                 var _stackJobDetails = _elementService.CreateGroupStack();
 
                 //----------- equipment type
-                if (_reportModel.ReportData.ReportType == Constants.REPORT_TYPE_UNSKILLED)
+                if (_reportModel.ReportData.ReportType == EnumReportTypes.Unskilled)
                 {
                     // Unskilled reports reuse the ScopeOfWorks property under a different label.
                     // The -1 index marks a report-level picker rather than a per-job-detail one.
@@ -140,7 +140,7 @@ namespace telbevo.Services
                     var dateBorderJobStart = _elementService.CreateDateTimePickerRange("Job Start : Date And Time", ReportDataProperty("PickerDateStart"), ReportDataProperty("PickerTimeStart"));
                     // The same view is registered here and added to the layout, so the validator
                     // can find and mark the control that is on screen.
-                    specialValidations.Add(new SpecialValidationModel() { SpecialValidation = Constants.SpecialValidation_JobDateTime, View = dateBorderJobStart });
+                    specialValidations.Add(new SpecialValidationModel() { SpecialValidation = EnumSpecialValidations.JobDuration, View = dateBorderJobStart });
                     _stackJobDetails.Add(dateBorderJobStart);
 
                     //-------
@@ -251,13 +251,13 @@ namespace telbevo.Services
                             ReportDataJobDetailsIndexProperty("LocationOfEquipment", j), true, null));
 
                         //------------- easinet storeID / iseye deviceID
-                        if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.REPORT_EQUIPMENTTYPE_NEDAP_OST ||
-                        _reportModel.ReportData.JobDetails[j].EquipmentType == Constants.REPORT_EQUIPMENTTYPE_NEDAP_iSENSE)
+                        if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.STRING_NedapOst ||
+                        _reportModel.ReportData.JobDetails[j].EquipmentType == Constants.STRING_NedapISense)
                         {
                             // Only the two types checked just above reach this line, so anything
                             // that is not OST gets the iSense wording.
                             var _easinetORiSense = _reportModel.ReportData.JobDetails[j].EquipmentType ==
-                                Constants.REPORT_EQUIPMENTTYPE_NEDAP_OST ? "Enter the Easinet Store ID" : "Enter the Device Management System ID";
+                                Constants.STRING_NedapOst ? "Enter the Easinet Store ID" : "Enter the Device Management System ID";
                             // Both types store their value in NedapSystemId. Only the prompt
                             // differs.
                             _stackJobDetail.Add(_elementService.CreateQuestionEntry(_easinetORiSense + " " + STRING_Optional, 
@@ -278,10 +278,10 @@ namespace telbevo.Services
                             ReportDataJobDetailsIndexProperty("HasSettingsBeenChanged", j), new TrueIfBtnIntYesConverter()));
 
                         //------------- optional for nedap
-                        if (_reportModel.ReportData.JobDetails[j].EquipmentType.StartsWith(Constants.REPORT_EQUIPMENTTYPE_NEDAP))
+                        if (_reportModel.ReportData.JobDetails[j].EquipmentType.StartsWith(Constants.STRING_Nedap))
                         {
                             //----------- new ncf completed
-                            if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.REPORT_EQUIPMENTTYPE_NEDAP_OST)
+                            if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.STRING_NedapOst)
                             {
                                 _stackJobDetail.Add(_elementService.CreateYesNoButtonQuestion("Has a new NCF been completed?",
                                     _reportModel.CommandYesNoButton,
@@ -360,7 +360,7 @@ namespace telbevo.Services
                         }
 
                         //------------- optional for rfid
-                        if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.REPORT_EQUIPMENTTYPE_RFID)
+                        if (_reportModel.ReportData.JobDetails[j].EquipmentType == Constants.STRING_RFID)
                         {
                             // The lanyard count below becomes visible only when this answer
                             // converts to yes.
@@ -414,7 +414,7 @@ namespace telbevo.Services
                     var dateBorderJobFinish = _elementService.CreateDateTimePickerRange("Job Start : Date And Time", ReportDataProperty("PickerDateStart"), ReportDataProperty("PickerTimeStart"));
                     // This control binds the same PickerDateStart and PickerTimeStart paths as the
                     // unskilled job start control, and is registered under the same rule.
-                    specialValidations.Add(new SpecialValidationModel() { SpecialValidation = Constants.SpecialValidation_JobDateTime, View = dateBorderJobFinish });
+                    specialValidations.Add(new SpecialValidationModel() { SpecialValidation = EnumSpecialValidations.JobDuration, View = dateBorderJobFinish });
                     _stackResolution.Add(dateBorderJobFinish);
 
                     //---------
@@ -423,7 +423,7 @@ namespace telbevo.Services
 
                     // The signature reads from the shared MediaList, the same list all media
                     // buttons write to.
-                    _stackResolution.Add(_elementService.CreateSignatureRequest("Engineer Signature", Constants.MAX_ATTACH_SIGNATURE,
+                    _stackResolution.Add(_elementService.CreateSignatureRequest("Engineer Signature", EnumReportMediaTypes.SignatureEngineer,
                         _reportModel.ReportData.MediaList, _reportModel.CommandSignatureTapped));
 
                     reportLayout.Add(_stackResolution);
@@ -509,7 +509,7 @@ namespace telbevo.Services
                     {
                         // The site equipment rule has no View, so the validator must check the
                         // data rather than a control.
-                        specialValidations.Add(new SpecialValidationModel() { SpecialValidation = Constants.SpecialValidation_SiteEquipment});
+                        specialValidations.Add(new SpecialValidationModel() { SpecialValidation = EnumSpecialValidations.SiteEquipment});
 
                         reportLayout.Add(_elementService.CreateSectionHeader("Site Equipment".ToUpper(), true,
                         ReportDataProperty("GroupSiteEquipmentVisibility"), 1, _reportModel.CommandSectionShowHide));
@@ -526,7 +526,7 @@ namespace telbevo.Services
                     }
 
                     //======== if prirodex
-                    if (_reportModel.ReportData.ReportType == Constants.REPORT_TYPE_PRIRODEX)
+                    if (_reportModel.ReportData.ReportType == EnumReportTypes.Prirodex)
                     {
                         // Only one client-specific block is ever added, because the report type
                         // checks form an else-if chain.
@@ -545,13 +545,13 @@ namespace telbevo.Services
                             _reportModel.CommandYesNoButton,
                             ReportDataProperty("Prirodex_IsPDFEmailed"), null, -1, true,
                             ReportDataProperty("Prirodex_HowRiskAssessmentComplete"),
-                            new CompareConverter() { ComparingValue = "PDF Version", ComparisonOperator = OperatorType.Equal }));
+                            new CompareConverter() { ComparingValue = "PDF Version", ComparisonOperator = CompareConverter.OperatorType.Equal }));
 
                         reportLayout.Add(_stackJobDetails);
                     }
 
                     //========== garderen form
-                    else if (_reportModel.ReportData.ReportType == Constants.REPORT_TYPE_GARDEREN)
+                    else if (_reportModel.ReportData.ReportType == EnumReportTypes.Garderen)
                     {
                         reportLayout.Add(_elementService.CreateSectionHeader("Garderen Requirements"));
                         _stackJobDetails = _elementService.CreateGroupStack();
@@ -565,14 +565,14 @@ namespace telbevo.Services
 
                         // The reason entry is registered for special validation so the form photo
                         // or a reason can be enforced together.
-                        specialValidations.Add(new SpecialValidationModel() { SpecialValidation = Constants.SpecialValidation_GarderenSpecial, View = _garderenImageReason });
+                        specialValidations.Add(new SpecialValidationModel() { SpecialValidation = EnumSpecialValidations.GarderenMaintenanceForm, View = _garderenImageReason });
                         _stackJobDetails.Add(_garderenImageReason);
 
                         reportLayout.Add(_stackJobDetails);
                     }
 
                     //---------- brabera
-                    else if (_reportModel.ReportData.ReportType == Constants.REPORT_TYPE_BRABERA)
+                    else if (_reportModel.ReportData.ReportType == EnumReportTypes.Brabera)
                     {
                         reportLayout.Add(_elementService.CreateSectionHeader("Brabera Requirements"));
                         _stackJobDetails = _elementService.CreateGroupStack();
@@ -606,7 +606,7 @@ namespace telbevo.Services
                         // photo's flag depends on the report type.
                         _stackJobDetails.Add(_elementService.CreateMediaButton("Photo of Asbestos Register", Constants.FONT_ICON_Asbestos, "Add Asbestos Photo",
                             _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 1, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList,
-                            _reportModel.ReportData.ReportType == Constants.REPORT_TYPE_ABORTED));
+                            _reportModel.ReportData.ReportType == EnumReportTypes.Mirovo));
                     }
 
                     _stackJobDetails.Add(_elementService.CreateMediaButton("Job Photos (up to 8)", Constants.FONT_ICON_Image, "Add Job Photos",
@@ -669,7 +669,7 @@ namespace telbevo.Services
                 //------
                 reportModel.StackSiteEquipment.Add(_elementService.CreateSectionSubHeaderWithButton<SiteEquipmentButtonModel>(
                     siteEquipments.Length == 0 ? headerTitle : $"{headerTitle} ({siteEquipments.Sum(x => x.Quantity)})",
-                    STRING_Add, Constants.FONT_ICON_Add,
+                    STRING_Add, Constants.ICON_Add,
                     reportModel.SiteEquipmentOnOpenActionCommand,
                     new SiteEquipmentButtonModel() { EquipmentTypeId = equipmentTypeId, IsEdit = false, Title = headerTitle }
                     ));
@@ -685,7 +685,7 @@ namespace telbevo.Services
                         Environment.NewLine + (equipmentTypeId == 1 ? "Aisle Width " + siteEquipments[i].Option01 + "mm" :
                         SSTRING_Connected + " " + siteEquipments[i].Option01) +
                         (equipmentTypeId == 1 ? Environment.NewLine + "Door Type " + siteEquipments[i].Option02 : string.Empty),
-                        true, STRING_Edit, Constants.FONT_ICON_Edit, reportModel.SiteEquipmentOnOpenActionCommand,
+                        true, STRING_Edit, Constants.ICON_Edit, reportModel.SiteEquipmentOnOpenActionCommand,
                         new SiteEquipmentButtonModel() 
                         { EquipmentTypeId = equipmentTypeId, IsEdit = true, Title = headerTitle, Index = i }
                         ));
@@ -698,25 +698,14 @@ namespace telbevo.Services
         {
             // Builds a binding path relative to the view model. For example, "CsoNumber" gives
             // "ReportData.CsoNumber".
-            return nameof(ReportModel.ReportData) + "." + property;
+            return nameof(ReportViewModel.ReportData) + "." + property;
         }
 
         //************************************************
         private static string ReportDataJobDetailsIndexProperty(string property, int index)
         {
             // For example, ("NumberOfTills", 1) gives "ReportData.JobDetails[1].NumberOfTills".
-            return ReportDataProperty(nameof(ReportModel.ReportData.JobDetails)) + $"[{index}]." + property;
-        }
-
-        private static string SiteEquipmentProperty(string property)
-        {
-            return nameof(ReportViewModel.SiteEquipments) + "." + property;
-        }
-
-        //*************************************************
-        private static string SiteEquipmentIndexProperty(string property, int index)
-        {
-            return SiteEquipmentProperty(nameof(ReportViewModel.SiteEquipments)) + $"[{index}]." + property;
+            return ReportDataProperty(nameof(ReportViewModel.ReportData.JobDetails)) + $"[{index}]." + property;
         }
     }
 }

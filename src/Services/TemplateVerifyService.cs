@@ -41,22 +41,22 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 
 		// A yearly maintenance call with no asbestos flag set is shown as aborted. The same two
 		// conditions also decide the job duration reminder in the approval section.
-		if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.MaintenanceYearly && !_reportModel.ReportData.IsAsbestosPresent)
+		if (_reportModel.ReportData.ReportType == EnumReportTypes.Mirovo && !_reportModel.ReportData.IsAsbestosPresent)
 			stack.Add(_elementService.CreateWarningLabel("ABORTED MAINTENANCE CALL"));
 
 		// Reports of type Other skip every job, resolution, RMA, store and media section and go
 		// straight to the approval section.
-		if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.Other)
+		if (_reportModel.ReportData.ReportType != EnumReportTypes.Unskilled)
 		{
-			stack.Add(_elementService.CreateQuestionEntry("Cso Reference No", ReportDataProperty(nameof(StandardReportDataViewModel.CsoNumber))));
-			stack.Add(_elementService.CreateQuestionEntry("Customer Name", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerName))));
-			stack.Add(_elementService.CreateQuestionEntry("Customer Location", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerLocation))));
-			stack.Add(_elementService.CreateQuestionEditor("Address", ReportDataProperty(nameof(StandardReportDataViewModel.CustomerAddress))));
+			stack.Add(_elementService.CreateQuestionEntry("Cso Reference No", ReportDataProperty(nameof(ReportData.CsoNumber))));
+			stack.Add(_elementService.CreateQuestionEntry("Customer Name", ReportDataProperty(nameof(ReportData.CustomerName))));
+			stack.Add(_elementService.CreateQuestionEntry("Customer Location", ReportDataProperty(nameof(ReportData.CustomerLocation))));
+			stack.Add(_elementService.CreateQuestionEditor("Address", ReportDataProperty(nameof(ReportData.CustomerAddress))));
 
 			stack.Add(_elementService.CreateSectionHeader("JOB DETAILS"));
 			VerticalStackLayout group = _elementService.CreateGroupStack();
-			group.Add(_elementService.CreateTextPickerRequest("Scope of Works", ReportDataProperty(nameof(StandardReportDataViewModel.ScopeOfWorks)), survey: 1));
-			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(StandardReportDataViewModel.EquipmentType)), survey: 2, null, -1, true, true));
+			group.Add(_elementService.CreateTextPickerRequest("Scope of Works", ReportDataProperty(nameof(ReportData.ScopeOfWorks)), pickerType: 1));
+			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(ReportData.EquipmentType)), pickerType: 2, null, -1, true, true));
 
 			// This early return ends the page here, so nothing below it is built, the approval
 			// section and signatures included, until at least one equipment type is chosen.
@@ -97,21 +97,21 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 				string JobDetailsIndexVisible = ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SectionVisible), i);
 
 				#region BASIC_INFO
-				group.Add(_elementService.CreateSectionHeader(_reportModel.ReportData.JobDetails[i].EquipmentType, true, JobDetailsIndexVisible, visibilityType: 1, _reportModel.CommandSectionShowHide));
+				group.Add(_elementService.CreateSectionHeader(_reportModel.ReportData.JobDetails[i].EquipmentType, true, JobDetailsIndexVisible, toggleType: 1, _reportModel.CommandSectionShowHide));
 				VerticalStackLayout subGroup = _elementService.CreateGroupStack(JobDetailsIndexVisible);
 				subGroup.Add(_elementService.CreateQuestionEntry("Equipment Make and Model", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.EquipmentMakeAndModel), i)));
-				subGroup.Add(_elementService.CreateTextPickerRequest("System Configuration", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemConfiguration), i), survey: 3, index: i));
+				subGroup.Add(_elementService.CreateTextPickerRequest("System Configuration", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemConfiguration), i), pickerType: 3, groupIndex: i));
 				subGroup.Add(_elementService.CreateQuestionEntry("Location of Equipment", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.LocationOfEquipment), i)));
 
 				
 				#region NEDAP_INFO
 				// Only the two Nedap types get a system ID field, and the prompt text depends on
 				// which of the two it is. The field is optional, so it does not block completion.
-				if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute() ||
-					_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapISense.GetStringValueAttribute())
+				if (_reportModel.ReportData.JobDetails[i].EquipmentType == Constants.STRING_NedapOst ||
+					_reportModel.ReportData.JobDetails[i].EquipmentType == Constants.STRING_NedapISense)
 				{
-					string textEntryNedap = _reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute() ? "Enter the Easinet Store ID" : "Enter the Device Management System ID";
-					subGroup.Add(_elementService.CreateQuestionEntry($"{textEntryNedap} {STRING_Optional}", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapSystemId), i), setRequired: false));
+					string textEntryNedap = _reportModel.ReportData.JobDetails[i].EquipmentType == Constants.STRING_NedapOst ? "Enter the Easinet Store ID" : "Enter the Device Management System ID";
+					subGroup.Add(_elementService.CreateQuestionEntry($"{textEntryNedap} {STRING_Optional}", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapSystemId), i), isRequired: false));
 				}
 				
 				subGroup.Add(_elementService.CreateQuestionEditor("Network Settings : IP, SubNet, Gateway, and Proxies (if known)", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemNetworkSettings), i), false));
@@ -119,7 +119,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 
 				// Answering Yes here reveals the reminder below, which asks for a photo of the new
 				// settings.
-				subGroup.Add(_elementService.CreateYesNoButtonQuestion("Have any Settings been changed?", Option2SelectedCommand: null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasSettingsBeenChanged), i), index: i));
+				subGroup.Add(_elementService.CreateYesNoButtonQuestion("Have any Settings been changed?", command: null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasSettingsBeenChanged), i), groupIndex: i));
 				subGroup.Add(_elementService.CreateReminderLabel($"A photo of the new settings is required and can be attached at the end of the report.", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasSettingsBeenChanged), i), new TrueIfBtnIntYesConverter()));
 
 				#region NEDAP_STORE_INFO
@@ -127,96 +127,96 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 				// block. The NCF question inside it is limited to the OST type alone.
 				if (_reportModel.ReportData.JobDetails[i].EquipmentType.StartsWith("Nedap"))
 				{
-					if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.NedapOST.GetStringValueAttribute())
+					if (_reportModel.ReportData.JobDetails[i].EquipmentType == Constants.STRING_NedapOst)
 					{
 						subGroup.Add(_elementService.CreateYesNoButtonQuestion("Has a new NCF been completed?",
-							Option2SelectedCommand: null, 
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasNewNCFCompleted), i), index: i));
+							command: null, 
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.HasNewNCFCompleted), i), groupIndex: i));
 					}
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Has the Firmware been updated?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i), index: i));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i), groupIndex: i));
 					// This media button is tied to the firmware answer and is active only when
 					// that answer is Yes. It is capped at two items, one before and one after the
 					// update.
 					subGroup.Add(_elementService.CreateMediaButton("Firmware Version Photos",
-						Images.FontIcon_Image, "Add Before & After Update",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 10,
+						Constants.FONT_ICON_Image, "Add Before & After Update",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 10,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList,
-						selectActivate: true,
-						index: i,
-						binding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i),
-						converter: new TrueIfBtnIntYesConverter(),
-						mediaLimit: 2));
+						photoItems: _reportModel.ReportData.MediaList,
+						isRequired: true,
+						groupIndex: i,
+						bindVisibilityTo: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NedapHasFirmwareBeenUpdated), i),
+						bindVisibilityToConverter: new TrueIfBtnIntYesConverter(),
+						minimumItemsRequired: 2));
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Is Deactivation Installed?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i), index: i));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i), groupIndex: i));
 					// Each follow-up question here is hidden until the question it depends on is
 					// answered Yes. This one depends on deactivation being installed, and the same
 					// rule links System Online to System Verified and System Verified to the store
 					// rep confirmation.
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Deactivation Tested and All Working?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationTestedWorking), i), index: i,
-							IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
-							visibilityConverter: new TrueIfBtnIntYesConverter()));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationTestedWorking), i), groupIndex: i,
+							bindVisibilityTo: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
+							converterVisibility: new TrueIfBtnIntYesConverter()));
 					subGroup.Add(_elementService.CreateQuestionEntry("Number of Tills:",
 						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.NumberOfTills), i),
-						entryKeyboard: Microsoft.Maui.Keyboard.Numeric,
-						bindingVisible: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
-						visibilityConverter: new TrueIfBtnIntYesConverter()));
+						keyboard: Microsoft.Maui.Keyboard.Numeric,
+						bindingVisibility: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.DeactivationInstalled), i),
+						convertVisibilty: new TrueIfBtnIntYesConverter()));
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Tested?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemTested), i), index: i));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemTested), i), groupIndex: i));
 					// Shown when the answer is No, which is the opposite converter from the
 					// Yes-driven fields around it.
 					subGroup.Add(_elementService.CreateReminderLabel("Provide more details in the Engineer Comment section (steps taken, advice requested – resolved or revisit required and why).", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemTested), i), new TrueIfBtnIntNoConverter()));
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Online?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i), index: i));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i), groupIndex: i));
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Verified?",
-							Option2SelectedCommand: null,
-							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i), index: i,
-							IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i),
-							visibilityConverter: new TrueIfBtnIntYesConverter()));
+							command: null,
+							ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i), groupIndex: i,
+							bindVisibilityTo: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemOnline), i),
+							converterVisibility: new TrueIfBtnIntYesConverter()));
 					subGroup.Add(_elementService.CreateReminderLabel("Provide more details in the Engineer Comment section (steps taken, advice requested – resolved or revisit required and why).", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i), new TrueIfBtnIntNoConverter()));
 					subGroup.Add(_elementService.CreateMediaButton("System Online Verified Photo",
-						Images.FontIcon_Image, "Add Verification Photo",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 11,
+						Constants.FONT_ICON_Image, "Add Verification Photo",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 11,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList,
-						selectActivate: true,
-						index: i,
-						binding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
-						converter: new TrueIfBtnIntYesConverter()));
+						photoItems: _reportModel.ReportData.MediaList,
+						isRequired: true,
+						groupIndex: i,
+						bindVisibilityTo: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
+						bindVisibilityToConverter: new TrueIfBtnIntYesConverter()));
 					subGroup.Add(_elementService.CreateYesNoButtonQuestion("System Working and Online Confirmed by Store Rep?",
-						Option2SelectedCommand: null,
-						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerifiedByStoreRep), i), index: i,
-						IsVisibleBinding: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
-						visibilityConverter: new TrueIfBtnIntYesConverter()));
+						command: null,
+						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerifiedByStoreRep), i), groupIndex: i,
+						bindVisibilityTo: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemVerified), i),
+						converterVisibility: new TrueIfBtnIntYesConverter()));
 				}
 				#endregion
 
 				#region RFID_INFO
 				// The RFID lanyard count appears only when overhead readers are answered Yes. Its
 				// keyboard is numeric, but the bound value is still entered as text.
-				if (_reportModel.ReportData.JobDetails[i].EquipmentType == StandardReportEquipmentTypeViewModel.RFID.GetStringValueAttribute())
+				if (_reportModel.ReportData.JobDetails[i].EquipmentType == Constants.STRING_RFID)
 				{
-					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Does the system have overhead readers?", null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i), index: i));
+					subGroup.Add(_elementService.CreateYesNoButtonQuestion("Does the system have overhead readers?", null, ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i), groupIndex: i));
 					subGroup.Add(_elementService.CreateQuestionEntry("Check all units that safety clip or lanyard is secure, and enter the number of units checked",
-						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_NumberLanyardSecured), i), entryAlignment: TextAlignment.Center,
-						entryKeyboard: Microsoft.Maui.Keyboard.Numeric,
-						bindingVisible: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i),
-						visibilityConverter: new TrueIfBtnIntYesConverter()));
+						ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_NumberLanyardSecured), i), horizontalTextAlignment: TextAlignment.Center,
+						keyboard: Microsoft.Maui.Keyboard.Numeric,
+						bindingVisibility: ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.RFID_HaveOverheadReaders), i),
+						convertVisibilty: new TrueIfBtnIntYesConverter()));
 				}
 				#endregion 
 
-				subGroup.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.Works_FaultReported), i), survey: 4, index: i));
+				subGroup.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.Works_FaultReported), i), pickerType: 4, groupIndex: i));
 				#endregion
 
 				group.Add(subGroup);
@@ -228,55 +228,55 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			// Resolution, media and each equipment section collapse through
 			// CommandSectionShowHide. The visibility flag for each lives on the view model, so it
 			// outlasts a rebuild.
-			stack.Add(_elementService.CreateSectionHeader("RESOLUTION", true, ReportDataProperty(nameof(StandardReportDataViewModel.GroupResolutionVisibility)), visibilityType: 1, _reportModel.CommandSectionShowHide));
-			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupResolutionVisibility)));
-			group.Add(_elementService.CreateTextPickerRequest("Works / Job Status", ReportDataProperty(nameof(StandardReportDataViewModel.Work_JobStatus)), survey: 5));
-			group.Add(_elementService.CreateQuestionEditor("Engineer Comments", ReportDataProperty(nameof(StandardReportDataViewModel.EngineerComments))));
+			stack.Add(_elementService.CreateSectionHeader("RESOLUTION", true, ReportDataProperty(nameof(ReportData.GroupResolutionVisibility)), toggleType: 1, _reportModel.CommandSectionShowHide));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupResolutionVisibility)));
+			group.Add(_elementService.CreateTextPickerRequest("Works / Job Status", ReportDataProperty(nameof(ReportData.Work_JobStatus)), pickerType: 5));
+			group.Add(_elementService.CreateQuestionEditor("Engineer Comments", ReportDataProperty(nameof(ReportData.EngineerComments))));
 			stack.Add(group);
 			#endregion
 
 			#region RMA_INFO
 			// This header is not collapsible. Its valueText binds to RMA_Collections, and that
 			// same value drives the visibility of the RMA fields below.
-			stack.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", false, ReportDataProperty(nameof(StandardReportDataViewModel.GroupRmaVisibility)), visibilityType: 1, valueText: ReportDataProperty("RMA_Collections")));
-			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupRmaVisibility)));
+			stack.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", false, ReportDataProperty(nameof(ReportData.GroupRmaVisibility)), toggleType: 1, checkboxBinding: ReportDataProperty("RMA_Collections")));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupRmaVisibility)));
 			group.Add(_elementService.CreateReminderLabel("A photo of the RMA part and its serial number should be attached to the report.", ReportDataProperty("RMA_Collections")));
-			group.Add(_elementService.CreateQuestionEntry("CSO Reference No", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_CSOReferenceNo)),
-				entryKeyboard: Microsoft.Maui.Keyboard.Numeric, bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
-			group.Add(_elementService.CreateQuestionEntry("Equipment", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_Equipment)), bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
-			group.Add(_elementService.CreateQuestionEntry("Serial No", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_SerialNo)), bindingVisible: ReportDataProperty("RMA_Collections"), setRequired: false));
-			group.Add(_elementService.CreateYesNoButtonQuestion("Equipment Removed from Site?", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.RMA_EquipmentRemoved)), IsVisibleBinding: ReportDataProperty("RMA_Collections")));
+			group.Add(_elementService.CreateQuestionEntry("CSO Reference No", ReportDataProperty(nameof(ReportData.RMA_CSOReferenceNo)),
+				keyboard: Microsoft.Maui.Keyboard.Numeric, bindingVisibility: ReportDataProperty("RMA_Collections"), isRequired: false));
+			group.Add(_elementService.CreateQuestionEntry("Equipment", ReportDataProperty(nameof(ReportData.RMA_Equipment)), bindingVisibility: ReportDataProperty("RMA_Collections"), isRequired: false));
+			group.Add(_elementService.CreateQuestionEntry("Serial No", ReportDataProperty(nameof(ReportData.RMA_SerialNo)), bindingVisibility: ReportDataProperty("RMA_Collections"), isRequired: false));
+			group.Add(_elementService.CreateYesNoButtonQuestion("Equipment Removed from Site?", command: null, ReportDataProperty(nameof(ReportData.RMA_EquipmentRemoved)), bindVisibilityTo: ReportDataProperty("RMA_Collections")));
 			// Location in-Store is shown only when Equipment Removed from Site is answered No.
-			group.Add(_elementService.CreateQuestionEntry("Location in-Store", ReportDataProperty(nameof(StandardReportDataViewModel.RMA_LocationInStore)),
-				bindingVisible: ReportDataProperty("RMA_EquipmentRemoved"), visibilityConverter: new TrueIfBtnIntNoConverter(), setRequired: false));
-			group.Add(_elementService.CreateYesNoButtonQuestion("RMA (Pink Label) Completed and attached to Equipment Box", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.RMA_PinkLabelCompleted)), IsVisibleBinding: ReportDataProperty("RMA_Collections")));
+			group.Add(_elementService.CreateQuestionEntry("Location in-Store", ReportDataProperty(nameof(ReportData.RMA_LocationInStore)),
+				bindingVisibility: ReportDataProperty("RMA_EquipmentRemoved"), convertVisibilty: new TrueIfBtnIntNoConverter(), isRequired: false));
+			group.Add(_elementService.CreateYesNoButtonQuestion("RMA (Pink Label) Completed and attached to Equipment Box", command: null, ReportDataProperty(nameof(ReportData.RMA_PinkLabelCompleted)), bindVisibilityTo: ReportDataProperty("RMA_Collections")));
 			stack.Add(group);
 			#endregion
 
 			#region PRIRODEX_INFO
 			// At most one store-specific section is added, chosen by report type. The branches are
 			// exclusive.
-			if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Prirodex)
+			if (_reportModel.ReportData.ReportType == EnumReportTypes.Prirodex)
 			{
 				stack.Add(_elementService.CreateSectionHeader("Prirodex Requirements"));
 				group = _elementService.CreateGroupStack();
 				group.Add(_elementService.CreateMultipleButtonTextQuestion("How was the Risk Assessment Completed?", ["In-Store System", "PDF Version"]));
 				group.Add(_elementService.CreateMediaButton("Risk Assessment Form Photo",
-					Images.FontIcon_PhotoAttachment, "Add Form Photo",
-					CommandMediaAdd: null,
-					CommandMediaEdit: null,
-					MediaTypeParam: 5,
+					Constants.FONT_ICON_Media, "Add Form Photo",
+					commandAdd: null,
+					commandMediaEditTapped: null,
+					mediaType: 5,
 					csoNumber: _reportModel.ReportData.CsoNumber,
-					mediaList: _reportModel.ReportData.MediaList,
-					selectActivate: true));
+					photoItems: _reportModel.ReportData.MediaList,
+					isRequired: true));
 				// Shown only when the chosen answer equals "PDF Version". That string must match
 				// the option text at the line offering the two choices exactly, or this question
 				// never appears.
 				group.Add(_elementService.CreateYesNoButtonQuestion("A copy of the PDF also needs to be emailed to Northwind Service at the following email:\nservice@northwind.example, has this been done?",
-					Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.Prirodex_IsPDFEmailed)),
-					IsVisibleBinding: ReportDataProperty(nameof(StandardReportDataViewModel.Prirodex_HowRiskAssessmentComplete)),
-					setRequired: true,
-					visibilityConverter: new CompareConverter()
+					command: null, ReportDataProperty(nameof(ReportData.Prirodex_IsPDFEmailed)),
+					bindVisibilityTo: ReportDataProperty(nameof(ReportData.Prirodex_HowRiskAssessmentComplete)),
+					isRequired: true,
+					converterVisibility: new CompareConverter()
 					{
 						ComparingValue = "PDF Version",
 						ComparisonOperator = CompareConverter.OperatorType.Equal,
@@ -286,47 +286,47 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			#endregion
 
 			#region GARDEREN_INFO
-			else if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Garderen)
+			else if (_reportModel.ReportData.ReportType == EnumReportTypes.Garderen)
 			{
 				stack.Add(_elementService.CreateSectionHeader("Garderen Requirements"));
 				group = _elementService.CreateGroupStack();
 				group.Add(_elementService.CreateMediaButton("Maintenance Form Photo",
-					Images.FontIcon_PhotoAttachment, "Add Form Photo",
-					CommandMediaAdd: null,
-					CommandMediaEdit: null,
-					MediaTypeParam: 4,
+					Constants.FONT_ICON_Media, "Add Form Photo",
+					commandAdd: null,
+					commandMediaEditTapped: null,
+					mediaType: 4,
 					csoNumber: _reportModel.ReportData.CsoNumber,
-					mediaList: _reportModel.ReportData.MediaList));
-				Border plainEntry = _elementService.CreateQuestionEntry("A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason:", ReportDataProperty(nameof(StandardReportDataViewModel.Garderen_FormReason)), setRequired: false);
+					photoItems: _reportModel.ReportData.MediaList));
+				Border plainEntry = _elementService.CreateQuestionEntry("A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason:", ReportDataProperty(nameof(ReportData.Garderen_FormReason)), isRequired: false);
 				group.Add(plainEntry);
 				stack.Add(group);
 			}
 			#endregion
 
 			#region BRABERA_INFO
-			else if (_reportModel.ReportData.ReportType == StandardReportTypeViewModel.Brabera)
+			else if (_reportModel.ReportData.ReportType == EnumReportTypes.Brabera)
 			{
 				stack.Add(_elementService.CreateSectionHeader("Brabera Requirements"));
 				group = _elementService.CreateGroupStack();
-				group.Add(_elementService.CreateSingleButtonCountWithText("Scanner Gun List by Tills", ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_ListCount)), " Tills Inspected"));
-				group.Add(_elementService.CreateYesNoButtonQuestion("Is this an RX / TX board fault?", Option2SelectedCommand: null, ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_RxTxFault))));
+				group.Add(_elementService.CreateSingleButtonCountWithText("Scanner Gun List by Tills", ReportDataProperty(nameof(ReportData.Brabera_ListCount)), " Tills Inspected"));
+				group.Add(_elementService.CreateYesNoButtonQuestion("Is this an RX / TX board fault?", command: null, ReportDataProperty(nameof(ReportData.Brabera_RxTxFault))));
 				group.Add(_elementService.CreateMediaButton("Provide photo of affected PCB",
-					Images.FontIcon_Label, "Add PCB Photo",
-					CommandMediaAdd: null,
-					CommandMediaEdit: null,
-					MediaTypeParam: 12,
+					Constants.FONT_ICON_Chip, "Add PCB Photo",
+					commandAdd: null,
+					commandMediaEditTapped: null,
+					mediaType: 12,
 					csoNumber: _reportModel.ReportData.CsoNumber,
-					mediaList: _reportModel.ReportData.MediaList,
-					selectActivate: true,
-					binding: ReportDataProperty(nameof(StandardReportDataViewModel.Brabera_RxTxFault)),
-					converter: new TrueIfBtnIntYesConverter()));
+					photoItems: _reportModel.ReportData.MediaList,
+					isRequired: true,
+					bindVisibilityTo: ReportDataProperty(nameof(ReportData.Brabera_RxTxFault)),
+					bindVisibilityToConverter: new TrueIfBtnIntYesConverter()));
 				stack.Add(group);
 			}
 			#endregion
 
 			#region MEDIA_INFO
-			stack.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true, ReportDataProperty(nameof(StandardReportDataViewModel.GroupMediaVisibility)), visibilityType: 1, _reportModel.CommandSectionShowHide));
-			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(StandardReportDataViewModel.GroupMediaVisibility)));
+			stack.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true, ReportDataProperty(nameof(ReportData.GroupMediaVisibility)), toggleType: 1, _reportModel.CommandSectionShowHide));
+			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupMediaVisibility)));
 
 			// Every media button in this section is added only when MediaList already holds an
 			// item of that media type. An empty MediaList gives an empty section.
@@ -336,49 +336,49 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 				{
 					// This button is set active only for yearly maintenance reports.
 					group.Add(_elementService.CreateMediaButton("Photo of Asbestos Register",
-						Images.FontIcon_FileTray, "Add Asbestos Photo",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 1,
+						Constants.FONT_ICON_Asbestos, "Add Asbestos Photo",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 1,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList,
-						selectActivate: _reportModel.ReportData.ReportType == StandardReportTypeViewModel.MaintenanceYearly));
+						photoItems: _reportModel.ReportData.MediaList,
+						isRequired: _reportModel.ReportData.ReportType == EnumReportTypes.Mirovo));
 				}
 			}
 			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 2))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("Job Photos (up to 8)",
-						Images.FontIcon_PhotoCamera, "Add Job Photos",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 2,
+						Constants.FONT_ICON_Image, "Add Job Photos",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 2,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList));
+						photoItems: _reportModel.ReportData.MediaList));
 
 			}
 			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 3))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("System Setting Screens Photos (up to 4)",
-						Images.FontIcon_Image, "Add Screen Photos",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 3,
+						Constants.FONT_ICON_Image, "Add Screen Photos",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 3,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList));
+						photoItems: _reportModel.ReportData.MediaList));
 
 			}
 			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 7))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("Add Video (up to 10 seconds long)",
-						Images.FontIcon_Video, "Add Short Video",
-						CommandMediaAdd: null,
-						CommandMediaEdit: null,
-						MediaTypeParam: 7,
+						Constants.FONT_ICON_Video, "Add Short Video",
+						commandAdd: null,
+						commandMediaEditTapped: null,
+						mediaType: 7,
 						csoNumber: _reportModel.ReportData.CsoNumber,
-						mediaList: _reportModel.ReportData.MediaList));
+						photoItems: _reportModel.ReportData.MediaList));
 
 			}
 
@@ -410,13 +410,13 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			}
 		};
 
-		if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.Other)
+		if (_reportModel.ReportData.ReportType != EnumReportTypes.Unskilled)
 		{
 			group2.Add(_elementService.CreateSignatureRequest("Engineer Signature", 8, _reportModel.ReportData.MediaList));
 			
 			// The job duration reminder is left out only for a yearly maintenance call with no
 			// asbestos flag set, which is the same case that gets the aborted warning above.
-			if (_reportModel.ReportData.ReportType != StandardReportTypeViewModel.MaintenanceYearly || _reportModel.ReportData.IsAsbestosPresent)
+			if (_reportModel.ReportData.ReportType != EnumReportTypes.Mirovo || _reportModel.ReportData.IsAsbestosPresent)
 				group2.Add(_elementService.CreateReminderLabel(_reportModel.ReportData.JobDurationReminderText, ReportDataProperty(nameof(_reportModel.ReportData.JobDurationReminderVisible))));
 
 			group2.Add(border);
@@ -442,7 +442,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			// This is set before the button is created so that its binding shows this text on the
 			// first render.
 			_reportModel.ReportData.ReportVerifiedText = "Service report has been reviewed & approved";
-			group2.Add(_elementService.CreateVerifyReportButton(ReportDataProperty(nameof(StandardReportDataViewModel.ReportVerifiedText)), _reportModel.CommandSubmitVerifiedReport));
+			group2.Add(_elementService.CreateVerifyReportButton(ReportDataProperty(nameof(ReportData.ReportVerifiedText)), _reportModel.CommandSubmitVerifiedReport));
 		}
 		#endregion
 
@@ -459,5 +459,5 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 	/// <summary>
 	/// For example, ("NumberOfTills", 2) gives "ReportData.JobDetails[2].NumberOfTills".
 	/// </summary>
-	static string ReportDataJobDetailsIndexProperty(string property, int index) => $"{ReportDataProperty(nameof(StandardReportDataViewModel.JobDetails))}[{index}].{property}";
+	static string ReportDataJobDetailsIndexProperty(string property, int index) => $"{ReportDataProperty(nameof(ReportData.JobDetails))}[{index}].{property}";
 }

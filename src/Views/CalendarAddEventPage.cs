@@ -42,7 +42,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
 
         // Must be set before BuildContentAsync creates the elements, so the question elements
         // register into the calendar-add-event validation list.
-        _elementService.ValidationListType = ValidationTypes.CalendarAddEvent;
+        _elementService.ValidationListType = EnumValidationListTypes.CalendarAddEvent;
     }
     
     protected override async Task BuildContentAsync()

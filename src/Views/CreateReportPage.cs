@@ -250,7 +250,7 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 		{
 			vs.Add(_elementService.CreateMediaButton(
 				"Don't forget to take a photo of the asbestos register with your signature when requested.", "\uE91C", "Abestos Photo",
-				null, null, 0, 0));
+				null, null, 0, 0, [], false));
 		}
 
 		ViewModel.TitleViewIconText = "Save";

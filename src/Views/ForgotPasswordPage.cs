@@ -57,7 +57,7 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
     Label labelInfo = new Label();
     labelInfo.SetBinding(Label.TextProperty, "LabelInfo");
     VerticalStackLayout stackLayout = new VerticalStackLayout() { Spacing = 20.0 };
-    stackLayout.Children.Add((IView) this._elementService.CreateQuestionEntry("Enter your email for password reset", "Email", true, (string) null, "", TextAlignment.Center, null, "", true, false, false, null, 3900, false, null));
+    stackLayout.Children.Add((IView) this._elementService.CreateQuestionEntry("Enter your email for password reset", "Email", true, null, "", TextAlignment.Center, null, "", true, false, false, null, 3900, false, null));
     stackLayout.Children.Add((IView) labelInfo);
     await this.AddContentAsync((View) new ScrollView()
     {

@@ -86,13 +86,11 @@ public class LoginPage : BasePage<LoginViewModel>
             {
                 _elementService.CreateQuestionEntry("Username",
                                                "Username",
-                                               containerHasBorder: true,
-                                               autoSelect:true, maxLength: 3900),
+                                               maxLength: 3900),
 
                 _elementService.CreateQuestionEntry("Password",
                                                        "Password",
-                                                       containerHasBorder: true,
-                                                       autoSelect:true, maxLength: 3900,
+                                                       maxLength: 3900,
                                                        isPassword: true),
 
                 forgotView,
@@ -167,7 +165,7 @@ public class LoginPage : BasePage<LoginViewModel>
                     {
                         HttpResponseMessage response = await _restService.PostResponseAsync("Token/Logion",
                                                                                         _jsonService.TrySerializeModel<LoginModel>(loginUser),
-                                                                                        includeToken: false);
+                                                                                        isAuthorize: false);
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             string json = await response.Content.ReadAsStringAsync();
@@ -235,7 +233,7 @@ public class LoginPage : BasePage<LoginViewModel>
             CommonValModel engReq = new CommonValModel() { Val = email };
 
             HttpResponseMessage response = await _restService.PostResponseAsync("Engineer/GetByEmail",
-                                                                _jsonService.TrySerializeModel<CommonValModel>(engReq), includeToken: true);
+                                                                _jsonService.TrySerializeModel<CommonValModel>(engReq), isAuthorize: true);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 string json = await response.Content.ReadAsStringAsync();

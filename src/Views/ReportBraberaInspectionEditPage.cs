@@ -1,3 +1,12 @@
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using telbevo.Converters;
+using telbevo.Data;
+using telbevo.Helpers;
+using telbevo.Models;
+using telbevo.Services;
+using telbevo.ViewModels;
 using System.Diagnostics.CodeAnalysis;
 
 namespace telbevo.Views;

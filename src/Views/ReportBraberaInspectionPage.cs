@@ -1,3 +1,10 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.Messaging;
+using telbevo.Converters;
+using telbevo.Data;
+using telbevo.Models;
+using telbevo.Services;
+using telbevo.ViewModels;
 using System.Windows.Input;
 using telbevo.Helpers;
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Media;
@@ -101,7 +100,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 // Equipment type changes, or a picker closed with nothing selected, force a full
                 // rebuild of the report so dependent sections show again; the scroll position is
                 // stored first so LoadReportAsync can restore it.
-                if (model.PickerType == ReportPickerTypes.EquipmentType
+                if (model.PickerType == EnumPickerTypes.EquipmentType
                     ||
                     !model.PassedItems.Any(x => x.Selected == true))
                 {
@@ -136,7 +135,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         else if (query.TryGetValue("MediaChangerPage", out object? mediaChangerPage))
         {
             MediaChangerViewModel? model = mediaChangerPage as MediaChangerViewModel;
-            if (model != null && model.ChangerAction != MediaChangerActions.Cancel)
+            if (model != null && model.ChangerAction != EnumMediaChangerActions.Nothing)
                 await MediaProcessChangerActionAsync(model);
         } // end of MediaChangerPage
         else if (query.TryGetValue("ReportVanStockUsagePage", out object? reportVanStockUsagePage))
@@ -148,7 +147,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
                 // If there was data but the count is all zero, then vanstock wasn't used
                 if (reportVanStockUsageModel.VanStockData.EquipmentList.All(x => x.Quantity == 0))
-                    ViewModel.ReportData.HasVanStockBeenUsed = SetButtonYesNo.No;
+                    ViewModel.ReportData.HasVanStockBeenUsed = Constants.BtnIntNo;
 
                 await Task.Run(async () =>
                 {
@@ -268,7 +267,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         await ShowStatusAsync(txtLoadingReport, false);
 
         ViewModel.ReportData.ReportVerifiedText = (ViewModel.ReportData.ReportVerified)
-            ? (ViewModel.ReportData.ReportType != ReportTypes.JobLog ? txtReportVerifiedText : txtReportNotVerifiedText)
+            ? (ViewModel.ReportData.ReportType != EnumReportTypes.JobLog ? txtReportVerifiedText : txtReportNotVerifiedText)
             : txtReportNotVerifiedText;
 
         // The lists are cleared before LoadReport replaces them so stale validations from a
@@ -318,23 +317,23 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         // now update any bindings
         switch (model.PickerType)
         {
-            case ReportPickerTypes.ScopeOfWork:
+            case EnumPickerTypes.ScopeOfWorks:
                 ViewModel.ReportData.ScopeOfWorks_Items = model.PassedItems;
                 ViewModel.ReportData.ScopeOfWorks = pickerTextResult;
                 break;
-            case ReportPickerTypes.SystemConfiguration:
+            case EnumPickerTypes.SystemConfiguration:
                 ViewModel.ReportData.JobDetails[model.JobDetailsIndex].SystemConfiguration_Items = model.PassedItems;
                 ViewModel.ReportData.JobDetails[model.JobDetailsIndex].SystemConfiguration = pickerTextResult;
                 break;
-            case ReportPickerTypes.Work_FaultReported:
+            case EnumPickerTypes.WorksFaultReported:
                 ViewModel.ReportData.JobDetails[model.JobDetailsIndex].Works_FaultReported_Items = model.PassedItems;
                 ViewModel.ReportData.JobDetails[model.JobDetailsIndex].Works_FaultReported = pickerTextResult;
                 break;
-            case ReportPickerTypes.Work_JobStatus:
+            case EnumPickerTypes.WorksJobStatus:
                 ViewModel.ReportData.Work_JobStatus_Items = model.PassedItems;
                 ViewModel.ReportData.Work_JobStatus = pickerTextResult;
                 break;
-            case ReportPickerTypes.EquipmentType:
+            case EnumPickerTypes.EquipmentType:
                 ViewModel.ReportData.EquipmentType_Items = model.PassedItems;
                 ViewModel.ReportData.EquipmentType = pickerTextResult;
                 break;
@@ -390,7 +389,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     if (!ViewModel.ReportData.MediaList.Any(x => x.MediaType == 9)) ViewModel.ReportData.DateOfEventsEnd = DateTime.Now;
 
                     // Validation: Is job duration right? between 1 min and 12 hours
-                    if (allValid && SpecialValidations.Any(x => x.SpecialValidation == ValidationSpecialTypes.DateEndsBeforeBegins))
+                    if (allValid && SpecialValidations.Any(x => x.SpecialValidation == EnumSpecialValidations.JobDuration))
                     {
                         double totalMinutes = (ViewModel.ReportData.DateOfEventsEnd - ViewModel.ReportData.DateOfEventsStart).TotalMinutes;
                         // The duration must be 1 to 720 minutes; outside that range only a warning
@@ -404,7 +403,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     }
 
                     // Validate Equipment
-                    if (allValid && SpecialValidations.Any(x => x.SpecialValidation == ValidationSpecialTypes.EquipmentMissing))
+                    if (allValid && SpecialValidations.Any(x => x.SpecialValidation == EnumSpecialValidations.SiteEquipment))
                     {
                         // Equipment passes if at least one item of type 1 or type 2 exists.
                         if (!ViewModel.ReportData.SiteEquipments.Any(x => x.EquipmentTypeId == 1)) // has no Access Control
@@ -425,15 +424,15 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     }
 
                     // Validate Media
-                    if (allValid && ViewModel.ReportData.ReportType == ReportTypes.Garderen)
+                    if (allValid && ViewModel.ReportData.ReportType == EnumReportTypes.Garderen)
                     {
-                        bool SiteLogBookPictureTaken = ViewModel.ReportData.MediaList.Any(x => x.MediaType == MediaItemTypes.GarderenMaintenanceForm);
+                        bool SiteLogBookPictureTaken = ViewModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.PhotoGarderenForm);
                         // A Garderen report needs a maintenance form photo or a written reason; an
                         // empty reason with no photo fails.
                         if (!SiteLogBookPictureTaken && ViewModel.ReportData.Garderen_FormReason == string.Empty)
                         {
                             allValid = await SetSpecialValidationAsFailedAsync(SpecialValidations.First(x
-                                => x.SpecialValidation == ValidationSpecialTypes.PhotoOfGarderenForm).View,
+                                => x.SpecialValidation == EnumSpecialValidations.GarderenMaintenanceForm).View,
                                 "A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason.");
                         }
                     }
@@ -452,7 +451,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                         if (!ViewModel.ReportData.ReportVerified)
                         {
                             ViewModel.ReportData.ReportVerified = true;
-                            ViewModel.ReportData.ReportVerifiedText = ViewModel.ReportData.ReportType != ReportTypes.JobLog ? txtReportVerifiedText : txtReportNotVerifiedText;
+                            ViewModel.ReportData.ReportVerifiedText = ViewModel.ReportData.ReportType != EnumReportTypes.JobLog ? txtReportVerifiedText : txtReportNotVerifiedText;
                             await SaveReportAsync();
                             showReview = true;
                         }
@@ -555,13 +554,13 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
             {
                 // Videos get their file name after copying, from the picked file's own name, so
                 // only photos get a random name up front.
-                mediaItem.Filename = (mediaItem.MediaType != MediaItemTypes.VideoMP4)
-                    ? _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber)
+                mediaItem.Filename = (mediaItem.MediaType != EnumReportMediaTypes.Video)
+                    ? _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber, EnumFileTypes.Jpg)
                     : string.Empty;
 
-                mediaItem.FilenameThumb = _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber);
+                mediaItem.FilenameThumb = _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber, EnumFileTypes.Jpg);
 
-                if (mediaItem.MediaType != MediaItemTypes.VideoMP4)
+                if (mediaItem.MediaType != EnumReportMediaTypes.Video)
                     await GetPhotoPickerAsync(mediaItem);
                 else
                     await GetVideoPickerAsync(mediaItem);
@@ -581,24 +580,24 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
     {
         await ShowStatusAsync(txtProcessingMedia, false);
 
-        if (model.ChangerAction == MediaChangerActions.Delete) // delete media
+        if (model.ChangerAction == EnumMediaChangerActions.Remove) // delete media
         {
             // DeleteMedia removes the list entry and both files on disk.
             await Task.Run(() => DeleteMedia(model.MediaItem));
         }
-        else if (model.ChangerAction == MediaChangerActions.Change) // change/replace media (delete old, add new)
+        else if (model.ChangerAction == EnumMediaChangerActions.Change) // change/replace media (delete old, add new)
         {
             MediaItemViewModel newMediaItem = new MediaItemViewModel
             {
-                Filename = (model.MediaItem.MediaType != MediaItemTypes.VideoMP4)
-                    ? _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber)
+                Filename = (model.MediaItem.MediaType != EnumReportMediaTypes.Video)
+                    ? _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber, EnumFileTypes.Jpg)
                     : string.Empty,
-                FilenameThumb = _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber),
+                FilenameThumb = _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber, EnumFileTypes.Jpg),
                 BorderMedia = model.MediaItem.BorderMedia,
                 MediaType = model.MediaItem.MediaType,
             };
 
-            if (newMediaItem.MediaType != MediaItemTypes.VideoMP4)
+            if (newMediaItem.MediaType != EnumReportMediaTypes.Video)
                 await GetPhotoPickerAsync(newMediaItem, model.MediaItem);
             else
                 await GetVideoPickerAsync(newMediaItem, model.MediaItem);
@@ -621,7 +620,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
         try
         {
-            FileResult? photo = (mediaItem.MediaSource == MediaItemSources.FileSystem)
+            FileResult? photo = (mediaItem.MediaSource == EnumMediaSources.Gallery)
                 ? await MediaPicker.Default.PickPhotoAsync()
                 : await MediaPicker.Default.CapturePhotoAsync();
 
@@ -630,12 +629,12 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 if (photo != null) // has selected a photo
                 {
                     using Stream sourceStream = await photo.OpenReadAsync();
-                    IImage? image = PlatformImage.FromStream(sourceStream);
+                    Microsoft.Maui.Graphics.IImage? image = PlatformImage.FromStream(sourceStream);
                     if (image != null)
                     {
                         // Downsize image first
-                        IImage tempImage = image.Downsize(PHOTO_NormalSize, false);
-                        IImage thumbImage = image.Downsize(PHOTO_ThumbSize, true);
+                        Microsoft.Maui.Graphics.IImage tempImage = image.Downsize(PHOTO_NormalSize, false);
+                        Microsoft.Maui.Graphics.IImage thumbImage = image.Downsize(PHOTO_ThumbSize, true);
 
                         await _fileService.SaveImageAsync(tempImage, mediaItem.Filename, ImageFormat.Jpeg, 0.9f);
                         await _fileService.SaveImageAsync(thumbImage, mediaItem.FilenameThumb, ImageFormat.Jpeg, 0.8f);
@@ -677,7 +676,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
         try
         {
-            FileResult? videoResult = (mediaItem.MediaSource == MediaItemSources.FileSystem)
+            FileResult? videoResult = (mediaItem.MediaSource == EnumMediaSources.Gallery)
                     ? await MediaPicker.Default.PickVideoAsync()
                     : await MediaPicker.Default.CaptureVideoAsync();
 
@@ -811,11 +810,11 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
     private static int GetMaxPhotoCountAllowed(int mediaType) => mediaType switch
     {
-        MediaItemTypes.PhotoGallery1 => 1,
-        MediaItemTypes.PhotoGallery2 => 8,
-        MediaItemTypes.PhotoGallery3 => 4,
+        EnumReportMediaTypes.PhotoAsbestos => 1,
+        EnumReportMediaTypes.PhotoJob => 8,
+        EnumReportMediaTypes.PhotoSystemSetting => 4,
         0 => 0,
-        MediaItemTypes.Custom2 => 2,
+        EnumReportMediaTypes.NedapFirmwareUpdates => 2,
         _ => 1,
     };
 
@@ -873,10 +872,10 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 {
                     int enumValue = m.Value;
 
-                    ToggleMenu(ToggleMenuStatus.Close);
+                    ToggleMenu(ViewModel.MenuId);
                     switch (enumValue)
                     {
-                        case Common.MAINMENUEVENT_SAVE:
+                        case EnumMenuActions.ReportSave:
 
                             await Task.Run(async () =>
                             {
@@ -885,7 +884,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
                             BusyHelper.IsNotBusyNow();
                             break;
-                        case Common.MAINMENUEVENT_MAINPAGE:
+                        case EnumMenuActions.ReportSaveExit:
 
                             // Leaving for the main page happens only after a successful save; on
                             // failure the user stays on the report.
@@ -912,7 +911,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                             await Shell.Current.GoToAsync("//MainPage", CreateNavParameters(new MainPageViewModel(), "model"));
                             await UpdateStatusPopupForDismisalAsync(string.Empty); // need since we are exiting the page
                             break;
-                        case Common.MAINMENUEVENT_CANCEL:
+                        case 0:
                         default:
                             BusyHelper.IsNotBusyNow();
                             break;

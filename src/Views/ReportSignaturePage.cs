@@ -50,7 +50,7 @@ public class ReportSignaturePage : BasePage<ReportSignatureViewModel>
         DeviceDisplay.Current.MainDisplayInfoChanged += OnMainDisplayInfoChanged;
 
         // Any media type other than Customer is labelled as an engineer signature.
-        string type = ViewModel.MediaItem.MediaType == Data.MediaType.Customer ? "Customer" : "Engineer";
+        string type = ViewModel.MediaItem.MediaType == Data.EnumReportMediaTypes.SignatureCustomer ? "Customer" : "Engineer";
 
         ViewModel.TitleViewTitle = type + " Signature";
 

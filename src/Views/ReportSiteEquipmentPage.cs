@@ -82,16 +82,16 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
                 switch (model.PickerType)
                 {
-                    case TextFieldPicker.PickerType.Type:
-                    case TextFieldPicker.PickerType.EquipmentType:
+                    case EnumPickerTypes.SiteAntennaType:
+                    case EnumPickerTypes.SiteDeactivationType:
                     {
                         ViewModel.SelectedItem.Type = items;
 
                         break;
                     }
-                    case TextFieldPicker.PickerType.NonStandardType:
-                    case TextFieldPicker.PickerType.NonStandardLocation:
-                    case TextFieldPicker.PickerType.NonStandardEquipmentType:
+                    case EnumPickerTypes.SiteGlobalAntennaLocation:
+                    case EnumPickerTypes.SiteGlobalDeactivationLocation:
+                    case EnumPickerTypes.SiteGlobalOthersLocation:
                     {
                         // All three non-standard picker types write the location, matching the
                         // location picker chosen in BuildContentAsync by equipment type.
@@ -99,13 +99,13 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
                         break;
                     }
-                    case TextFieldPicker.PickerType.Details:
+                    case EnumPickerTypes.SiteGlobalOthersConnected:
                     {
                         ViewModel.SelectedItem.Option01 = items;
 
                         break;
                     }
-                    case TextFieldPicker.PickerType.DoorType:
+                    case EnumPickerTypes.SiteGlobalAntennaDoorType:
                     {
                         ViewModel.SelectedItem.Option02 = items;
 
@@ -129,14 +129,14 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
         int equipmentType = ViewModel.SelectedItem.EquipmentTypeId switch
         {
-            1 => TextFieldPicker.PickerType.NonStandardType, // Main Switchboard
-            2 => TextFieldPicker.PickerType.NonStandardLocation, // Sub Switchboard
-            _ => TextFieldPicker.PickerType.NonStandardEquipmentType // Other
+            1 => EnumPickerTypes.SiteGlobalAntennaLocation, // Main Switchboard
+            2 => EnumPickerTypes.SiteGlobalDeactivationLocation, // Sub Switchboard
+            _ => EnumPickerTypes.SiteGlobalOthersLocation // Other
         };
 
-        var type = _elementService.CreateTextPickerRequest(ViewModel.SiteEquipmentOptions.EquipmentName, STRING_Type, TextFieldPicker.PickerType.Type, ViewModel.CommandOnPickerFocused, -1, true, false, "Make a selection...", true);
+        var type = _elementService.CreateTextPickerRequest(ViewModel.SiteEquipmentOptions.EquipmentName, STRING_Type, EnumPickerTypes.SiteAntennaType, ViewModel.CommandOnPickerFocused, -1, true, false, "Make a selection...", true);
         var location = _elementService.CreateTextPickerRequest(STRING_Location, STRING_Location, equipmentType, ViewModel.CommandOnPickerFocused);
-        var quantity = _elementService.CreateQuestionEntry(STRING_Quantity, STRING_Quantity, maxCharacters: 3900, keyboard: Keyboard.Numeric, converter: new StringToIntConverter());
+        var quantity = _elementService.CreateQuestionEntry(STRING_Quantity, STRING_Quantity, maxLength: 3900, keyboard: Keyboard.Numeric, convertEntryText: new StringToIntConverter());
 
         var list = new List<Border>
         {
@@ -153,18 +153,18 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
             // AISLE WIDTH
 
-            list.Add(_elementService.CreateQuestionEntry(STRING_AisleWidth, nameof(SiteEquipmentModel.Option01),
-                maxCharacters: 3900, keyboard: Keyboard.Numeric));
+            list.Add(_elementService.CreateQuestionEntry(STRING_AisleWidth, nameof(SiteEquipmentViewModel.Option01),
+                maxLength: 3900, keyboard: Keyboard.Numeric));
 
             // DOOR TYPE
 
-            list.Add(_elementService.CreateTextPickerRequest(STRING_DoorType, nameof(SiteEquipmentModel.Option02), TextFieldPicker.PickerType.DoorType, ViewModel.CommandOnPickerFocused));
+            list.Add(_elementService.CreateTextPickerRequest(STRING_DoorType, nameof(SiteEquipmentViewModel.Option02), EnumPickerTypes.SiteGlobalAntennaDoorType, ViewModel.CommandOnPickerFocused));
         }
         else
         {
             // Otherwise this is a 'sub' or 'other' type
 
-            list.Add(_elementService.CreateTextPickerRequest(STRING_Connected, nameof(SiteEquipmentModel.Option01), TextFieldPicker.PickerType.Details, ViewModel.CommandOnPickerFocused));
+            list.Add(_elementService.CreateTextPickerRequest(STRING_Connected, nameof(SiteEquipmentViewModel.Option01), EnumPickerTypes.SiteGlobalOthersConnected, ViewModel.CommandOnPickerFocused));
         }
 
         ViewModel.SV = new()

@@ -215,14 +215,14 @@ public class ReportUploadPage :
                     {
                         // Video and signature file names are used as stored paths, while other
                         // media names are resolved through the file service.
-                        var path = item.MediaType == (int)ReportMediaType.Video || item.MediaType == (int)ReportMediaType.Signature ? item.Filename : _fileService.GetFullPath(item.Filename);
+                        var path = item.MediaType == (int)ReportMediaType.Video || item.MediaType == (int)ReportMediaType.SignatureEngineer || item.MediaType == (int)ReportMediaType.SignatureCustomer ? item.Filename : _fileService.GetFullPath(item.Filename);
                         string contentType;
 
-                        // Every media type other than Photo is labelled as a png or jpeg image;
-                        // only the Photo branch looks up the video table. An unlisted extension
+                        // Every media type other than Video is labelled as a png or jpeg image;
+                        // only the Video branch looks up the video table. An unlisted extension
                         // there falls back to application/octet-stream, and lookups are
                         // case-sensitive, so ".MP4" also falls back.
-                        if (item.MediaType != (int)ReportMediaType.Photo)
+                        if (item.MediaType != (int)ReportMediaType.Video)
                         {
                             contentType = "image/" + (item.Filename.EndsWith(".png") ? "png" : "jpeg");
                         }
@@ -271,7 +271,7 @@ public class ReportUploadPage :
                                     // Local data for this report is deleted only after the server
                                     // returns a positive ReportId; every other outcome keeps it
                                     // for a later retry.
-                                    await _dataService.DeleteAllByCsoAsync(LoadedReport.CsoNumber);
+                                    await _dataService.DeleteAllByCsoAsync(LoadedReport.CsoNumber, false);
                                 }
                                 else { Result = serverResponse.Message; }
                             }

@@ -1,3 +1,7 @@
+using System.Collections.ObjectModel;
+using telbevo.Data;
+using telbevo.Services;
+using telbevo.ViewModels;
 using telbevo.Helpers;
 
 namespace telbevo.Views;
