@@ -21,7 +21,7 @@ public partial class App : Application
         {
             if (Shell.Current.CurrentPage is MainPage)
             {
-                WeakReferenceMessenger.Default.Send(new OnResumeMessage(string.Empty));
+                StrongReferenceMessenger.Default.Send(new OnResumeMessage(string.Empty));
             }
         }
     }

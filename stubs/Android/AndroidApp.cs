@@ -48,8 +48,11 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
+        /// <summary>How the phone starts the activity.</summary>
+        public void PerformCreate(Bundle? savedInstanceState) => OnCreate(savedInstanceState);
+
         /// <summary>How the phone hands the activity a new intent (e.g. a notification tap).</summary>
-        public void DeliverNewIntent(Intent intent) => OnNewIntent(intent);
+        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
     }
 
     public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4 }

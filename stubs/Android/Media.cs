@@ -16,7 +16,7 @@ namespace Android.Graphics
         public int Height => Image.Height;
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-            => new(src.Image.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKFilterQuality.Medium : SKFilterQuality.None));
+            => new(src.Image.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? new SKSamplingOptions(SKFilterMode.Linear) : new SKSamplingOptions(SKFilterMode.Nearest)));
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

@@ -28,7 +28,7 @@ public class PlatformImage : Microsoft.Maui.Graphics.IImage
     public Microsoft.Maui.Graphics.IImage Resize(float width, float height, ResizeMode resizeMode = ResizeMode.Fit, bool disposeOriginal = false)
     {
         var size = new SKImageInfo(Math.Max(1, (int)Math.Round(width)), Math.Max(1, (int)Math.Round(height)));
-        var resized = new PlatformImage(bitmap.Resize(size, SKFilterQuality.Medium));
+        var resized = new PlatformImage(bitmap.Resize(size, new SKSamplingOptions(SKFilterMode.Linear)));
         if (disposeOriginal)
             Dispose();
         return resized;

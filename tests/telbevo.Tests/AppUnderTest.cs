@@ -1,0 +1,78 @@
+using System.Text.Json;
+using Phone;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace telbevo.Tests;
+
+/// <summary>
+/// The app on a fresh phone (its own device folder), driven through the screen as a user does:
+/// find by the text shown, tap, type, answer dialogs.
+/// </summary>
+public sealed class AppUnderTest
+{
+    public Session Session { get; }
+    public string DeviceDir { get; }
+
+    AppUnderTest(Session session, string dir)
+    {
+        Session = session;
+        DeviceDir = dir;
+    }
+
+    /// <summary>Starts the app; preferences given are on the phone before it starts.</summary>
+    public static AppUnderTest Start(Dictionary<string, string>? preferences = null)
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "telbevo-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        if (preferences != null)
+            File.WriteAllText(Path.Combine(dir, "preferences.json"), JsonSerializer.Serialize(preferences));
+        return new AppUnderTest(Session.Start(dir), dir);
+    }
+
+    public string Screen => Session.Render();
+
+    public string Documents => Path.Combine(DeviceDir, "Documents");
+
+    public Question Question => Session.Question;
+
+    public void Tap(string text) => Session.Tap(text);
+
+    /// <summary>Types into the first field under the line that shows the label.</summary>
+    public void Type(string label, string text)
+    {
+        Session.Render();
+        var items = Session.Items.ToList();
+        int at = items.FindIndex(i => i.Text.Contains(label));
+        var field = items.Skip(at + 1).FirstOrDefault(i => i.Kind == "type");
+        Assert.True(at >= 0 && field != null, $"No field under {label}:\n{Screen}");
+        Session.Type(field, text);
+    }
+
+    public void Run(string command)
+    {
+        Session.Render();
+        Session.Run(command);
+    }
+
+    public void Answer(string choice) => Session.Answer(choice);
+
+    /// <summary>Waits until the screen shows the text.</summary>
+    public string WaitFor(string text, int timeoutMs = 30000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        string screen;
+        while (!(screen = Screen).Contains(text))
+        {
+            Assert.True(DateTime.UtcNow < until, $"Never shown: {text}\n{screen}\n{string.Join("\n", Session.Errors)}");
+            Thread.Sleep(100);
+        }
+        return screen;
+    }
+
+    public string Preference(string key)
+    {
+        var prefs = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(DeviceDir, "preferences.json")))!;
+        return prefs.TryGetValue(key, out var value) ? value : null;
+    }
+}
