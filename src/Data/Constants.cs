@@ -3,9 +3,10 @@ namespace telbevo.Data;
 internal static class Constants
 {
     /// <summary>
-    /// Base address for the API. The CN value goes with this host.
+    /// Base address for the API. The CN value goes with this host. The TELBEVO_API_URL setting,
+    /// when given, points the app at another server.
     /// </summary>
-    internal const string HTTPCLIENT_Base_Url                   = "https://reports.example/api/";
+    internal static string HTTPCLIENT_Base_Url                  => Environment.GetEnvironmentVariable("TELBEVO_API_URL") is { Length: > 0 } url ? url : "https://reports.example/api/";
     internal const string HTTPCLIENT_CN                         = "CN=reports.example";
     internal const string ApiCsoReport                          = "CsoReport/";
     /// <summary>

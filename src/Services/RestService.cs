@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using Microsoft.Maui.Devices;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.Services;
@@ -13,14 +14,12 @@ public class RestService : IRestService
     private readonly IJsonService _jsonService;
     private const string STRING_Bearer = "Bearer";
 
-    /// <summary>
-    /// The handler service parameter is not used; the client uses the default handler.
-    /// </summary>
     public RestService(IHttpsClientHandlerService service, IJsonService jsonService)
     {
+        _httpsClientHandlerService = service;
         _jsonService = jsonService;
 
-        _client = new HttpClient();
+        _client = new HttpClient(_httpsClientHandlerService.GetPlatformMessageHandler());
     }
 
     /// <summary>
@@ -71,7 +70,7 @@ public class RestService : IRestService
     public async Task<HttpResponseMessage> GetResponseAsync(string path, bool isAuthorize = true)
     {
         SetAuthorize(isAuthorize);
-        HttpResponseMessage response = await _client.GetAsync(new Uri($"https://tagservices.zenrotro.com/api/{path}"));
+        HttpResponseMessage response = await _client.GetAsync(new Uri($"{Constants.HTTPCLIENT_Base_Url}{path}"));
 
         return response;
     }
@@ -81,7 +80,7 @@ public class RestService : IRestService
     public async Task<Stream> GetFileStreamAsync(string path, bool isAuthorize = true)
     {
         SetAuthorize(isAuthorize);
-        var stream = await _client.GetStreamAsync(new Uri($"https://tagservices.zenrotro.com/api/{path}"));
+        var stream = await _client.GetStreamAsync(new Uri($"{Constants.HTTPCLIENT_Base_Url}{path}"));
 
         return stream;
     }
@@ -90,7 +89,7 @@ public class RestService : IRestService
         SetAuthorize(isAuthorize);
 
         var stringContent = new StringContent(content, Encoding.UTF8, "application/json");
-        HttpResponseMessage response = await _client.PostAsync(new Uri($"https://tagservices.zenrotro.com/api/{path}"), stringContent);
+        HttpResponseMessage response = await _client.PostAsync(new Uri($"{Constants.HTTPCLIENT_Base_Url}{path}"), stringContent);
 
         return response;
     }
@@ -101,7 +100,7 @@ public class RestService : IRestService
     {
         SetAuthorize(true);
        	
-        HttpResponseMessage response = await _client.PostAsync(new Uri($"https://tagservices.zenrotro.com/api/{path}"), content);
+        HttpResponseMessage response = await _client.PostAsync(new Uri($"{Constants.HTTPCLIENT_Base_Url}{path}"), content);
        	
         return response;
     }

@@ -34,7 +34,7 @@ public class ValidationService : IValidationService
             if (message.Length > 0 && GetStack(view) is VerticalStackLayout stack)
             {
                 RemoveMessage(stack);
-                stack.Insert(1, new Label { StyleClass = CLASS_ValidationMessage, Text = message, TextColor = _themeService.GetValidationTextErrorColor });
+                stack.Add(new Label { StyleClass = CLASS_ValidationMessage, Text = message, TextColor = _themeService.GetValidationTextErrorColor });
             }
         });
     }

@@ -1,4 +1,5 @@
-// Stand-in for CommunityToolkit.Maui's Popup: shown as a modal page holding the popup's content.
+// Stand-in for CommunityToolkit.Maui's Popup: shown over the page without navigating (as a dialog
+// is on the phone), until it is closed.
 using CommunityToolkit.Maui.Core;
 
 namespace CommunityToolkit.Maui.Core
@@ -21,44 +22,23 @@ namespace CommunityToolkit.Maui.Views
 
         public event EventHandler<PopupClosedEventArgs>? Closed;
 
-        internal ContentPage? Host { get; set; }
-
         public void Close(object? result = null)
         {
-            var host = Host;
-            if (host == null)
-                return;
-            Host = null;
-            if (host.Navigation.ModalStack.Contains(host))
-                host.Navigation.PopModalAsync(false);
-            Closed?.Invoke(this, new PopupClosedEventArgs(result));
+            if (PopupExtensions.Shown.Remove(this))
+                Closed?.Invoke(this, new PopupClosedEventArgs(result));
         }
     }
 
     public static class PopupExtensions
     {
+        /// <summary>The popups on screen, the top one last; the phone's screen draws them over the page.</summary>
+        public static List<Popup> Shown { get; } = new();
+
         public static void ShowPopup(this Page page, Popup popup)
         {
-            var host = new PopupPage(popup)
-            {
-                Content = popup.Content,
-                BackgroundColor = popup.Color,
-                BindingContext = popup.BindingContext
-            };
-            if (popup.Size.Width > 0)
-                host.WidthRequest = popup.Size.Width;
-            popup.Host = host;
-            page.Navigation.PushModalAsync(host, false);
-        }
-
-        /// <summary>The modal page that shows a popup; leaving it (back) closes the popup.</summary>
-        sealed class PopupPage(Popup popup) : ContentPage
-        {
-            protected override bool OnBackButtonPressed()
-            {
-                popup.Close();
-                return true;
-            }
+            if (popup.Content != null)
+                popup.Content.Parent = popup;
+            Shown.Add(popup);
         }
     }
 }

@@ -57,8 +57,10 @@ namespace Phone
             {
                 var items = new List<ScreenItem>();
                 if (glyphs.Count == 0) glyphs = LoadGlyphs();
-                var page = Host.CurrentPage;
-                if (page != null) Walk(page, items, false);
+                if (PopupExtensions.Shown.LastOrDefault() is Popup popup)
+                    Walk(popup.Content!, items, false);
+                else if (Host.CurrentPage is Page page)
+                    Walk(page, items, false);
                 return items;
             });
             var lines = Items.Select(i => i.Number > 0 ? $"[{i.Number}] {i.Text}" : $"    {i.Text}").ToList();
@@ -80,6 +82,10 @@ namespace Phone
 
             void Add(string kind, string text, bool acts)
                 => items.Add(new ScreenItem(acts ? items.Count(i => i.Number > 0) + 1 : 0, kind, text, element));
+
+            // A field marked as failed validation (light pink), as the user would see it.
+            if (element is Border border && border.BackgroundColor == Colors.LightPink)
+                Add("mark", "(!) marked as missing or wrong:", false);
 
             bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             if (tappable && !inTappable)
@@ -197,7 +203,7 @@ namespace Phone
                 case "pick": Pick(Item(), Rest()); break;
                 case "date": SetDate(Item(), DateTime.ParseExact(Rest(), "dd/MM/yyyy", CultureInfo.InvariantCulture)); break;
                 case "draw": Draw(Item(), Rest()); break;
-                case "back": OnLoop(Host.Back); break;
+                case "back": OnLoop(() => { if (PopupExtensions.Shown.LastOrDefault() is Popup popup) popup.Close(); else Host.Back(); }); break;
                 case "sleep": OnLoop(Host.Sleep); break;
                 case "resume": OnLoop(Host.Resume); break;
                 case "push": Push(command.Trim()[4..].Trim()); break;

@@ -20,11 +20,15 @@ public sealed class AppUnderTest
         DeviceDir = dir;
     }
 
-    /// <summary>Starts the app; preferences given are on the phone before it starts.</summary>
-    public static AppUnderTest Start(Dictionary<string, string>? preferences = null)
+    /// <summary>
+    /// Starts the app against the back office; preferences given are on the phone before it
+    /// starts. With a device folder given, the phone keeps what it had (a restart).
+    /// </summary>
+    public static AppUnderTest Start(BackOfficeUnderTest? backOffice = null, Dictionary<string, string>? preferences = null, string? dir = null)
     {
-        var dir = Path.Combine(Path.GetTempPath(), "telbevo-tests", Guid.NewGuid().ToString("N"));
+        dir ??= Path.Combine(Path.GetTempPath(), "telbevo-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("TELBEVO_API_URL", backOffice?.ApiUrl ?? "http://127.0.0.1:9/api/");
         if (preferences != null)
             File.WriteAllText(Path.Combine(dir, "preferences.json"), JsonSerializer.Serialize(preferences));
         return new AppUnderTest(Session.Start(dir), dir);
@@ -69,6 +73,28 @@ public sealed class AppUnderTest
         }
         return screen;
     }
+
+    /// <summary>Signs in as the engineer through the Login screen and waits for Jobs Overview.</summary>
+    public void SignIn(string email, string password)
+    {
+        WaitFor("Forgot Password?");
+        Type("Username", email);
+        Type("Password", password);
+        Tap("Login");
+        WaitFor("Jobs Overview");
+    }
+
+    public void SetPreference(string key, object value) => Phone.Device.Loop.Invoke(() =>
+    {
+        switch (value)
+        {
+            case int i: Preferences.Set(key, i); break;
+            case bool b: Preferences.Set(key, b); break;
+            case DateTime d: Preferences.Set(key, d); break;
+            default: Preferences.Set(key, value.ToString()); break;
+        }
+        return 0;
+    });
 
     public string Preference(string key)
     {

@@ -60,6 +60,7 @@ namespace Phone
             CurrentActivity = null;
             // One main thread per process: MAUI keeps each thread's dispatcher for good.
             Loop ??= new Loop();
+            Loop.Forget();
         }
 
         public static void Post(Action action) => Loop.Post(action);

@@ -59,6 +59,9 @@ namespace Phone
             return result;
         }
 
+        /// <summary>A new phone: handlers of the previous app that still wait (on a dialog nobody will answer) no longer count.</summary>
+        public void Forget() => Volatile.Write(ref operations, 0);
+
         public override void OperationStarted() => Interlocked.Increment(ref operations);
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
