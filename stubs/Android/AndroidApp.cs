@@ -66,7 +66,7 @@ namespace Android.App
 
     public class NotificationManager
     {
-        internal static readonly NotificationManager Instance = new();
+        internal static NotificationManager Instance { get; set; } = new();
 
         readonly Dictionary<string, NotificationChannel> channels = new();
 

@@ -39,6 +39,9 @@ public class StartTests
         Assert.Contains("Username", screen);
         Assert.Contains("Password", screen);
         Assert.Contains("TAG Service App v.1.0", screen);
+        var notifications = (Android.App.NotificationManager)Phone.Device.CurrentActivity!.GetSystemService(Android.Content.Context.NotificationService)!;
+        Assert.NotNull(notifications.GetNotificationChannel("cso"));
+        Assert.Equal(1, notifications.ChannelsCreated);
 
         app.Tap("Forgot Password?");
         Assert.Contains("Password reset", app.WaitFor("Enter your email for password reset"));

@@ -58,6 +58,7 @@ namespace Phone
             Opened.Clear();
             Questions.Clear();
             CurrentActivity = null;
+            NotificationManager.Instance = new NotificationManager();
             // One main thread per process: MAUI keeps each thread's dispatcher for good.
             Loop ??= new Loop();
             Loop.Forget();
