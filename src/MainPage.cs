@@ -605,9 +605,8 @@ namespace telbevo
                                             }
                                             else
                                             {
-                                                // If saving the report file fails, nothing else
-                                                // happens in this branch and the user is not
-                                                // navigated anywhere.
+                                                // If saving the report file fails, the user is not
+                                                // navigated anywhere and may tap again.
                                                 if (_dataService.SaveReportCsoFile(rd))
                                                 {
                                                     // Update the list on app
@@ -637,9 +636,12 @@ namespace telbevo
                                                             await Shell.Current.GoToAsync($"//{nameof(ReportPage)}", CreateNavParameters(new ReportViewModel(this._jsonService, this._validationService) { ReportData = rd }, "model"));
                                                         });
                                                     }
+                                                    else { BusyHelper.IsNotBusyNow(); }
                                                 }
+                                                else { BusyHelper.IsNotBusyNow(); }
                                             }                                            
                                         }
+                                        else { BusyHelper.IsNotBusyNow(); }
 
                                         #endregion
                                     }
@@ -675,9 +677,9 @@ namespace telbevo
                                             }
 
                                             await RefreshListViewAsync();
-
-                                            BusyHelper.IsNotBusyNow();
                                         }
+
+                                        BusyHelper.IsNotBusyNow();
 
                                         #endregion
                                     }
@@ -685,6 +687,8 @@ namespace telbevo
                                 else
                                 {
                                     CallDisplayAlertFromMainThread("Error", ERROR_Default, "Ok");
+
+                                    BusyHelper.IsNotBusyNow();
                                 }
                             }
                             catch

@@ -95,8 +95,8 @@ public class ReportUploadPage :
         ViewModel.StatusMessage = "Uploading CSO Report " + reportListItem.CsoNumber.ToString();
 
         ViewModel.LblInfo = "Processing Worksheet Data...";
-        // Stays empty on success; otherwise holds the reason appended to the tracker line for this
-        // report.
+        // Holds the outcome appended to the tracker line for this report: the success text or the
+        // reason it was not submitted.
         string Result = string.Empty;
         ReportData? LoadedReport = _dataService.LoadReportV2ByCso(reportListItem.CsoNumber);
 
@@ -267,7 +267,7 @@ public class ReportUploadPage :
                                 {
                                     ViewModel.StatusMessage = "Report Submitted";
                                     ViewModel.LblInfo = $"Successfully submitted cso report {LoadedReport.CsoNumber}";
-                                    ViewModel.CsoTracker.Add("Successfully submitted");
+                                    Result = "Successfully submitted";
                                     // Local data for this report is deleted only after the server
                                     // returns a positive ReportId; every other outcome keeps it
                                     // for a later retry.

@@ -23,6 +23,7 @@ namespace Phone
         public static Session Start(string deviceDir)
         {
             Device.Boot(deviceDir);
+            PopupExtensions.Shown.Clear();
             var session = new Session();
             Device.Loop.Error = e => { lock (session.Errors) session.Errors.Add(e.ToString()); };
             Device.Post(() =>

@@ -1,4 +1,6 @@
 using System.Text.Json;
+using CommunityToolkit.Mvvm.Messaging;
+using telbevo.Helpers;
 using Phone;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,6 +31,10 @@ public sealed class AppUnderTest
         dir ??= Path.Combine(Path.GetTempPath(), "telbevo-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("TELBEVO_API_URL", backOffice?.ApiUrl ?? "http://127.0.0.1:9/api/");
+        // A new app process would start with these cleared; earlier apps of this test run must not
+        // receive its messages or hold its busy flag.
+        StrongReferenceMessenger.Default.Reset();
+        BusyHelper.IsNotBusyImmediately();
         if (preferences != null)
             File.WriteAllText(Path.Combine(dir, "preferences.json"), JsonSerializer.Serialize(preferences));
         return new AppUnderTest(Session.Start(dir), dir);
@@ -95,6 +101,29 @@ public sealed class AppUnderTest
         }
         return 0;
     });
+
+    /// <summary>Runs the app's own service on the phone's main thread (e.g. to put a report on the device).</summary>
+    public T Use<T, TService>(Func<TService, T> use) where TService : notnull
+        => Phone.Device.Loop.Invoke(() => use(IPlatformApplication.Current!.Services.GetRequiredService<TService>()));
+
+    /// <summary>A file the app keeps in the documents folder, decoded (Base64 of UTF-8 JSON).</summary>
+    public string DeviceFile(string name)
+        => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(Path.Combine(Documents, name))));
+
+    /// <summary>Opens the main menu and taps the entry.</summary>
+    public void Menu(string entry)
+    {
+        Tap("[IconMenu]");
+        Tap(entry);
+    }
+
+    public void Swipe(string row)
+    {
+        Session.Render();
+        var items = Session.Items.ToList();
+        var swipe = items.Take(items.FindIndex(i => i.Text.Contains(row))).Last(i => i.Kind == "swipe");
+        Run("swipe " + swipe.Number);
+    }
 
     public string Preference(string key)
     {

@@ -22,8 +22,8 @@ namespace Phone
 
         public bool IsMainThread => Thread.CurrentThread == thread;
 
-        /// <summary>Nothing queued or running, and no async handler waiting (other than on the user).</summary>
-        public bool IsIdle => queue.Count == 0 && running == 0 && Volatile.Read(ref operations) - Device.WaitingOnUser <= 0 && timers == 0;
+        /// <summary>Nothing queued or running, and no async handler waiting, unless the user has a question to answer.</summary>
+        public bool IsIdle => queue.Count == 0 && running == 0 && timers == 0 && (Volatile.Read(ref operations) <= 0 || Device.WaitingOnUser > 0);
 
         void Run()
         {
