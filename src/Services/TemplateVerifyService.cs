@@ -59,8 +59,9 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(ReportData.EquipmentType)), pickerType: 2, null, -1, true, true));
 
 			// This early return ends the page here, so nothing below it is built, the approval
-			// section and signatures included, until at least one equipment type is chosen.
-			if (_reportModel.ReportData.EquipmentType.Length == 0)
+			// section and signatures included, until at least one equipment type is chosen. An
+			// aborted call has no equipment and goes on to the approval.
+			if (_reportModel.ReportData.EquipmentType.Length == 0 && !(_reportModel.ReportData.ReportType == EnumReportTypes.Mirovo && !_reportModel.ReportData.IsAsbestosPresent))
 			{
 				group.Add(_elementService.CreateReminderLabel("Select at least one Equipment Type to continue."));
 				stack.Add(group);

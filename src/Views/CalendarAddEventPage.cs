@@ -49,7 +49,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
     {
         // Clears the rules left from an earlier build before the element service registers new
         // ones. The list is then replaced with the service's list once the content has been added.
-        ValidationList.Validations.Clear();
+        _elementService.ValidationListCalendarAddEvent.Validations.Clear();
 
         var ReminderLabel = _elementService.CreateReminderLabel(REMINDER_OneDate);
         var EventTypeButtons = _elementService.CreateMultipleButtonTextQuestion(QUESTION_EventType, BUTTONS_Type, ViewModel.CommandButtonType, -1, true);

@@ -52,6 +52,10 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 
 	protected override async Task BuildContentAsync()
 	{
+		// This page's required fields belong to no validation list (0 records nothing), so they
+		// do not land in the report's.
+		_elementService.ValidationListType = 0;
+
 		// Server-scheduled reports skip template and scope selection and start at the asbestos
 		// question.
 		if (!ViewModel.IsCloud)

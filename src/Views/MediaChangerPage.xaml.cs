@@ -44,6 +44,10 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
     /// </summary>
     protected override async Task BuildContentAsync()
     {
+        // This page's required fields belong to no validation list (0 records nothing), so they
+        // do not land in the report's.
+        _elementService.ValidationListType = 0;
+
         DisplayInfo screenInfo = DeviceDisplay.Current.MainDisplayInfo;
 
         // Sizes are converted from pixels to device-independent units, less 20 for margins.

@@ -115,6 +115,10 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
 
     protected override async Task BuildContentAsync()
     {
+        // This page's required fields belong to no validation list (0 records nothing), so they
+        // do not land in the report's.
+        _elementService.ValidationListType = 0;
+
         var stack = new VerticalStackLayout
         {
             StyleClass = Constants.CLASS_Section

@@ -180,6 +180,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
                     // Need to update list so clear it and rebuild that section
                     ViewModel.StackSiteEquipment.Children.Clear();
+                    _elementService.ValidationListType = EnumValidationListTypes.Report;
                     _templateService.CreatetSiteEquipmentSection(ViewModel);
                 }
             }
@@ -266,15 +267,19 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
     {
         await ShowStatusAsync(txtLoadingReport, false);
 
+        // The element service is shared with other pages, so the report's fields must be sent to
+        // the report's validation list each time it is built.
+        _elementService.ValidationListType = EnumValidationListTypes.Report;
+
         ViewModel.ReportData.ReportVerifiedText = (ViewModel.ReportData.ReportVerified)
             ? (ViewModel.ReportData.ReportType != EnumReportTypes.JobLog ? txtReportVerifiedText : txtReportNotVerifiedText)
             : txtReportNotVerifiedText;
 
-        // The lists are cleared before LoadReport replaces them so stale validations from a
-        // previous build cannot linger if the assignment fails.
-        ValidationList.Validations.Clear();
+        // The element service's lists are cleared before the build fills them again, so fields of
+        // an earlier build, or of an earlier instance of this page, cannot linger.
+        _elementService.ValidationListReport.Validations.Clear();
         SpecialValidations.Clear();
-        PhotoGalleries.Clear();
+        _elementService.PhotoGalleries.Clear();
 
         (ViewModel.ReportScrollView,
             ValidationList,

@@ -123,7 +123,7 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
     protected override async Task BuildContentAsync()
     {
         // Cleared before each rebuild so validations from an earlier build are not checked again.
-        ValidationList.Validations.Clear();
+        _elementService.ValidationListSiteEquipment.Validations.Clear();
 
         // Build
 

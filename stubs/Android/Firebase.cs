@@ -8,7 +8,7 @@ namespace Firebase.Messaging
     {
         public static FirebaseMessaging Instance { get; } = new();
 
-        string TopicsFile => Path.Combine(Phone.Device.DataDir, "firebase-topics.txt");
+        static string TopicsFile => Path.Combine(Directory.CreateDirectory(Path.Combine(Phone.Device.DataDir, "firebase")).FullName, "topics.txt");
 
         /// <summary>The topics this phone is subscribed to.</summary>
         public IReadOnlyCollection<string> Topics

@@ -157,6 +157,7 @@ namespace Phone
             Label { FormattedText: not null } l => string.Concat(l.FormattedText.Spans.Select(s => Glyphs(s.Text))),
             Label l => Glyphs(l.Text),
             VisualElement { IsVisible: false } => "",
+            Image { Source: FileImageSource { File: { Length: > 0 } file } } => $"<image {Path.GetFileName(file)}>",
             _ => string.Join(" ", ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().Select(TextOf).Where(t => t.Trim().Length > 0))
         };
 
@@ -213,13 +214,14 @@ namespace Phone
             revealed.Clear();
         }
 
-        void OnLoop(Action action)
+        void OnLoop(Action action, bool wait = true)
         {
             Device.Post(action);
-            WaitIdle();
+            if (wait) WaitIdle();
         }
 
-        public void Tap(ScreenItem item) => OnLoop(() =>
+        /// <summary>Taps the item; without waiting, what shows only for a moment can be watched for.</summary>
+        public void Tap(ScreenItem item, bool wait = true) => OnLoop(() =>
         {
             switch (item.Target)
             {
@@ -235,7 +237,7 @@ namespace Phone
                             tap.Command.Execute(tap.CommandParameter);
                     break;
             }
-        });
+        }, wait);
 
         public void Tap(string text) => Tap(Find(text));
 

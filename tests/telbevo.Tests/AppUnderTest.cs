@@ -51,12 +51,37 @@ public sealed class AppUnderTest
     /// <summary>Types into the first field under the line that shows the label.</summary>
     public void Type(string label, string text)
     {
-        Session.Render();
-        var items = Session.Items.ToList();
-        int at = items.FindIndex(i => i.Text.Contains(label));
+        var items = Lines();
+        int at = Line(items, label);
         var field = items.Skip(at + 1).FirstOrDefault(i => i.Kind == "type");
         Assert.True(at >= 0 && field != null, $"No field under {label}:\n{Screen}");
         Session.Type(field, text);
+    }
+
+    /// <summary>Taps (or ticks) the first item (of the kind, if given) under the line that shows the label.</summary>
+    public void TapUnder(string label, string kind = null, int skip = 0)
+    {
+        var items = Lines();
+        int at = Line(items, label);
+        var item = items.Skip(at + 1).Where(i => i.Number > 0 && (kind == null || i.Kind == kind)).Skip(skip).FirstOrDefault();
+        Assert.True(at >= 0 && item != null, $"Nothing to tap under {label}:\n{Screen}");
+        if (item.Kind == "check")
+            Session.Check(item);
+        else
+            Session.Tap(item);
+    }
+
+    List<ScreenItem> Lines()
+    {
+        Session.Render();
+        return Session.Items.ToList();
+    }
+
+    /// <summary>The line that shows exactly the label, else the first that contains it.</summary>
+    static int Line(List<ScreenItem> items, string label)
+    {
+        int exact = items.FindIndex(i => i.Text == label);
+        return exact >= 0 ? exact : items.FindIndex(i => i.Text.Contains(label));
     }
 
     public void Run(string command)
@@ -67,7 +92,7 @@ public sealed class AppUnderTest
 
     public void Answer(string choice) => Session.Answer(choice);
 
-    /// <summary>Waits until the screen shows the text.</summary>
+    /// <summary>Waits until the screen shows the text, and then until the app is idle.</summary>
     public string WaitFor(string text, int timeoutMs = 30000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
@@ -77,6 +102,7 @@ public sealed class AppUnderTest
             Assert.True(DateTime.UtcNow < until, $"Never shown: {text}\n{screen}\n{string.Join("\n", Session.Errors)}");
             Thread.Sleep(100);
         }
+        Session.WaitIdle();
         return screen;
     }
 
@@ -115,6 +141,25 @@ public sealed class AppUnderTest
     {
         Tap("[IconMenu]");
         Tap(entry);
+    }
+
+    /// <summary>A JPEG picture outside the app (as in the phone's gallery), for the media picker.</summary>
+    public string Picture(string name, int width = 1600, int height = 1200)
+    {
+        var path = Path.Combine(DeviceDir, "gallery", name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        using var bitmap = new SkiaSharp.SKBitmap(width, height);
+        bitmap.Erase(SkiaSharp.SKColors.SteelBlue);
+        using var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90);
+        File.WriteAllBytes(path, data.ToArray());
+        return path;
+    }
+
+    /// <summary>Draws a stroke on the signature pad on screen.</summary>
+    public void Draw(string points)
+    {
+        Session.Render();
+        Session.Run($"draw {Session.Items.First(i => i.Kind == "draw").Number} {points}");
     }
 
     public void Swipe(string row)

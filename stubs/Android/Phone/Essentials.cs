@@ -3,6 +3,7 @@
 // (both through the screen). Installed through Essentials' internal setters, before the app is built.
 using System.Globalization;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Text.Json;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Networking;
@@ -146,7 +147,7 @@ namespace Phone
         static async Task<FileResult?> Pick(string kind)
         {
             var path = await Device.Ask(new Question { Kind = kind, Title = "Path of the file" });
-            return string.IsNullOrWhiteSpace(path) ? null : new FileResult(Path.GetFullPath(path.Trim()));
+            return string.IsNullOrWhiteSpace(path) ? null : PhoneFile.Create(Path.GetFullPath(path.Trim()));
         }
 
         static async Task<List<FileResult>> PickMany(string kind) => await Pick(kind) is FileResult f ? [f] : [];
@@ -157,6 +158,40 @@ namespace Phone
         public Task<FileResult?> PickVideoAsync(MediaPickerOptions? options = null) => Pick("pick video");
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions? options = null) => PickMany("pick video");
         public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null) => Pick("capture video");
+    }
+
+    /// <summary>
+    /// A picked file the app can read: on net10.0 FileResult.OpenReadAsync reaches an internal
+    /// virtual that throws, so the phone's file type overrides it (a type emitted once, allowed to
+    /// see Essentials' internals as the phone's own platform code is).
+    /// </summary>
+    public static class PhoneFile
+    {
+        static readonly Lazy<Type> type = new(Emit);
+
+        public static FileResult Create(string path) => (FileResult)Activator.CreateInstance(type.Value, path)!;
+
+        public static Task<Stream> Open(FileBase file) => Task.FromResult<Stream>(File.OpenRead(file.FullPath));
+
+        static Type Emit()
+        {
+            var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PhoneFiles"), AssemblyBuilderAccess.Run);
+            assembly.SetCustomAttribute(new CustomAttributeBuilder(typeof(System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute).GetConstructor([typeof(string)])!, [typeof(FileBase).Assembly.GetName().Name!]));
+            var type = assembly.DefineDynamicModule("PhoneFiles").DefineType("PhoneFileResult", TypeAttributes.Public | TypeAttributes.Sealed, typeof(FileResult));
+            var ctor = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]);
+            var il = ctor.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)])!);
+            il.Emit(OpCodes.Ret);
+            var open = type.DefineMethod("PlatformOpenReadAsync", MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Task<Stream>), Type.EmptyTypes);
+            il = open.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(PhoneFile).GetMethod(nameof(Open))!);
+            il.Emit(OpCodes.Ret);
+            type.DefineMethodOverride(open, typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic)!);
+            return type.CreateType();
+        }
     }
 
     /// <summary>Opening a file or address: the phone records it and the screen reports it.</summary>
@@ -172,5 +207,15 @@ namespace Phone
         public Task<bool> OpenAsync(Uri uri) => Open(uri.ToString());
         public Task<bool> OpenAsync(OpenFileRequest request) => Open(request.File?.FullPath ?? string.Empty);
         public Task<bool> TryOpenAsync(Uri uri) => Open(uri.ToString());
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Read by the runtime: the named assembly's internals are open to the assembly that carries it.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class IgnoresAccessChecksToAttribute(string assemblyName) : Attribute
+    {
+        public string AssemblyName { get; } = assemblyName;
     }
 }

@@ -1,21 +1,24 @@
 // The phone's main (UI) thread: one loop thread that runs everything posted to it, as Android's
-// main looper does. It is the SynchronizationContext of that thread and MAUI's dispatcher.
+// main looper does. It is MAUI's dispatcher, and its synchronization context counts the async
+// handlers still running, so the screen knows when the app is waiting for the user.
 using System.Collections.Concurrent;
 using Microsoft.Maui.Dispatching;
 
 namespace Phone
 {
-    public sealed class Loop : SynchronizationContext, IDispatcher, IDispatcherProvider
+    public sealed class Loop : IDispatcher, IDispatcherProvider
     {
         readonly BlockingCollection<Action> queue = new();
         readonly Thread thread;
-        int running, operations, timers;
+        int running, timers;
+        Context context;
 
         /// <summary>Where exceptions thrown by posted work are reported; the loop goes on.</summary>
         public Action<Exception>? Error { get; set; }
 
         public Loop()
         {
+            context = new Context(this);
             thread = new Thread(Run) { IsBackground = true, Name = "main" };
             thread.Start();
         }
@@ -23,13 +26,14 @@ namespace Phone
         public bool IsMainThread => Thread.CurrentThread == thread;
 
         /// <summary>Nothing queued or running, and no async handler waiting, unless the user has a question to answer.</summary>
-        public bool IsIdle => queue.Count == 0 && running == 0 && timers == 0 && (Volatile.Read(ref operations) <= 0 || Device.WaitingOnUser > 0);
+        public bool IsIdle => queue.Count == 0 && running == 0 && timers == 0 && (context.Operations <= 0 || Device.WaitingOnUser > 0);
 
         void Run()
         {
-            SetSynchronizationContext(this);
             foreach (var action in queue.GetConsumingEnumerable())
             {
+                if (SynchronizationContext.Current != context)
+                    SynchronizationContext.SetSynchronizationContext(context);
                 Interlocked.Increment(ref running);
                 try { action(); }
                 catch (Exception e) { Error?.Invoke(e); }
@@ -37,34 +41,23 @@ namespace Phone
             }
         }
 
+        /// <summary>A new phone: handlers of the previous app that still run or wait no longer count.</summary>
+        public void Forget() => context = new Context(this);
+
         public void Post(Action action) => queue.Add(action);
-
-        public override void Post(SendOrPostCallback d, object? state) => queue.Add(() => d(state));
-
-        public override void Send(SendOrPostCallback d, object? state)
-        {
-            if (IsMainThread) { d(state); return; }
-            using var done = new ManualResetEventSlim();
-            Exception? error = null;
-            queue.Add(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
-            done.Wait();
-            if (error != null) throw error;
-        }
 
         /// <summary>Runs the function on the loop and waits for it, from any thread.</summary>
         public T Invoke<T>(Func<T> func)
         {
+            if (IsMainThread) return func();
             T result = default!;
-            Send(_ => result = func(), null);
+            Exception? error = null;
+            using var done = new ManualResetEventSlim();
+            queue.Add(() => { try { result = func(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+            done.Wait();
+            if (error != null) throw error;
             return result;
         }
-
-        /// <summary>A new phone: handlers of the previous app that still wait (on a dialog nobody will answer) no longer count.</summary>
-        public void Forget() => Volatile.Write(ref operations, 0);
-
-        public override void OperationStarted() => Interlocked.Increment(ref operations);
-        public override void OperationCompleted() => Interlocked.Decrement(ref operations);
-        public override SynchronizationContext CreateCopy() => this;
 
         // IDispatcher / IDispatcherProvider
 
@@ -82,6 +75,24 @@ namespace Phone
         public IDispatcherTimer CreateTimer() => new Timer(this);
 
         public IDispatcher? GetForCurrentThread() => this;
+
+        /// <summary>The main thread's synchronization context; one per app started.</summary>
+        sealed class Context(Loop loop) : SynchronizationContext
+        {
+            int operations;
+
+            public int Operations => Volatile.Read(ref operations);
+
+            public override void Post(SendOrPostCallback d, object? state) => loop.Post(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object? state) => loop.Invoke(() => { d(state); return 0; });
+
+            public override void OperationStarted() => Interlocked.Increment(ref operations);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref operations);
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
 
         sealed class Timer(Loop loop) : IDispatcherTimer
         {
