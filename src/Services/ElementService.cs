@@ -341,10 +341,10 @@ namespace telbevo.Services
                 StyleClass = CLASS_ButtonMedia
             };
 
-            // Keeps only the items of this element's media type. The result is an array, so the
+            // Keeps only the items of this element's media type and job. The result is an array, so the
             // caller's list is neither changed nor tracked; items added later never show up in
             // this element.
-            photoItems = photoItems.Where(x => x.MediaType == mediaType).ToArray();
+            photoItems = photoItems.Where(x => x.MediaType == mediaType && x.MediaIndex == groupIndex).ToArray();
 
             // With both commands null the element only displays existing media: the source buttons
             // are left out and the title gets a margin instead.
@@ -458,6 +458,7 @@ namespace telbevo.Services
             PhotoGalleries.Add(new()
             {
                 MediaType = mediaType,
+                MediaIndex = groupIndex,
                 FlexLayout = fl
             });
 

@@ -552,7 +552,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
     {
         if (!BusyHelper.IsBusy())
         {
-            int totalMediaCountForType = ViewModel.ReportData.MediaList.Count(x => x.MediaType == mediaItem.MediaType);
+            int totalMediaCountForType = ViewModel.ReportData.MediaList.Count(x => x.MediaType == mediaItem.MediaType && x.MediaIndex == mediaItem.MediaIndex);
             // The per-type limit comes from GetMaxPhotoCountAllowed; a type mapped to 0 can never
             // add media.
             if (totalMediaCountForType < GetMaxPhotoCountAllowed(mediaItem.MediaType))
@@ -570,7 +570,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 else
                     await GetVideoPickerAsync(mediaItem);
 
-                await UpdatePhotoGalleryAsync(mediaItem.MediaType);
+                await UpdatePhotoGalleryAsync(mediaItem.MediaType, mediaItem.MediaIndex);
             }
             else
             {
@@ -600,6 +600,8 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 FilenameThumb = _fileService.GetRandomFilename(ViewModel.ReportData.CsoNumber, EnumFileTypes.Jpg),
                 BorderMedia = model.MediaItem.BorderMedia,
                 MediaType = model.MediaItem.MediaType,
+                MediaIndex = model.MediaItem.MediaIndex,
+                MediaSource = model.MediaItem.MediaSource,
             };
 
             if (newMediaItem.MediaType != EnumReportMediaTypes.Video)
@@ -607,10 +609,12 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
             else
                 await GetVideoPickerAsync(newMediaItem, model.MediaItem);
 
-            // Also "edit" new item so it switch from Changer to take photo mode.
+            // Also "edit" new item so it switch from Changer to take photo mode; the flag this page
+            // holds while it handles the return is released first, or the edit is refused.
+            BusyHelper.IsNotBusyImmediately();
             ViewModel.CommandMediaEdit.Execute(newMediaItem);
         }
-        await UpdatePhotoGalleryAsync(model.MediaItem.MediaType);
+        await UpdatePhotoGalleryAsync(model.MediaItem.MediaType, model.MediaItem.MediaIndex);
     } // end of media changer action
 
     private async Task GetPhotoPickerAsync(MediaItemViewModel mediaItem, MediaItemViewModel? changingMediaItem = null)
@@ -690,10 +694,10 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 // Save the file into local storage
                 if (videoResult != null && !string.IsNullOrEmpty(videoResult.FullPath))
                 {
-                    // The stored video name is the CSO number joined to the picked file's own
-                    // name, so picking the same file twice for one report produces the same local
-                    // path and FileMode.Create overwrites it.
-                    mediaItem.Filename = $"{ViewModel.ReportData.CsoNumber}_{Path.GetFileName(videoResult.FullPath)}";
+                    // The stored video name is the CSO number and engineer joined to the picked
+                    // file's own name, so picking the same file twice for one report produces the
+                    // same local path and FileMode.Create overwrites it.
+                    mediaItem.Filename = $"{ViewModel.ReportData.CsoNumber}_{Preferences.Get("pref2", 0)}_{Path.GetFileName(videoResult.FullPath)}";
                     string localPath = _fileService.GetFullPath(mediaItem.Filename);
 
                     using (Stream sourceStream = await videoResult.OpenReadAsync())
@@ -712,7 +716,6 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     {
                         VideoService videoService = new VideoService();
                         double duration = videoService.GetVideoDuration(localPath);
-                        mediaItem.FilenameThumb = $"{FILE_ThumbnailStart}{mediaItem.Filename}{FILEExt_JPG}";
 
                         // grab middle frame of video
                         if (duration > 0 &&
@@ -766,10 +769,10 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         CallDisplayAlertFromMainThread("Error", ex ?? ERROR_MediaGeneric, "Ok");
     }
 
-    private async Task UpdatePhotoGalleryAsync(int mediaType)
+    private async Task UpdatePhotoGalleryAsync(int mediaType, int mediaIndex)
     {
-        MediaItemViewModel[] mediaItems = ViewModel.ReportData.MediaList.Where(x => x.MediaType == mediaType).ToArray();
-        PhotoGalleryModel? model = PhotoGalleries.FirstOrDefault(x => x.MediaType == mediaType);
+        MediaItemViewModel[] mediaItems = ViewModel.ReportData.MediaList.Where(x => x.MediaType == mediaType && x.MediaIndex == mediaIndex).ToArray();
+        PhotoGalleryModel? model = PhotoGalleries.FirstOrDefault(x => x.MediaType == mediaType && x.MediaIndex == mediaIndex);
 
         if (model != null)
         {

@@ -164,8 +164,8 @@ public class ReportSignaturePage : BasePage<ReportSignatureViewModel>
         if (!BusyHelper.IsBusy())
         {
             // Unsaved changes are detected by comparing the serialized strokes with the stored
-            // JSON, so clearing after loading counts as a change.
-            if (ViewModel.MediaItem.JsonLines != _jsonService.TrySerializeModel(SignPad.Lines))
+            // JSON (none stored reads as no strokes), so clearing after loading counts as a change.
+            if ((ViewModel.MediaItem.JsonLines is { Length: > 0 } lines ? lines : Data.Constants.ARRAY_Empty) != _jsonService.TrySerializeModel(SignPad.Lines))
             {
                 // Ask to leave
 

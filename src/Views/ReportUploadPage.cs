@@ -213,9 +213,9 @@ public class ReportUploadPage :
                 {
                     foreach (MediaItemViewModel item in LoadedReport.MediaList)
                     {
-                        // Video and signature file names are used as stored paths, while other
-                        // media names are resolved through the file service.
-                        var path = item.MediaType == (int)ReportMediaType.Video || item.MediaType == (int)ReportMediaType.SignatureEngineer || item.MediaType == (int)ReportMediaType.SignatureCustomer ? item.Filename : _fileService.GetFullPath(item.Filename);
+                        // Names are resolved through the file service; a signature's stored full
+                        // path stays as it is.
+                        var path = _fileService.GetFullPath(item.Filename);
                         string contentType;
 
                         // Every media type other than Video is labelled as a png or jpeg image;

@@ -58,11 +58,13 @@ public sealed class AppUnderTest
         Session.Type(field, text);
     }
 
-    /// <summary>Taps (or ticks) the first item (of the kind, if given) under the line that shows the label.</summary>
-    public void TapUnder(string label, string kind = null, int skip = 0)
+    /// <summary>Taps (or ticks) the first item (of the kind, if given) under the (nth) line that shows the label.</summary>
+    public void TapUnder(string label, string kind = null, int skip = 0, int nth = 0)
     {
         var items = Lines();
         int at = Line(items, label);
+        for (int n = 0; n < nth && at >= 0; n++)
+            at = items.FindIndex(at + 1, i => i.Text.Contains(label));
         var item = items.Skip(at + 1).Where(i => i.Number > 0 && (kind == null || i.Kind == kind)).Skip(skip).FirstOrDefault();
         Assert.True(at >= 0 && item != null, $"Nothing to tap under {label}:\n{Screen}");
         if (item.Kind == "check")
@@ -152,6 +154,24 @@ public sealed class AppUnderTest
         bitmap.Erase(SkiaSharp.SKColors.SteelBlue);
         using var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90);
         File.WriteAllBytes(path, data.ToArray());
+        return path;
+    }
+
+    /// <summary>A small MP4 (its header boxes: duration and frame size), padded to the size given.</summary>
+    public string Video(string name, double seconds, int width = 640, int height = 360, int size = 4096)
+    {
+        static byte[] Box(string type, params byte[][] body)
+        {
+            var content = body.SelectMany(b => b).ToArray();
+            return [.. BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(content.Length + 8)), .. System.Text.Encoding.ASCII.GetBytes(type), .. content];
+        }
+        static byte[] Int(int value) => BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(value));
+        var mvhd = Box("mvhd", new byte[12], Int(1000), Int((int)(seconds * 1000)), new byte[80]);
+        var tkhd = Box("tkhd", new byte[76], Int(width << 16), Int(height << 16));
+        var head = Box("ftyp", System.Text.Encoding.ASCII.GetBytes("isom"), new byte[4]).Concat(Box("moov", mvhd, Box("trak", tkhd))).ToArray();
+        var path = Path.Combine(DeviceDir, "gallery", name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, [.. head, .. Box("mdat", new byte[Math.Max(0, size - head.Length - 8)])]);
         return path;
     }
 

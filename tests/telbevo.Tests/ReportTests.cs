@@ -7,7 +7,7 @@ namespace telbevo.Tests;
 
 public class ReportTests
 {
-    static AppUnderTest SignedIn(BackOfficeUnderTest backOffice)
+    internal static AppUnderTest SignedIn(BackOfficeUnderTest backOffice)
     {
         var app = AppUnderTest.Start(backOffice);
         app.SignIn(BackOfficeUnderTest.Email, BackOfficeUnderTest.Password);
@@ -16,7 +16,7 @@ public class ReportTests
     }
 
     /// <summary>"Report" on Jobs Overview: type, scope (skipped for kit), asbestos answer, CSO number.</summary>
-    static void Create(AppUnderTest app, string type, int cso, string scope = "Maintenance", string asbestos = "No")
+    internal static void Create(AppUnderTest app, string type, int cso, string scope = "Maintenance", string asbestos = "No")
     {
         app.Tap("Report");
         app.Tap(type);
@@ -30,7 +30,7 @@ public class ReportTests
         app.WaitFor("Worksheet");
     }
 
-    static void Pick(AppUnderTest app, string field, params string[] items)
+    internal static void Pick(AppUnderTest app, string field, params string[] items)
     {
         app.TapUnder(field);
         foreach (var item in items)
@@ -39,14 +39,14 @@ public class ReportTests
             app.Tap("Save");
     }
 
-    static void Edit(AppUnderTest app, string field, string text)
+    internal static void Edit(AppUnderTest app, string field, string text)
     {
         app.TapUnder(field);
         app.Type(field, text);
         app.Run("back");
     }
 
-    static void Sign(AppUnderTest app, string field)
+    internal static void Sign(AppUnderTest app, string field)
     {
         app.TapUnder(field);
         app.Draw("10,10 50,60 90,20");
@@ -55,7 +55,7 @@ public class ReportTests
     }
 
     /// <summary>Everything a skilled report with one EAS job needs.</summary>
-    static void FillSkilled(AppUnderTest app)
+    internal static void FillSkilled(AppUnderTest app)
     {
         app.Type("Customer Name", "Corner Shop");
         app.Type("Customer Location", "Leeds");
@@ -76,7 +76,7 @@ public class ReportTests
     }
 
     /// <summary>Verify Report: answers the alerts until the review shows.</summary>
-    static string Verify(AppUnderTest app)
+    internal static string Verify(AppUnderTest app)
     {
         app.Tap(app.Screen.Contains("Request Customer Review") ? "Request Customer Review" : "Verify Report");
         while (app.Question is { } q && q.Title != "Validation Error")
@@ -84,9 +84,9 @@ public class ReportTests
         return app.Screen;
     }
 
-    static ReportData Report(AppUnderTest app, int cso) => app.Use<ReportData, IDataService>(d => d.LoadReportV2ByCso(cso));
+    internal static ReportData Report(AppUnderTest app, int cso) => app.Use<ReportData, IDataService>(d => d.LoadReportV2ByCso(cso));
 
-    static CsoListOnApp Listed(AppUnderTest app, int cso) => app.Use<CsoListOnApp, IDataService>(d => d.LoadCsoListOnApp().Single(x => x.CsoNumber == cso));
+    internal static CsoListOnApp Listed(AppUnderTest app, int cso) => app.Use<CsoListOnApp, IDataService>(d => d.LoadCsoListOnApp().Single(x => x.CsoNumber == cso));
 
     [Fact]
     public void Create_a_local_report_opens_its_worksheet_and_refuses_bad_cso_numbers()
