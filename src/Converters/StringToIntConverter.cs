@@ -8,17 +8,18 @@ namespace telbevo.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null, empty or non-numeric string yields null rather than 0, so the target sees no
+            // The number is shown as text; no number shows an empty field.
+            return value?.ToString() ?? string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // A null, empty or non-numeric string yields null rather than 0, so the source gets no
             // value.
             if (!Int32.TryParse((string)value, out int x))
                 return null;
 
             return x;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            return null;
         }
     }
 }

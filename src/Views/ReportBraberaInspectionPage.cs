@@ -262,8 +262,7 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 		}
 	}
 	/// <summary>
-	/// A new command is created on each get. The delete removes the row only from the displayed
-	/// list; MediaList is left unchanged.
+	/// A new command is created on each get. The delete removes the row and its till's photo.
 	/// </summary>
 	private ICommand CommandDelete
 	{
@@ -272,6 +271,7 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 			return new Command<BraberaListViewModel>((itemTapped) =>
 			{
 				ViewModel.List.Remove(itemTapped);
+				ViewModel.MediaList.RemoveAll(x => x.Filename.Length > 0 && x.Filename == itemTapped.FilenameSource);
 			});
 		}
 	}
@@ -284,10 +284,10 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 				if (BusyHelper.IsBusy())
 					return;
 
-				// A till with no matching media gets an empty media item, so the edit page always
-				// receives a non-null MediaItem.
+				// A till with no matching media gets an empty scanner gun photo item, so the edit page
+				// always receives a non-null MediaItem.
 				var media = ViewModel.MediaList.FirstOrDefault(y => y.Filename == itemTapped.FilenameSource)
-					?? new MediaItemViewModel();
+					?? new MediaItemViewModel { MediaType = EnumReportMediaTypes.PhotoBraberaScannerGun };
 
 				await Shell.Current.GoToAsync($"//ReportPage/{nameof(ReportBraberaInspectionPage)}/{nameof(ReportBraberaInspectionEditPage)}", CreateNavParameters(new ReportBraberaInspectionEditViewModel(_validationService)
 				{

@@ -102,7 +102,7 @@ namespace Phone
                     return;
                 case Entry or Editor:
                     var input = (InputView)element;
-                    Add("type", (element is Entry { IsPassword: true } && !string.IsNullOrEmpty(input.Text) ? new string('*', input.Text.Length) : input.Text) is { Length: > 0 } t ? $"<{t}>" : $"<({input.Placeholder})>", true);
+                    Add("type", (element is Entry { IsPassword: true } && !string.IsNullOrEmpty(input.Text) ? new string('*', input.Text.Length) : input.Text) is { Length: > 0 } t ? $"<{Flatten(t)}>" : $"<({input.Placeholder})>", true);
                     return;
                 case CheckBox box:
                     Add("check", box.IsChecked ? "[x]" : "[ ]", true);

@@ -11,7 +11,8 @@ public class ReportTests
     {
         var app = AppUnderTest.Start(backOffice);
         app.SignIn(BackOfficeUnderTest.Email, BackOfficeUnderTest.Password);
-        app.Answer("Ok"); // the van stock note
+        if (app.Question != null)
+            app.Answer("Ok"); // the van stock note
         return app;
     }
 
@@ -30,12 +31,14 @@ public class ReportTests
         app.WaitFor("Worksheet");
     }
 
+    /// <summary>Picks the items on the field's picker page; a multi-select picker is then saved.</summary>
     internal static void Pick(AppUnderTest app, string field, params string[] items)
     {
         app.TapUnder(field);
+        var picker = app.Screen.Split('\n')[0];
         foreach (var item in items)
             app.Tap(item);
-        if (items.Length != 1 || app.Screen.Contains("Save [IconCheck]"))
+        if (app.Screen.Split('\n')[0] == picker)
             app.Tap("Save");
     }
 
