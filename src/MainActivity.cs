@@ -31,6 +31,10 @@ public class MainActivity : MauiAppCompatActivity
             case 2:
                 Microsoft.Maui.Storage.Preferences.Set("pref19", grantResults[0]==Permission.Granted);
                 return;
+            case 3:
+                // The notifications answer: push notifications of new jobs follow it.
+                IPlatformApplication.Current?.Services.GetService<telbevo.Services.IPushService>()?.ChangeSubscription(grantResults[0]==Permission.Granted);
+                return;
         }
     }
 

@@ -66,11 +66,12 @@ public class PushService : IPushService
         return !needsUploading;
     }
     /// <summary>
-    /// Only stores the preference; no request is sent.
+    /// Stores the preference and subscribes to, or unsubscribes from, the "cso" topic.
     /// </summary>
     public void ChangeSubscription(bool subscribe)
     {
         Preferences.Set("pref10", subscribe);
+        if (subscribe) new PushSubscriptionService().Subscribe(); else new PushSubscriptionService().Unsubscribe();
 	}
 
 	/// <summary>

@@ -118,16 +118,16 @@ public class CalendarPage : BasePage<CalendarViewModel>
             }
             else if (x.Type == 2) //Notes
             {
-                // Deleting a note sends the same fields that were used to create it, with Details
-                // as Location and TimeOfDayRef as TimeReference. These presumably have to match
-                // the stored note for the server to find it.
+                // Deleting a note sends the same fields that were used to create it: the note text
+                // (Details without its last line, the time of day) as Location and TimeOfDayRef as
+                // TimeReference, so the server can find the stored note.
                 CalendarNotesServerPostModel[] NewPostingArray = 
                 [
                     new CalendarNotesServerPostModel 
                     {
                         EngineerId = Preferences.Get("pref2", 0), 
                         Date = x.Date,
-                        Location = x.Details,
+                        Location = x.Details[..x.Details.LastIndexOf('\n')],
                         TimeReference = x.TimeOfDayRef
                     }
                 ];

@@ -82,12 +82,11 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
           return;
         await this.ShowStatusAsync("Opening file...");
         string directoryPath = this.GetAndCreateDirectoryIfNotFound();
-        // This value is computed but not used. The file is cached at repo/<name><ext>, not in a
-        // per-folder subdirectory.
-        string destinationFilePath = this._fileService.GetFullPath(Path.Combine("repo", model.FolderId.ToString()));
-        string path = this._fileService.GetFullPath(Path.Combine(directoryPath, model.Name + model.FileExt));
-        // A cached copy is opened without a download. A file with the same name and extension in
-        // another folder reuses that cached file.
+        // The file is cached per folder, at repo/<FolderId>/<name><ext>, where the first-load
+        // clean-up looks for it.
+        string destinationFilePath = Directory.CreateDirectory(this._fileService.GetFullPath(Path.Combine("repo", model.FolderId.ToString()))).FullName;
+        string path = Path.Combine(destinationFilePath, model.Name + model.FileExt);
+        // A cached copy is opened without a download.
         if (this._fileService.CheckPath(path))
         {
           await this.OpenFileAsync(path);
@@ -380,10 +379,8 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
       // whose FolderParentId equals folderId). For example, folderId 0 shows root files and
       // top-level folders.
       List<FileRepositoryPageListModel> list = ((IEnumerable<FileRepositoryPageListModel>) this.ALL_FileRepoItems).Where<FileRepositoryPageListModel>((Func<FileRepositoryPageListModel, bool>) (x => x.FolderId == folderId && x.FileId > 0 || x.FolderParentId == folderId && x.FileId == 0)).ToList<FileRepositoryPageListModel>();
-      if (list.Count > 0)
-        this.ViewModel.List = new ObservableCollection<FileRepositoryPageListModel>((IEnumerable<FileRepositoryPageListModel>) list);
-      else
-        flag = true;
+      this.ViewModel.List = new ObservableCollection<FileRepositoryPageListModel>((IEnumerable<FileRepositoryPageListModel>) list);
+      flag = list.Count == 0;
     }
     else
       flag = true;

@@ -1,5 +1,9 @@
-// Stand-in for Firebase Cloud Messaging on the phone: topic subscriptions are kept in the device
-// folder; tokens and messages reach the app's messaging service through the phone.
+// Stand-in for Firebase Cloud Messaging on the phone: topic subscriptions and the device's token
+// are kept in the device folder; the token and arriving messages reach the app's messaging
+// service (the class the app declares as a Firebase service), as Firebase hands them over.
+using System.Reflection;
+using System.Text.Json;
+using Android.App;
 using Android.Content;
 
 namespace Firebase.Messaging
@@ -22,6 +26,58 @@ namespace Firebase.Messaging
         {
             File.WriteAllLines(TopicsFile, topics.Distinct());
             return Task.CompletedTask;
+        }
+
+        static string TokenFile => Path.Combine(Path.GetDirectoryName(TopicsFile)!, "token.txt");
+
+        /// <summary>The device's push token, once Firebase has made one.</summary>
+        public string? Token => File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : null;
+
+        static FirebaseMessagingService? service;
+
+        /// <summary>When the app starts: its messaging service is found, and a first token handed to it.</summary>
+        internal static void AppStarted(Assembly app)
+        {
+            var type = app.GetTypes().FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && t.GetCustomAttribute<ServiceAttribute>() != null);
+            service = type == null ? null : (FirebaseMessagingService)Activator.CreateInstance(type)!;
+            if (service != null && Instance.Token == null)
+            {
+                var token = Convert.ToHexString(Guid.NewGuid().ToByteArray());
+                File.WriteAllText(TokenFile, token);
+                Phone.Device.Post(() => service.OnNewToken(token));
+            }
+        }
+
+        /// <summary>
+        /// A message arrives, as JSON {"data": {...}, "notification": {"title": ..., "body": ...}}.
+        /// With the app in the background a notification goes to the tray and the user taps it:
+        /// the activity gets an intent with the data. Otherwise the messaging service gets it.
+        /// </summary>
+        public static void Deliver(string json)
+        {
+            using var doc = JsonDocument.Parse(json);
+            var data = doc.RootElement.TryGetProperty("data", out var d)
+                ? d.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString()! : p.Value.GetRawText())
+                : new Dictionary<string, string>();
+            RemoteMessage.Notification? notification = doc.RootElement.TryGetProperty("notification", out var n)
+                ? new(n.TryGetProperty("title", out var t) ? t.GetString() : null, n.TryGetProperty("body", out var b) ? b.GetString() : null)
+                : null;
+
+            if (Phone.Host.IsAsleep && notification != null && Phone.Device.CurrentActivity is Activity activity)
+            {
+                var intent = new Intent();
+                foreach (var (key, value) in data)
+                    intent.PutExtra(key, value);
+                Phone.Device.Post(() =>
+                {
+                    activity.PerformNewIntent(intent);
+                    Phone.Host.Resume();
+                });
+            }
+            else if (service != null)
+            {
+                Phone.Device.Post(() => service.OnMessageReceived(new RemoteMessage(data, notification)));
+            }
         }
     }
 

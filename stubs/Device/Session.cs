@@ -16,6 +16,7 @@ namespace Phone
     {
         public List<string> Errors { get; } = new();
         public IReadOnlyList<ScreenItem> Items { get; private set; } = [];
+        int openedBefore;
         readonly HashSet<object> revealed = new();
         Dictionary<string, string> glyphs = new();
 
@@ -66,7 +67,7 @@ namespace Phone
             });
             var lines = Items.Select(i => i.Number > 0 ? $"[{i.Number}] {i.Text}" : $"    {i.Text}").ToList();
             lock (Device.Opened)
-                lines.AddRange(Device.Opened.Select(o => $"(opened {o})"));
+                lines.AddRange(Device.Opened.Skip(openedBefore).Select(o => $"(opened {o})"));
             if (Question is Question q)
             {
                 lines.Add($"== {q.Kind}: {q.Title}");
@@ -216,6 +217,7 @@ namespace Phone
 
         void OnLoop(Action action, bool wait = true)
         {
+            lock (Device.Opened) openedBefore = Device.Opened.Count;
             Device.Post(action);
             if (wait) WaitIdle();
         }
@@ -298,6 +300,11 @@ namespace Phone
             WaitIdle();
         }
 
-        void Push(string json) => throw new NotSupportedException("push: " + json);
+        /// <summary>A push message arrives (see Firebase.Messaging.FirebaseMessaging.Deliver).</summary>
+        public void Push(string json)
+        {
+            Firebase.Messaging.FirebaseMessaging.Deliver(json);
+            WaitIdle();
+        }
     }
 }

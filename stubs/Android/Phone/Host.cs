@@ -24,11 +24,13 @@ namespace Phone
         {
             DispatcherProvider.SetCurrent(Device.Loop);
             History.Clear();
+            IsAsleep = false;
             Essentials.Install(application.GetType().Assembly);
             var mauiApp = createMauiApp();
             context = new MauiContext(new PhoneServices(mauiApp.Services));
             Application = application;
             application.Started(mauiApp.Services, mauiApp.Services.GetRequiredService<IApplication>());
+            Firebase.Messaging.FirebaseMessaging.AppStarted(application.GetType().Assembly);
         }
 
         /// <summary>MauiAppCompatActivity.OnCreate: the activity's window, showing the app's page.</summary>
@@ -46,9 +48,22 @@ namespace Phone
             ((IWindow)window).Activated();
         }
 
-        public static void Resume() { ((IWindow)Window!).Resumed(); ((IWindow)Window!).Activated(); }
+        /// <summary>The app is in the background (after sleep, until resume).</summary>
+        public static bool IsAsleep { get; private set; }
 
-        public static void Sleep() { ((IWindow)Window!).Deactivated(); ((IWindow)Window!).Stopped(); }
+        public static void Resume()
+        {
+            IsAsleep = false;
+            ((IWindow)Window!).Resumed();
+            ((IWindow)Window!).Activated();
+        }
+
+        public static void Sleep()
+        {
+            IsAsleep = true;
+            ((IWindow)Window!).Deactivated();
+            ((IWindow)Window!).Stopped();
+        }
 
         /// <summary>The page on screen: the modal on top if any, else the Shell's current page.</summary>
         public static Page? CurrentPage
