@@ -175,6 +175,13 @@ public sealed class AppUnderTest
         return path;
     }
 
+    /// <summary>Chooses the item in the drop-down on screen.</summary>
+    public void Choose(string item)
+    {
+        Session.Render();
+        Session.Run($"pick {Session.Items.First(i => i.Kind == "pick").Number} {item}");
+    }
+
     /// <summary>Draws a stroke on the signature pad on screen.</summary>
     public void Draw(string points)
     {

@@ -238,6 +238,7 @@ public class ReportTests
     [InlineData("Kit Installation", 255)]
     [InlineData("Prirodex", 7)]
     [InlineData("Garderen", 10)]
+    [InlineData("Brabera", 18)]
     public void Each_report_type_reaches_approval_and_completion(string type, int reportType)
     {
         using var backOffice = new BackOfficeUnderTest();
@@ -271,6 +272,16 @@ public class ReportTests
                 FillSkilled(app);
                 app.Type("indicate a reason", "Form not on site");
                 break;
+            case "Brabera":
+                FillSkilled(app);
+                app.Tap("0 Tills Inspected");
+                app.Tap("Add");
+                app.Choose("Till 1");
+                app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
+                app.Tap("Save");
+                app.Tap("[IconBackarrow]");
+                app.TapUnder("Is this an RX / TX board fault?");
+                break;
         }
 
         var review = Verify(app);
@@ -284,5 +295,7 @@ public class ReportTests
             Assert.True(sent.Prirodex_IsPDFForm && sent.Prirodex_IsPDFEmailed);
         if (type == "Garderen")
             Assert.Equal("Form not on site", sent.Garderen_FormReason);
+        if (type == "Brabera")
+            Assert.Equal((1, true), (sent.BraberaInspection.Single().TillNumber, sent.BraberaInspection.Single().DeactivationTestPassed));
     }
 }

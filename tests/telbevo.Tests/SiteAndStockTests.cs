@@ -6,12 +6,6 @@ namespace telbevo.Tests;
 
 public class SiteAndStockTests
 {
-    static void Pick(AppUnderTest app, string item)
-    {
-        app.Session.Render();
-        app.Run($"pick {app.Session.Items.First(i => i.Kind == "pick").Number} {item}");
-    }
-
     /// <summary>Opens the downloaded Northgate job, whose CSO has site equipment options.</summary>
     static AppUnderTest Northgate(BackOfficeUnderTest backOffice)
     {
@@ -149,17 +143,17 @@ public class SiteAndStockTests
 
         app.Tap("0 Tills Inspected");
         app.Tap("Add");
-        Pick(app, "Till 2");
+        app.Choose("Till 2");
         app.TapUnder("Scanner Passed Deactivation Test?");
         app.Tap("Camera");
         app.Answer(app.Picture("gun.jpg"));
         app.Tap("Save");
         app.Tap("Add");
-        Pick(app, "Till 3");
+        app.Choose("Till 3");
         app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
         app.Tap("Save");
         app.Tap("Add");
-        Pick(app, "Till 4");
+        app.Choose("Till 4");
         app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
         app.Tap("Save");
 
