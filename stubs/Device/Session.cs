@@ -38,15 +38,21 @@ namespace Phone
 
         public Question? Question => Device.Questions.OrderBy(q => q.Value).Select(q => q.Key).FirstOrDefault();
 
-        /// <summary>Waits until the app has nothing left to do but wait for the user.</summary>
+        /// <summary>
+        /// Waits until the app has nothing left to do but wait for the user. While a dialog waits
+        /// for an answer, the rest of the app must also have been still for a while.
+        /// </summary>
         public void WaitIdle(int timeoutMs = 60000)
         {
             var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             int quiet = 0;
-            while (quiet < 4 && DateTime.UtcNow < until)
+            long executed = Device.Loop.Executed;
+            while (quiet < (Device.Questions.Count > 0 ? 16 : 4) && DateTime.UtcNow < until)
             {
                 Thread.Sleep(50);
-                quiet = Device.Loop.IsIdle ? quiet + 1 : 0;
+                bool still = Device.Loop.Executed == executed;
+                executed = Device.Loop.Executed;
+                quiet = Device.Loop.IsIdle && (still || Device.Questions.Count == 0) ? quiet + 1 : 0;
             }
         }
 

@@ -104,6 +104,10 @@ public sealed class AppUnderTest
             Assert.True(DateTime.UtcNow < until, $"Never shown: {text}\n{screen}\n{string.Join("\n", Session.Errors)}");
             Thread.Sleep(100);
         }
+        // Work the app started off the main thread (not awaited by a handler) shows only when it
+        // posts back, so the app is given a moment to do so.
+        Session.WaitIdle();
+        Thread.Sleep(300);
         Session.WaitIdle();
         return screen;
     }

@@ -11,6 +11,7 @@ namespace Phone
         readonly BlockingCollection<Action> queue = new();
         readonly Thread thread;
         int running, timers;
+        long executed;
         Context context;
 
         /// <summary>Where exceptions thrown by posted work are reported; the loop goes on.</summary>
@@ -25,6 +26,9 @@ namespace Phone
 
         public bool IsMainThread => Thread.CurrentThread == thread;
 
+        /// <summary>How many posted actions have run so far.</summary>
+        public long Executed => Interlocked.Read(ref executed);
+
         /// <summary>Nothing queued or running, and no async handler waiting, unless the user has a question to answer.</summary>
         public bool IsIdle => queue.Count == 0 && running == 0 && timers == 0 && (context.Operations <= 0 || Device.WaitingOnUser > 0);
 
@@ -37,7 +41,7 @@ namespace Phone
                 Interlocked.Increment(ref running);
                 try { action(); }
                 catch (Exception e) { Error?.Invoke(e); }
-                finally { Interlocked.Decrement(ref running); }
+                finally { Interlocked.Decrement(ref running); Interlocked.Increment(ref executed); }
             }
         }
 
