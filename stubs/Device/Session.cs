@@ -88,8 +88,8 @@ namespace Phone
             if (element is VisualElement { IsVisible: false })
                 return;
 
-            void Add(string kind, string text, bool acts)
-                => items.Add(new ScreenItem(acts ? items.Count(i => i.Number > 0) + 1 : 0, kind, text, element));
+            void Add(string kind, string text, bool acts, object? target = null)
+                => items.Add(new ScreenItem(acts ? items.Count(i => i.Number > 0) + 1 : 0, kind, text, target ?? element));
 
             // A field marked as failed validation (light pink), as the user would see it.
             if (element is Border border && border.BackgroundColor == Colors.LightPink)
@@ -140,7 +140,7 @@ namespace Phone
                     if (swipe.Content != null) Walk(swipe.Content, items, inTappable);
                     if (swipe.BindingContext != null && revealed.Contains(swipe.BindingContext))
                         foreach (var item in swipe.LeftItems.OfType<SwipeItem>())
-                            items.Add(new ScreenItem(items.Count(i => i.Number > 0) + 1, "swipeitem", item.Text, item));
+                            Add("swipeitem", item.Text, true, item);
                     return;
                 case ItemsView list:
                     foreach (var item in list.ItemsSource?.Cast<object>() ?? [])
@@ -202,7 +202,7 @@ namespace Phone
             var parts = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
             ScreenItem Item() => Items.FirstOrDefault(i => i.Number == int.Parse(parts[1])) ?? throw new InvalidOperationException("No item " + parts[1]);
-            string Rest() => command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? "";
+            string Rest() => parts.ElementAtOrDefault(2) ?? "";
             switch (parts[0])
             {
                 case "tap": Tap(Item()); break;
