@@ -53,11 +53,12 @@ public static class MauiProgram
         builder.Services.AddTransient<IFileService, FileService>();
 
         // Pages are registered alone: each receives its view model through navigation, under the
-        // "model" key. Transient gives every navigation a fresh page; Shell keeps its root pages.
+        // "model" key. Transient gives every navigation a fresh page; MainPage is one page, reused on
+        // each return, so its message handlers are registered once.
         builder.Services.AddScoped<LoadingPage>();
         builder.Services.AddTransient<LoginPage>();
         builder.Services.AddTransient<ForgotPasswordPage>();
-        builder.Services.AddTransient<MainPage>();
+        builder.Services.AddScoped<MainPage>();
         builder.Services.AddTransient<AboutAppPage>();
         builder.Services.AddTransient<CalendarAddEventPage>();
         builder.Services.AddTransient<CalendarPage>();

@@ -143,11 +143,19 @@ public class JobsOverviewTests
     }
 
     [Fact]
-    public void Upload_sends_completed_reports_and_keeps_a_refused_one()
+    public void Upload_sends_completed_reports_and_keeps_a_refused_one_and_the_drafts()
     {
         using var backOffice = new BackOfficeUnderTest();
         backOffice.State.Reports.Add(new ReceivedReport { ReportId = 1, Report = new CsoReportServer { CsoNumber = 60002 } });
         var app = SignedIn(backOffice);
+        // A draft, saved twice: each save returns to Jobs Overview.
+        app.Tap("Northgate Store");
+        app.Tap("No");
+        app.WaitFor("Worksheet");
+        app.Menu("Save and Exit");
+        app.Tap("Northgate Store");
+        app.WaitFor("Worksheet");
+        app.Menu("Save and Exit");
         PutCompleteReport(app, 60001);
         PutCompleteReport(app, 60002);
 
@@ -164,5 +172,16 @@ public class JobsOverviewTests
         Assert.True(File.Exists(Path.Combine(backOffice.Server.RuntimeDir, "reports", received.ReportId.ToString(), "60001_7_photo.jpg")));
         Assert.False(File.Exists(Path.Combine(app.Documents, "60001_7_basereport.txt")));
         Assert.True(File.Exists(Path.Combine(app.Documents, "60002_7_basereport.txt")));
+
+        app.Tap("Ok");
+        Assert.Contains("Northgate Store", app.WaitFor("Jobs Overview"));
+        Assert.Contains("\"CsoNumber\":50101", app.DeviceFile("csolistapp7.txt"));
+
+        // A restart uploads the refused report again; the draft stays listed.
+        var again = AppUnderTest.Start(backOffice, dir: app.DeviceDir);
+        again.WaitFor("Summary:");
+        again.Answer("Ok"); // the van stock note
+        again.Tap("Ok");
+        again.WaitFor("Northgate Store");
     }
 }

@@ -89,16 +89,7 @@ public class ReportTests
 
     internal static ReportData Report(AppUnderTest app, int cso) => app.Use<ReportData, IDataService>(d => d.LoadReportV2ByCso(cso));
 
-    // The app's own background sync may be rewriting the list file, so an unreadable moment is read again.
-    internal static CsoListOnApp Listed(AppUnderTest app, int cso)
-    {
-        for (int i = 0; ; i++)
-        {
-            var found = app.Use<CsoListOnApp?, IDataService>(d => d.LoadCsoListOnApp().SingleOrDefault(x => x.CsoNumber == cso));
-            if (found != null || i == 20) return found ?? throw new InvalidOperationException($"CSO {cso} is not listed");
-            Thread.Sleep(100);
-        }
-    }
+    internal static CsoListOnApp Listed(AppUnderTest app, int cso) => app.Use<CsoListOnApp, IDataService>(d => d.LoadCsoListOnApp().Single(x => x.CsoNumber == cso));
 
     [Fact]
     public void Create_a_local_report_opens_its_worksheet_and_refuses_bad_cso_numbers()
