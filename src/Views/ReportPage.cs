@@ -178,7 +178,10 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                         await SaveReportAsync();
                     });
 
-                    // Need to update list so clear it and rebuild that section
+                    // Need to update list so clear it and rebuild that section; the cleared views'
+                    // validations leave the list with them
+                    var cleared = ViewModel.StackSiteEquipment.GetVisualTreeDescendants();
+                    _elementService.ValidationListReport.Validations.RemoveAll(x => cleared.Contains(x.View));
                     ViewModel.StackSiteEquipment.Children.Clear();
                     _elementService.ValidationListType = EnumValidationListTypes.Report;
                     _templateService.CreatetSiteEquipmentSection(ViewModel);

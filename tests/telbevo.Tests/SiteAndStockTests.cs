@@ -40,16 +40,23 @@ public class SiteAndStockTests
         app.TapUnder("Deactivation");
         app.Tap("Save");
         Assert.Contains("(!) marked", app.Screen);
-        app.Tap("[IconBackarrow]");
+        ReportTests.Pick(app, "Deactivation", "Handheld");
+        ReportTests.Pick(app, "Location", "Checkout 1");
+        app.Type("Quantity", "1");
+        ReportTests.Pick(app, "Connected", "Mains");
+        app.Tap("Save");
 
+        app.Tap("Handheld (qty. 1)");
+        app.Tap("Del");
+        app.Answer("Remove");
+        Assert.DoesNotContain("Handheld", app.Screen);
         var saved = Assert.Single(ReportTests.Report(app, 50101).SiteEquipments);
         Assert.Equal((1, "AM Pedestal", "Main Entrance", 3, "900", "Automatic Sliding"), (saved.EquipmentTypeId, saved.Type, saved.Location, saved.Quantity, saved.Option01, saved.Option02));
 
-        app.Tap("AM Pedestal (qty. 3)");
-        app.Tap("Del");
-        app.Answer("Remove");
-        Assert.DoesNotContain("AM Pedestal", app.Screen);
-        Assert.Empty(ReportTests.Report(app, 50101).SiteEquipments);
+        // Each rebuild of the section leaves no unanswered copy of its question behind.
+        app.TapUnder("Has equipment quantities or type changed?");
+        ReportTests.FillSkilled(app);
+        Assert.Contains("Worksheet Review", ReportTests.Verify(app));
     }
 
     [Fact]
