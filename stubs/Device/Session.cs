@@ -211,6 +211,7 @@ namespace Phone
                 case "check": Check(Item()); break;
                 case "pick": Pick(Item(), Rest()); break;
                 case "date": SetDate(Item(), DateTime.ParseExact(Rest(), "dd/MM/yyyy", CultureInfo.InvariantCulture)); break;
+                case "time": SetTime(Item(), TimeSpan.ParseExact(Rest(), @"hh\:mm", CultureInfo.InvariantCulture)); break;
                 case "draw": Draw(Item(), Rest()); break;
                 case "back": OnLoop(() => { if (PopupExtensions.Shown.LastOrDefault() is Popup popup) popup.Close(); else Host.Back(); }); break;
                 case "sleep": OnLoop(Host.Sleep); break;
@@ -250,12 +251,15 @@ namespace Phone
         public void Tap(string text) => Tap(Find(text));
 
         /// <summary>Focuses the field, replaces its text, and leaves it.</summary>
-        public void Type(ScreenItem item, string text) => OnLoop(() =>
+        public void Type(ScreenItem item, string text) => Edit(item, (InputView input) => input.Text = text);
+
+        /// <summary>Focuses the view, changes it, and leaves it, as a user's edit does.</summary>
+        void Edit<T>(ScreenItem item, Action<T> change) where T : View => OnLoop(() =>
         {
-            var input = (InputView)item.Target;
-            ((IView)input).IsFocused = true;
-            input.Text = text;
-            ((IView)input).IsFocused = false;
+            var view = (T)item.Target;
+            ((IView)view).IsFocused = true;
+            change(view);
+            ((IView)view).IsFocused = false;
         });
 
         void Swipe(ScreenItem item)
@@ -276,13 +280,9 @@ namespace Phone
             picker.SelectedIndex = picker.Items.IndexOf(choice);
         });
 
-        public void SetDate(ScreenItem item, DateTime date) => OnLoop(() =>
-        {
-            var picker = (DatePicker)item.Target;
-            ((IView)picker).IsFocused = true;
-            picker.Date = date;
-            ((IView)picker).IsFocused = false;
-        });
+        public void SetDate(ScreenItem item, DateTime date) => Edit(item, (DatePicker picker) => picker.Date = date);
+
+        void SetTime(ScreenItem item, TimeSpan time) => Edit(item, (TimePicker picker) => picker.Time = time);
 
         /// <summary>One stroke on a signature pad, through the given points ("x,y x,y ...").</summary>
         public void Draw(ScreenItem item, string points) => OnLoop(() =>

@@ -140,6 +140,7 @@ public class ReportTests
         Assert.Contains("Equipment Removed from Site?", app.Screen);
         app.Session.Render();
         app.Session.SetDate(app.Session.Items.First(i => i.Kind == "date"), new DateTime(2026, 12, 14));
+        app.Run($"time {app.Session.Items.First(i => i.Kind == "time").Number} 08:30");
         app.Tap("RESOLUTION");
         Assert.DoesNotContain("Works / Job Status", app.Screen);
         app.Tap("[IconMenu]");
@@ -155,7 +156,7 @@ public class ReportTests
         Assert.Equal("Other, (Cable cut)", report.JobDetails[0].Works_FaultReported);
         Assert.Equal((11, "4"), (report.JobDetails[1].RFID_HaveOverheadReaders, report.JobDetails[1].RFID_NumberLanyardSecured));
         Assert.True(report.RMA_Collections);
-        Assert.Equal(new DateTime(2026, 12, 14), report.PickerDateStart);
+        Assert.Equal((new DateTime(2026, 12, 14), new TimeSpan(8, 30, 0)), (report.PickerDateStart, report.PickerTimeStart));
         Assert.False(report.GroupResolutionVisibility);
     }
 
@@ -270,6 +271,9 @@ public class ReportTests
                 break;
             case "Garderen":
                 FillSkilled(app);
+                Verify(app);
+                Assert.StartsWith("A photo of the Garderen Maintenance Form is Required", app.Question.Message);
+                app.Answer("Ok");
                 app.Type("indicate a reason", "Form not on site");
                 break;
             case "Brabera":

@@ -122,6 +122,12 @@ namespace Phone
         {
             if (element is VisualElement visual)
                 visual.IsPlatformEnabled = true;
+            if (element is ScrollView scroll && scroll.Handler == null)
+            {
+                var handler = new HeadlessScrollHandler();
+                handler.SetMauiContext(context!);
+                scroll.Handler = handler;
+            }
         }
 
         /// <summary>What the Shell's renderer does: creates the page of the current ShellContent.</summary>
@@ -137,6 +143,21 @@ namespace Phone
         }
 
         sealed class HeadlessViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, IViewHandler>())
+        {
+            protected override object CreatePlatformView() => new();
+        }
+
+        /// <summary>A phone's scroll view answers each scroll request: it scrolls and reports the scroll finished.</summary>
+        sealed class HeadlessScrollHandler() : ViewHandler<IScrollView, object>(new PropertyMapper<IScrollView, IViewHandler>(),
+            new CommandMapper<IScrollView, IViewHandler>
+            {
+                [nameof(IScrollView.RequestScrollTo)] = (_, view, request) =>
+                {
+                    if (request is ScrollToRequest r)
+                        (view.HorizontalOffset, view.VerticalOffset) = (r.HorizontalOffset, r.VerticalOffset);
+                    view.ScrollFinished();
+                }
+            })
         {
             protected override object CreatePlatformView() => new();
         }
