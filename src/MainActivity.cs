@@ -27,6 +27,9 @@ public class MainActivity : MauiAppCompatActivity
                 // Only the first permission of each request code is recorded, as a bool
                 // preference; any extra permissions in the same request are ignored.
                 Microsoft.Maui.Storage.Preferences.Set("pref18", grantResults[0]==Permission.Granted);
+                // Video is asked for only now: Android takes one request at a time.
+                if (AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadMediaVideo) != Permission.Granted)
+                    AndroidX.Core.App.ActivityCompat.RequestPermissions(this, new[] { Android.Manifest.Permission.ReadMediaVideo }, 2);
                 return;
             case 2:
                 Microsoft.Maui.Storage.Preferences.Set("pref19", grantResults[0]==Permission.Granted);

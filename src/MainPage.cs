@@ -140,7 +140,7 @@ namespace telbevo
 
                         if (success)
                         {
-                            ReSubmitAllAsync();
+                            await ReSubmitAllAsync();
                         }
 
                         // The push token is sent to the server only when this preference is set.
@@ -641,7 +641,13 @@ namespace telbevo
                                                 else { BusyHelper.IsNotBusyNow(); }
                                             }                                            
                                         }
-                                        else { BusyHelper.IsNotBusyNow(); }
+                                        else
+                                        {
+                                            // A body that is not a report gets the generic error.
+                                            CallDisplayAlertFromMainThread("Error", ERROR_Default, "Ok");
+
+                                            BusyHelper.IsNotBusyNow();
+                                        }
 
                                         #endregion
                                     }

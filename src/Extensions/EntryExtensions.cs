@@ -34,11 +34,12 @@ public static class EntryExtensions
     }
 
     /// <summary>
-    /// Has no effect on views that are not an Entry.
+    /// Has no effect on views that are not an Entry. The handler is added once, when the first
+    /// command is set, as it reads the current command each time.
     /// </summary>
     private static void OnFocusedCommandChanged(BindableObject view, object oldValue, object newValue)
     {
-        if (view is Entry entry)
+        if (view is Entry entry && oldValue == null)
         {
             //register to the Focused event
             entry.Focused += (sender, args) =>

@@ -78,19 +78,20 @@ namespace telbevo.Services
             return (msg, items);
         }
         /// <summary>
-        /// Any error while posting is swallowed, so callers cannot tell whether the server was
-        /// updated.
+        /// Returns whether the server took the change; an error while posting or a failed status
+        /// gives false.
         /// </summary>
-        public async Task PostToServerForUpdateOrRemoveAsync<T1>(T1[] model, string path)
+        public async Task<bool> PostToServerForUpdateOrRemoveAsync<T1>(T1[] model, string path)
         {
             string msg = _json.TrySerializeModel(model)!;
             try
             {
-                await _rest.PostResponseAsync("CsoReport/" + path, msg);
+                return (await _rest.PostResponseAsync("CsoReport/" + path, msg)).IsSuccessStatusCode;
             }
             catch
             {
                 //Can't save
+                return false;
             }
         }
         #endregion Public Methods

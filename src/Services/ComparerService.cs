@@ -55,14 +55,20 @@ namespace telbevo.Services
             return ArePropertiesEqual<T>(model1, model2);
         }
         /// <summary>
-        /// Uses the public properties of the declared type T, and compares each pair with
-        /// Object.Equals, so reference-type properties without an Equals override are equal only
-        /// when they are the same instance.
+        /// Uses the public properties of the declared type T, indexers aside, and compares each pair
+        /// with Object.Equals, so reference-type properties without an Equals override are equal
+        /// only when they are the same instance. Nulls, strings and values with no such properties
+        /// (numbers) are compared whole with Object.Equals.
         /// </summary>
         private static bool ArePropertiesEqual<T>(T obj1, T obj2)
         {
+            PropertyInfo[] props = typeof(T).GetProperties().Where(p => p.GetIndexParameters().Length == 0).ToArray();
+            if (obj1 == null || obj2 == null || obj1 is string || props.Length == 0)
+            {
+                return Object.Equals(obj1, obj2);
+            }
             bool isEqual = true;
-            foreach (PropertyInfo prop in typeof(T).GetProperties())
+            foreach (PropertyInfo prop in props)
             {
                 var v1 = prop.GetValue(obj1);
                 var v2 = prop.GetValue(obj2);

@@ -67,9 +67,8 @@ namespace telbevo.Services
                         list[i].DescriptionOfProblem = reportData.ScopeOfWorks;
                         list[i].ConfirmedCloudAsbestos = true;
                         list[i].IsUploaded = false;
-                        // The report date is taken from DateOfEventsStart here, whereas a new
-                        // entry takes it from CD_DateDate.
-                        list[i].ReportDate = reportData.DateOfEventsStart;
+                        // The report date is taken from CD_DateDate, as for a new entry.
+                        list[i].ReportDate = reportData.CD_DateDate;
                         list[i].StoreName = reportData.CustomerName;
                         list[i].StoreLocation = reportData.CustomerLocation;
                         isUpdated = true;
@@ -373,6 +372,7 @@ namespace telbevo.Services
                     }
                     catch
                     {
+                        text = string.Empty;
                     }
                 }
             }

@@ -12,8 +12,9 @@ namespace telbevo.Services
         /// </summary>
         Task<(string Message, List<CalendarTimelineModel> Model)> GetEngineerCalendarAsync();
         /// <summary>
-        /// The same method serves both updates and removals. Only the path decides which.
+        /// The same method serves both updates and removals. Only the path decides which. True when
+        /// the server took the change.
         /// </summary>
-        Task PostToServerForUpdateOrRemoveAsync<T>(T[] model, string path);
+        Task<bool> PostToServerForUpdateOrRemoveAsync<T>(T[] model, string path);
     }
 }

@@ -21,10 +21,12 @@ namespace telbevo.Services
                 if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.ReadMediaImages) != Permission.Granted)
                 {
                     // Images and video are requested one after the other, images with request code
-                    // 1 and video with 2, so the result handler can tell them apart.
+                    // 1 and video with 2, so the result handler can tell them apart. Android takes
+                    // one request at a time, so video is asked for once images are answered
+                    // (MainActivity).
                     ActivityCompat.RequestPermissions(activity, new[] { Manifest.Permission.ReadMediaImages }, 1);
                 }
-                if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.ReadMediaVideo) != Permission.Granted)
+                else if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.ReadMediaVideo) != Permission.Granted)
                 {
                     ActivityCompat.RequestPermissions(activity, new[] { Manifest.Permission.ReadMediaVideo }, 2);
 
@@ -42,8 +44,9 @@ namespace telbevo.Services
                 var activity = Platform.CurrentActivity ?? throw new NullReferenceException("Current activity is null");
                 // The request is asynchronous: its answer reaches MainActivity
                 // (OnRequestPermissionsResult, request code 3), which stores it in the flag and
-                // subscribes or unsubscribes.
-                if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.PostNotifications) == Permission.Denied)
+                // subscribes or unsubscribes. The permission exists from Android 13 only; older
+                // versions always allow notifications.
+                if (DeviceInfo.Version.Major >= 13 && ContextCompat.CheckSelfPermission(activity, Manifest.Permission.PostNotifications) == Permission.Denied)
                 {
                     ActivityCompat.RequestPermissions(activity, new[] { Manifest.Permission.PostNotifications }, 3);
                 }

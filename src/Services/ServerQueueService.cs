@@ -70,9 +70,11 @@ public class ServerQueueService : IServerQueueService
             // On failure the list stays stored and is sent again on the next call.
             if (isSuccessful)
             {
-				// Clears the queue, which also removes ids added by another call while this post
-				// was in flight.
-				Preferences.Set(queuePendingMarkAsDownloaded, string.Empty);
+				// Takes the ids sent off the queue; ids added by another call while this post was
+				// in flight stay for the next call.
+				List<int> pendingIds = _jsonService.TryDeserializeList<int>(Preferences.Get(queuePendingMarkAsDownloaded, string.Empty));
+				pendingIds.RemoveAll(_jsonService.TryDeserializeList<int>(pendingString).Contains);
+				Preferences.Set(queuePendingMarkAsDownloaded, pendingIds.Count > 0 ? _jsonService.TrySerializeModel(pendingIds) : string.Empty);
             }
 	    }
 		

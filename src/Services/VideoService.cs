@@ -13,24 +13,30 @@ namespace telbevo.Services
         {
 #pragma warning disable CA1416
             var metaRetriever = new MediaMetadataRetriever();
-            metaRetriever.SetDataSource(path);
-
-            if (double.TryParse(metaRetriever.ExtractMetadata(MetadataKey.Duration), out double milliseconds))
+            try
             {
-                // The retriever is released only on the success path.
-                metaRetriever.Release();
-                return milliseconds / 1000;
+                metaRetriever.SetDataSource(path);
+
+                if (double.TryParse(metaRetriever.ExtractMetadata(MetadataKey.Duration), out double milliseconds))
+                {
+                    return milliseconds / 1000;
+                }
+                return double.MinValue;
             }
-            return double.MinValue;
+            finally
+            {
+                // The retriever is released on every path.
+                metaRetriever.Release();
+            }
 #pragma warning restore CA1416
         }
         public bool ExtractVideoThumbnail(string path, double midpoint, string thumbPath, int thumbSize)
         {
             bool isSaved = false;
 #pragma warning disable CA1416,CA1422
+            var metaRetriever = new MediaMetadataRetriever();
             try
             {
-                var metaRetriever = new MediaMetadataRetriever();
                 metaRetriever.SetDataSource(path);
                 // The midpoint is in seconds and the call wants microseconds, e.g. 2.5 s gives
                 // 2500000; ClosestSync takes the nearest key frame, not the exact time.
@@ -53,7 +59,6 @@ namespace telbevo.Services
                         {
                             scaled.Compress(Bitmap.CompressFormat.Jpeg, 90, fileStream);
                         }
-                        metaRetriever.Release();
                         isSaved = true;
                     }
                 }
@@ -62,6 +67,11 @@ namespace telbevo.Services
             catch
             {
                 //Unable to save thumbnail
+            }
+            finally
+            {
+                // The retriever is released on every path.
+                metaRetriever.Release();
             }
             // False on any failure, including a frame that could not be read or scaled.
             return isSaved;

@@ -12,10 +12,9 @@ public class CalendarAddEventViewModel : BaseViewModel
     private const string TITLEVIEW_Title = "Add Event";
 
     /// <summary>
-    /// This is read once, when the type is first used. New events default to that date, not the day
-    /// the page opens.
+    /// Read for each new view model, so new events default to the day the page opens.
     /// </summary>
-    private static readonly DateTime today = DateTime.Today;
+    private static DateTime today => DateTime.Today;
 
     public CalendarAddEventViewModel(IValidationService validationService)
     {

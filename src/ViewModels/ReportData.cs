@@ -62,10 +62,10 @@ namespace telbevo.ViewModels
         };
 
         /// <summary>
-        /// Captured once per process as today's midnight, so a report created after midnight in a
-        /// long-running session still defaults to the day the app started.
+        /// Today's midnight, read for each new report, so a report created after midnight in a
+        /// long-running session defaults to its own day.
         /// </summary>
-        private static readonly DateTime DateTimeNow = DateTime.Now.Date;
+        private static DateTime DateTimeNow => DateTime.Now.Date;
 
         /// <summary>
         /// Read once when the report is constructed; a later change to the stored preference does

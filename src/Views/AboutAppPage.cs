@@ -46,7 +46,7 @@ public class AboutAppPage : BasePage<AboutAppViewModel>
         var switchPushNotif = new Switch
         {
             HorizontalOptions = LayoutOptions.End,
-            IsToggled = Preferences.Get("pref10", false)
+            IsToggled = ViewModel.PushNotif
         };
         switchPushNotif.Toggled += TogglePushNotif;
 

@@ -21,6 +21,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
     
     const string REMINDER_OneDate                       = "To add for only one day, use the same Start and End date.\nEvents are visible to Brightwell.";
 
+    const string ERROR_NotSaved                         = "Couldn't save to the calendar, check network connection";
     const string API_UpdateHolidays                     = "UpdateEngHolidays/";
     const string API_UpdateNotes                        = "UpdateCalendarNotes/";
     #endregion
@@ -97,9 +98,9 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
             {
                 await ShowStatusAsync("Submitting...");
 
-                // Both posts run off the UI thread. Navigation back only happens after the post
-                // task finishes, whatever the post returns.
-                await Task.Run(async () =>
+                // Both posts run off the UI thread. Navigation back only happens once the server
+                // took the change; otherwise the page stays, with the entries, to try again.
+                bool posted = await Task.Run(async () =>
                 {
                     // The event type is compared to the button text itself, so renaming "Holiday"
                     // in BUTTONS_Type changes which branch runs. Any value other than the first
@@ -107,15 +108,23 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
                     if (ViewModel.EventType == BUTTONS_Type[0]) //Holiday 
                     {
                         var NewPostingArray = CreateNewArrayOfHolidays(ViewModel.StartDate, ViewModel.EndDate);
-                        await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_UpdateHolidays);
+                        return await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_UpdateHolidays);
                     }
                     else //Note
                     {
                         var NewPostingArray = CreateNewArrayOfNotes(ViewModel.StartDate, ViewModel.EndDate, ViewModel.Note, ViewModel.TimeOfDay);
-                        await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_UpdateNotes);
+                        return await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_UpdateNotes);
                     }
                 });
-                await Shell.Current.GoToAsync("..", CreateNavParameters(ViewModel, "CalendarAddEventPage"));
+                if (posted)
+                {
+                    await Shell.Current.GoToAsync("..", CreateNavParameters(ViewModel, "CalendarAddEventPage"));
+                }
+                else
+                {
+                    await UpdateStatusPopupForDismisalAsync(ERROR_NotSaved);
+                    BusyHelper.IsNotBusyNow();
+                }
             }
             else 
             {

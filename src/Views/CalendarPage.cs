@@ -21,6 +21,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
 
     const string STRING_CalendarEmpty               = "Calendar is empty";
   
+    const string ERROR_NotDeleted                   = "Couldn't delete from the calendar, check network connection";
     const string API_RemoveHolidays                 = "RemoveEngHolidays/";
     const string API_RemoveNotes                    = "RemoveCalendarNotes/";
     #endregion
@@ -100,6 +101,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
         get => new Command<CalendarTimelineModel>(async x => 
         {            
             await ShowStatusAsync("Deleting...");
+            bool posted = true;
 
             // Type 1 is a holiday and type 2 is a note. Any other type posts nothing, but the list
             // is still reloaded.
@@ -114,7 +116,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
                     }
                 ];
 
-                await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_RemoveHolidays);
+                posted = await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_RemoveHolidays);
             }
             else if (x.Type == 2) //Notes
             {
@@ -132,14 +134,15 @@ public class CalendarPage : BasePage<CalendarViewModel>
                     }
                 ];
 
-                await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_RemoveNotes);
+                posted = await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_RemoveNotes);
             }
             
             (calendarStatus, var List) = await _calendarService.GetEngineerCalendarAsync();
             List ??= [];
             ViewModel.List = new ObservableCollection<CalendarTimelineModel>(List);
 
-            await UpdateStatusPopupForDismisalAsync(calendarStatus);
+            // A delete the server did not take says so; the entry stays listed.
+            await UpdateStatusPopupForDismisalAsync(posted ? calendarStatus : ERROR_NotDeleted);
         });
     }
 

@@ -101,15 +101,16 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
             bool flag = true;
             try
             {
-              Stream source = await this._restService.GetFileStreamAsync($"{"CsoReport/"}GetFileInRepo/{model.FileId}", true);
-              // File.Create truncates an existing file. A failed copy can leave a partial file,
-              // which a later tap will open as if cached.
+              using Stream source = await this._restService.GetFileStreamAsync($"{"CsoReport/"}GetFileInRepo/{model.FileId}", true);
+              // File.Create truncates an existing file. A failed copy deletes its partial file, so
+              // a later tap downloads it again.
               using (FileStream destination = File.Create(path))
                 await source.CopyToAsync((Stream) destination);
             }
             catch
             {
               flag = false;
+              this._fileService.DeletePath(path);
             }
             return flag;
           }))
@@ -319,8 +320,16 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   private async Task OpenFileAsync(string fullPath)
   {
     // Launcher needs the main thread. The status popup is dismissed after the launch request, not
-    // after the viewer closes.
-    await MainThread.InvokeOnMainThreadAsync((Func<Task>) (async () => await Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(fullPath) })));
+    // after the viewer closes; a file no app can open says so.
+    try
+    {
+      await MainThread.InvokeOnMainThreadAsync((Func<Task>) (async () => await Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(fullPath) })));
+    }
+    catch
+    {
+      await this.UpdateStatusPopupForDismisalAsync("Unable to open file");
+      return;
+    }
     await this.UpdateStatusPopupForDismisalAsync("");
   }
 

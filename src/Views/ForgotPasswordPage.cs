@@ -114,9 +114,9 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
         if (!success)
           await this.UpdateStatusPopupForDismisalAsync("Unable to connect to server. Save your work, and try again.");
       }
+      // Only the tap that set busy clears it; a tap while a request runs leaves it set.
+      BusyHelper.IsNotBusyNow();
     }
     ((VerticalStackLayout) borderEmail.Content).Children[1].Unfocus();
-    // Busy is cleared even if this tap found the page already busy.
-    BusyHelper.IsNotBusyNow();
   }
 }

@@ -127,6 +127,7 @@ public class LoginPage : BasePage<LoginViewModel>
             Border emailEntry;
             Border passwordEntry;
             bool valid = false;
+            string loginError = "Invalid login details, please try again";
 
             // The casts rely on the page layout putting the scroll view at child index 2 of the
             // root grid, with the email entry first and the password entry second in the panel;
@@ -202,6 +203,7 @@ public class LoginPage : BasePage<LoginViewModel>
                     }
                     catch
                     {
+                        loginError = "Unable to connect to server, please try again";
                     }
                 });
 
@@ -213,11 +215,12 @@ public class LoginPage : BasePage<LoginViewModel>
 
             if (!valid)
             {
-                CallDisplayAlertFromMainThread("Login Error", "Invalid login details, please try again", "Ok");
+                CallDisplayAlertFromMainThread("Login Error", loginError, "Ok");
             }
+
+            // Only the tap that set busy clears it; a tap while a request runs leaves it set.
+            BusyHelper.IsNotBusyNow();
         }
-        // Runs on every path, including when IsBusy returned true on entry.
-        BusyHelper.IsNotBusyNow();
     }
 
     /// <summary>

@@ -288,8 +288,10 @@ namespace telbevo.Views
                 }
                 else if (
                     otherIsSelected
-                    && item.Text != "Other")
+                    && !IsOtherSelected())
                 {
+                    // "Other" was turned off, by tapping it or by a single-select pick of another
+                    // entry, so its custom text goes too.
                     ObservableCollection<PickerItemViewModel> items
                         = ViewModel.Items;
 

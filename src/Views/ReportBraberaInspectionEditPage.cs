@@ -81,10 +81,10 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
         var allTills = new List<string>();
 
         // The current till is re-added first because tillsUsed contains it and the loop would
-        // otherwise drop it from the picker.
+        // otherwise drop it from the picker; the CSD till keeps its own text.
         if (ViewModel.BraberaItem.TillNumber > 0)
         {
-            allTills.Add($"{STRING_TillSpace}{ViewModel.BraberaItem.TillNumber}");
+            allTills.Add(ViewModel.BraberaItem.TillNumber == TILL_CSD ? STRING_TillCSD : $"{STRING_TillSpace}{ViewModel.BraberaItem.TillNumber}");
         }
 
         // The loop bound is exclusive, so with MAX_TillCount of 10 only tills 1 to 9 are offered;
@@ -213,14 +213,18 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
                     if (image != null)
                     {
                         // Width caps are 1000 for the stored image and 200 for the thumbnail.
-                        var imageMax500Wide = image.Downsize(1000);
+                        using var imageMax500Wide = image.Downsize(1000);
 
-                        var thumbImage = image.Downsize(200, true);
+                        using var thumbImage = image.Downsize(200, true);
 
-                        // The previous files are deleted before new random names are taken, so a
-                        // replaced photo leaves no orphan files.
-                        _fileService.DeleteFilename(ViewModel.MediaItem.Filename);
-                        _fileService.DeleteFilename(ViewModel.MediaItem.FilenameThumb);
+                        // A photo taken on this page is deleted before new random names are taken,
+                        // so it leaves no orphan files; the till's photo from when the page opened
+                        // is kept until the till is saved, so leaving without saving restores it.
+                        if (ViewModel.MediaItem.Filename != ViewModel.MediaItemOriginal?.Filename)
+                        {
+                            _fileService.DeleteFilename(ViewModel.MediaItem.Filename);
+                            _fileService.DeleteFilename(ViewModel.MediaItem.FilenameThumb);
+                        }
 
                         ViewModel.MediaItem.Filename =
                             _fileService.GetRandomFilename(ViewModel.CsoNumber, 1);
@@ -336,6 +340,13 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
             ViewModel.MediaItem.Filename = ViewModel.MediaItem.FilenameThumb = string.Empty;
         }
 
+        // The photo the till had when the page opened goes once it is replaced or removed.
+        if (ViewModel.MediaItemOriginal != null && ViewModel.MediaItemOriginal.Filename != ViewModel.MediaItem.Filename)
+        {
+            _fileService.DeleteFilename(ViewModel.MediaItemOriginal.Filename);
+            _fileService.DeleteFilename(ViewModel.MediaItemOriginal.FilenameThumb);
+        }
+
         //  Update the model properties for the List
         ViewModel.BraberaItem.ThumbnailSource = ViewModel.MediaItem.FilenameThumb;
 
@@ -373,11 +384,11 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
 
         if (!BusyHelper.IsBusy())
         {
-            // Only till, test result and photo file count as changes; the thumbnail path is not
-            // compared.
+            // Only till, test result and photo file count as changes; the photo is the one on the
+            // page, as the till's own file name changes only on save.
             if (BraberaItemOriginal.TillNumber != ViewModel.BraberaItem.TillNumber ||
                 BraberaItemOriginal.DeactivationTestPassedInt != ViewModel.BraberaItem.DeactivationTestPassedInt ||
-                BraberaItemOriginal.FilenameSource != ViewModel.BraberaItem.FilenameSource)
+                BraberaItemOriginal.FilenameSource != ViewModel.MediaItem.Filename)
             {
                 // Choosing "Save" runs the save path, which navigates away itself, so this method
                 // returns false.
@@ -398,12 +409,20 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
 
         if (leaveConfirmed)
         {
-            // Restores the photo captured when the page opened, undoing an unsaved replace or
-            // remove.
-            if (ViewModel.MediaItemOriginal != null)
+            // Restores the photo captured when the page opened, undoing an unsaved add, replace or
+            // remove: the unsaved photo's files go, and the item, which is the report's own media
+            // entry when the till had a photo, gets its files back. The till row, the list's own
+            // item, gets back its till and test result.
+            if (ViewModel.MediaItem.Filename != (ViewModel.MediaItemOriginal?.Filename ?? string.Empty))
             {
-                ViewModel.MediaItem = ViewModel.MediaItemOriginal;
+                _fileService.DeleteFilename(ViewModel.MediaItem.Filename);
+                _fileService.DeleteFilename(ViewModel.MediaItem.FilenameThumb);
             }
+            ViewModel.MediaItem.Filename = ViewModel.MediaItemOriginal?.Filename ?? string.Empty;
+            ViewModel.MediaItem.FilenameThumb = ViewModel.MediaItemOriginal?.FilenameThumb ?? string.Empty;
+            ViewModel.BraberaItem.TillNumber = BraberaItemOriginal.TillNumber;
+            ViewModel.BraberaItem.TillNumberText = BraberaItemOriginal.TillNumberText;
+            ViewModel.BraberaItem.DeactivationTestPassedInt = BraberaItemOriginal.DeactivationTestPassedInt;
 
             // Reset after navigation is triggered here, so the caller does not navigate a second
             // time.
@@ -514,10 +533,10 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
         {
             return new Command<MediaItemViewModel>(async (_) =>
             {
-                // The action sheet opens only when the saved item already has a thumbnail; the
-                // busy state is always released afterwards.
+                // The action sheet opens only when the page shows a photo, not the sample; the busy
+                // state is always released afterwards.
                 if (!BusyHelper.IsBusy() &&
-                    ViewModel.BraberaItem.ThumbnailSource.Length > 0)
+                    ViewModel.MediaItem.FilenameThumb.Length > 0)
                 {
                     var action = await DisplayActionSheet(Action_Title,
                         Action_Cancel, null, Action_Gallery, Action_Camera, "Remove");

@@ -645,8 +645,8 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     if (image != null)
                     {
                         // Downsize image first
-                        Microsoft.Maui.Graphics.IImage tempImage = image.Downsize(PHOTO_NormalSize, false);
-                        Microsoft.Maui.Graphics.IImage thumbImage = image.Downsize(PHOTO_ThumbSize, true);
+                        using Microsoft.Maui.Graphics.IImage tempImage = image.Downsize(PHOTO_NormalSize, false);
+                        using Microsoft.Maui.Graphics.IImage thumbImage = image.Downsize(PHOTO_ThumbSize, true);
 
                         await _fileService.SaveImageAsync(tempImage, mediaItem.Filename, ImageFormat.Jpeg, 0.9f);
                         await _fileService.SaveImageAsync(thumbImage, mediaItem.FilenameThumb, ImageFormat.Jpeg, 0.8f);
@@ -660,11 +660,11 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                         }
 
                         ViewModel.ReportData.MediaList.Add(mediaItem);
-                    }
 
-                    // if changing, delete original media after successful replacement
-                    if (changingMediaItem != null)
-                        DeleteMedia(changingMediaItem);
+                        // if changing, delete original media after successful replacement
+                        if (changingMediaItem != null)
+                            DeleteMedia(changingMediaItem);
+                    }
                 }
             });
         }
@@ -699,7 +699,8 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 {
                     // The stored video name is the CSO number and engineer joined to the picked
                     // file's own name, so picking the same file twice for one report produces the
-                    // same local path and FileMode.Create overwrites it.
+                    // same local path and FileMode.Create overwrites it; a change to the same file
+                    // keeps that path when the original is deleted.
                     mediaItem.Filename = $"{ViewModel.ReportData.CsoNumber}_{Preferences.Get("pref2", 0)}_{Path.GetFileName(videoResult.FullPath)}";
                     string localPath = _fileService.GetFullPath(mediaItem.Filename);
 
@@ -729,7 +730,10 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                             {
                                 // if changing, delete original media after successful replacement
                                 if (changingMediaItem != null)
+                                {
+                                    if (changingMediaItem.Filename == mediaItem.Filename) changingMediaItem.Filename = string.Empty;
                                     DeleteMedia(changingMediaItem);
+                                }
 
                                 ViewModel.ReportData.MediaList.Add(mediaItem);
                                 success = true;
@@ -739,9 +743,9 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     else
                     {
                         // success is set true here only to stop the generic media error showing on
-                        // top of the size message; the oversized copy is therefore kept on disk
-                        // because the delete below is skipped.
+                        // top of the size message, so the oversized copy is deleted here.
                         success = true;
+                        DeleteMedia(mediaItem);
                         CallDisplayAlertFromMainThread("Error", ERROR_VideoSize, "Ok");
                     }
 

@@ -56,9 +56,9 @@ public class ReportSignaturePage : BasePage<ReportSignatureViewModel>
 
         if (ViewModel.IsVerifiedSignature == true)
         {
-            // Toggles rather than sets, so the icon state flips each time this runs for a verified
-            // signature.
-            ViewModel.TitleViewIconVisible = !ViewModel.TitleViewIconVisible;
+            // A verified signature is saved by its own button below the pad, so the title icon is
+            // hidden however often this runs.
+            ViewModel.TitleViewIconVisible = false;
         }
 
         return Task.CompletedTask;
@@ -84,9 +84,9 @@ public class ReportSignaturePage : BasePage<ReportSignatureViewModel>
 
         if (ViewModel.MediaItem.Filename.Length == 0)
         {
-            // When this item has no file yet, the first existing item of the same media type lends
-            // its file and strokes, so a signer need not sign twice.
-            MediaItemViewModel? item = ViewModel.Items.FirstOrDefault(x => x.MediaType == ViewModel.MediaItem.MediaType);
+            // When this item has no file yet, the first existing signed item of the same media type
+            // lends its file and strokes, so a signer need not sign twice.
+            MediaItemViewModel? item = ViewModel.Items.FirstOrDefault(x => x.MediaType == ViewModel.MediaItem.MediaType && x.Filename.Length > 0);
 
             if (item != null)
             {
@@ -211,10 +211,9 @@ public class ReportSignaturePage : BasePage<ReportSignatureViewModel>
 
     ICommand ClearCommand => new Command(() =>
     {
-        // Clearing also wipes the stored JSON, so leaving afterwards compares against an empty
-        // value.
+        // Only the pad is cleared: the stored strokes stay until a save, so leaving afterwards
+        // counts as a change and leaving without saving keeps them.
         SignPad.Lines.Clear();
-        ViewModel.MediaItem.JsonLines = string.Empty;
     });
 
     ICommand ReviewSubmitCommand => new Command(async () =>

@@ -59,8 +59,8 @@ public class ReportVanStockUsagePage :
                         .Select(y => y.Quantity).FirstOrDefault().ToString(),
                 });
 
-                // If the fetch returns null the list keeps its previous value and the view shows
-                // whatever that was.
+                // If the fetch returns null the list stays empty, and saving keeps the usage saved
+                // before.
                 ViewModel.List = new ObservableCollection<ReportVanStockListItemViewModel>(list);
             }
         });
@@ -123,7 +123,9 @@ public class ReportVanStockUsagePage :
                 }).ToList();
             });
 
-            model.EquipmentList = equipList;
+            // With no list from the server (the fetch failed) the saved usage is kept.
+            if (equipList.Count > 0)
+                model.EquipmentList = equipList;
 
             await Shell.Current.GoToAsync("..", CreateNavParameters(ViewModel, nameof(ReportVanStockUsagePage)));
             await UpdateStatusPopupForDismisalAsync("");

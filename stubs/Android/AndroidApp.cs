@@ -97,12 +97,22 @@ namespace AndroidX.Core.App
 {
     public static class ActivityCompat
     {
-        /// <summary>The user grants the request; the result reaches the activity afterwards, as on a phone.</summary>
+        /// <summary>
+        /// The user grants the request; the result reaches the activity afterwards, as on a phone.
+        /// A request made while another is still being asked is cancelled: it gets empty results.
+        /// </summary>
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
+            if (Phone.Device.AskingPermission)
+            {
+                activity.OnRequestPermissionsResult(requestCode, [], []);
+                return;
+            }
+            Phone.Device.AskingPermission = true;
             Phone.Device.PermissionRequests.Add((requestCode, permissions));
             Phone.Device.Post(() =>
             {
+                Phone.Device.AskingPermission = false;
                 foreach (var p in permissions)
                     Phone.Device.Granted.Add(p);
                 activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray());

@@ -26,6 +26,13 @@ public class CalendarFilesPushTests
 
         app.Tap("Add");
         app.Tap("Holiday");
+        // A day the server does not take keeps the page open and says so.
+        Dates(app, new DateTime(2026, 12, 31), new DateTime(2026, 12, 31));
+        var token = backOffice.State.Tokens[app.Preference("pref4")];
+        token.Expires = DateTime.UtcNow.AddMinutes(-1);
+        app.Tap("Save");
+        Assert.Contains("Couldn't save to the calendar", app.WaitFor("Start date"));
+        token.Expires = DateTime.UtcNow.AddHours(1);
         Dates(app, new DateTime(2026, 12, 29), new DateTime(2026, 12, 28));
         app.Tap("Save");
         Assert.Contains("End date can not be before Start date", app.Screen);
@@ -69,8 +76,15 @@ public class CalendarFilesPushTests
         Assert.Contains("Deactivator Guide", screen);
         Assert.DoesNotContain("Safety Notes", screen);
 
-        app.Tap("Deactivator Guide");
+        // A download broken off leaves no file to open as cached; the next tap fetches it again.
         var cached = Path.Combine(app.Documents, "repo", "1", "Deactivator Guide.txt");
+        Environment.SetEnvironmentVariable("TELBEVO_API_URL", BackOfficeUnderTest.AnswersOnce(new string('x', 8192), cut: true));
+        app.Tap("Deactivator Guide");
+        app.WaitFor("Error fetching file");
+        Assert.False(File.Exists(cached));
+        Environment.SetEnvironmentVariable("TELBEVO_API_URL", backOffice.ApiUrl);
+
+        app.Tap("Deactivator Guide");
         Assert.Contains($"(opened {cached})", app.Screen);
         Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", "repository", "12.txt")), File.ReadAllBytes(cached));
 
@@ -89,9 +103,16 @@ public class CalendarFilesPushTests
     public void About_switch_follows_the_user_and_signing_in_again_keeps_the_choice()
     {
         using var backOffice = new BackOfficeUnderTest();
+        // Before the choice is first stored (a session kept from before), the switch shows on.
+        var kept = AppUnderTest.Start(backOffice, SignInTests.Session(backOffice.Token()));
+        kept.WaitFor("Jobs Overview");
+        kept.Answer("Ok"); // the van stock note
+        kept.Menu("About App");
+        Assert.Contains("(on)", kept.Screen);
+        Assert.Null(kept.Preference("pref10"));
+
         var app = ReportTests.SignedIn(backOffice);
         Assert.Equal(["cso"], FirebaseMessaging.Instance.Topics);
-
         app.Menu("About App");
         var screen = app.Screen;
         Assert.Contains("Service App version 1.0", screen);

@@ -96,6 +96,13 @@ public class JobsOverviewTests
         app.Answer("Ok");
         Assert.DoesNotContain("Brabera Market", app.Screen);
 
+        // A body that is no report is an error too.
+        Environment.SetEnvironmentVariable("TELBEVO_API_URL", BackOfficeUnderTest.AnswersOnce("not a report"));
+        app.Tap("Prirodex Superstore");
+        Assert.Equal("Error", app.Question?.Title);
+        app.Answer("Ok");
+        Environment.SetEnvironmentVariable("TELBEVO_API_URL", backOffice.ApiUrl);
+
         // A refused download leaves the list usable.
         backOffice.State.Tokens[app.Preference("pref4")].Expires = DateTime.UtcNow.AddMinutes(-1);
         app.Tap("Prirodex Superstore");

@@ -126,7 +126,16 @@ public class ReportTests
 
         app.Type("Customer Name", "Corner Shop");
         Edit(app, "Address", "1 High Street");
-        Pick(app, "Equipment Type", "EAS", "RFID");
+        // With several picked, "Other" keeps its own text until "Other" itself is turned off.
+        app.TapUnder("Equipment Type");
+        app.Tap("Other");
+        app.Answer("Barrier");
+        app.Tap("EAS");
+        Assert.Contains("Barrier", app.Screen);
+        app.Tap("Other");
+        Assert.DoesNotContain("Barrier", app.Screen);
+        app.Tap("RFID");
+        app.Tap("Save");
         Assert.Equal(2, app.Screen.Split('\n').Count(l => l.Contains("Equipment Make and Model")));
         app.TapUnder("Works / Fault Reported");
         app.Tap("Other");

@@ -4,7 +4,7 @@ namespace telbevo.Tests;
 
 public class SignInTests
 {
-    static Dictionary<string, string> Session(string token, int engineer = 7) => new()
+    internal static Dictionary<string, string> Session(string token, int engineer = 7) => new()
     {
         ["pref2"] = engineer.ToString(),
         ["pref4"] = token,

@@ -60,6 +60,18 @@ public class SiteAndStockTests
     }
 
     [Fact]
+    public void The_comparer_takes_strings_numbers_and_nulls_by_value_and_models_by_property()
+    {
+        var comparer = new ComparerService();
+        Assert.False(comparer.AreArraysEqual(["a"], ["b"]));
+        Assert.True(comparer.AreArraysEqual(["a", null], ["a", null]));
+        Assert.False(comparer.AreArraysEqual([1.5], [2.5]));
+        Assert.False(comparer.AreArraysEqual([new SiteEquipmentViewModel { Type = "AM Pedestal" }], [null]));
+        Assert.True(comparer.AreModelsEqual(new SiteEquipmentViewModel { Type = "AM Pedestal", Quantity = 2 }, new SiteEquipmentViewModel { Type = "AM Pedestal", Quantity = 2 }));
+        Assert.False(comparer.AreModelsEqual(new SiteEquipmentViewModel { Quantity = 2 }, new SiteEquipmentViewModel { Quantity = 3 }));
+    }
+
+    [Fact]
     public void Van_stock_is_read_then_set_once_and_shown_read_only()
     {
         using var backOffice = new BackOfficeUnderTest();
@@ -108,6 +120,15 @@ public class SiteAndStockTests
         var used = ReportTests.Report(app, 50101);
         Assert.Equal(11, used.HasVanStockBeenUsed);
         Assert.Equal((302, 3), used.VanStockData.EquipmentList.Where(e => e.Quantity > 0).Select(e => (e.InventoryEquipmentId, e.Quantity)).Single());
+
+        // Saved while the stock cannot be read, the usage stays as it was.
+        var token = backOffice.State.Tokens[app.Preference("pref4")];
+        token.Expires = DateTime.UtcNow.AddMinutes(-1);
+        app.TapUnder("Any Equipment from Van Stock to Deduct?", skip: 1);
+        app.Tap("Save");
+        used = ReportTests.Report(app, 50101);
+        Assert.Equal((11, 3), (used.HasVanStockBeenUsed, used.VanStockData.EquipmentList.Single(e => e.InventoryEquipmentId == 302).Quantity));
+        token.Expires = DateTime.UtcNow.AddHours(1);
 
         app.TapUnder("Any Equipment from Van Stock to Deduct?", skip: 1);
         Assert.Contains("<3>", app.Screen);
@@ -160,9 +181,13 @@ public class SiteAndStockTests
         app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
         app.Tap("Save");
         app.Tap("Add");
-        app.Choose("Till 4");
+        app.Choose("Till CSD");
         app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
         app.Tap("Save");
+        app.Tap("Till CSD");
+        Assert.Contains("Till 9, Till CSD", app.Screen);
+        Assert.DoesNotContain("Till 50", app.Screen);
+        app.Tap("[IconBackarrow]");
 
         // A till that passed, found later to fail, gets its photo as a scanner gun photo.
         app.Tap("Till 3");
@@ -170,6 +195,16 @@ public class SiteAndStockTests
         app.Tap("Gallery");
         app.Answer(app.Picture("gun3.jpg"));
         app.Tap("Save");
+        // A photo replaced and not saved asks first, and leaves the till's own photo in place.
+        var thumb = app.Screen.Split('\n').Single(l => l.Contains("Till 3")).Split("<image ")[1].TrimEnd('>', ' ', '\r');
+        app.Tap("Till 3");
+        app.Tap("Gallery");
+        app.Answer(app.Picture("other.jpg"));
+        app.Tap("[IconBackarrow]");
+        Assert.Equal("Leave without saving changes?", app.Question?.Message);
+        app.Answer("Leave");
+        Assert.Contains($"<image {thumb}>", app.Screen);
+        Assert.True(File.Exists(Path.Combine(app.Documents, thumb)));
         app.Swipe("Till 2");
         app.Tap("Delete");
         Assert.DoesNotContain("Till 2", app.Screen);
@@ -177,8 +212,9 @@ public class SiteAndStockTests
 
         Assert.Contains("2 Tills Inspected", app.Screen);
         var report = ReportTests.Report(app, 50103);
-        Assert.Equal([(3, false), (4, true)], report.BraberaInspection.Select(t => (t.TillNumber, t.DeactivationTestPassed)).OrderBy(t => t.TillNumber));
+        Assert.Equal([(3, false), (50, true)], report.BraberaInspection.Select(t => (t.TillNumber, t.DeactivationTestPassed)).OrderBy(t => t.TillNumber));
         var photo = Assert.Single(report.MediaList, m => m.MediaType != 8);
         Assert.Equal((6, report.BraberaInspection.Single(t => t.TillNumber == 3).Filename), (photo.MediaType, photo.Filename));
+        Assert.True(File.Exists(Path.Combine(app.Documents, photo.Filename)));
     }
 }

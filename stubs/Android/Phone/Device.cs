@@ -37,6 +37,9 @@ namespace Phone
 
         public static List<(int Code, string[] Permissions)> PermissionRequests { get; } = new();
 
+        /// <summary>A permission request waits for the user's answer.</summary>
+        internal static bool AskingPermission { get; set; }
+
         /// <summary>Files the phone opened in another app (Launcher).</summary>
         public static List<string> Opened { get; } = new();
 
@@ -55,6 +58,7 @@ namespace Phone
             Environment.SetEnvironmentVariable("HOME", DataDir);
             Granted.Clear();
             PermissionRequests.Clear();
+            AskingPermission = false;
             Opened.Clear();
             Questions.Clear();
             CurrentActivity = null;
