@@ -52,11 +52,12 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 		if (query.TryGetValue(nameof(ReportBraberaInspectionEditPage), out object? value) && 
 			value is ReportBraberaInspectionEditViewModel viewModel)
 		{
-			// When an edited item replaced an earlier photo, the old media entry is dropped by
-			// filename first, so the list never keeps both.
+			// When an edited item replaced or dropped an earlier photo, the old media entry is dropped
+			// first, by filename or as the entry the edit page changed in place, so the list never
+			// keeps both, nor an entry with no file.
 			if (viewModel.MediaItemOriginal != null)
 			{
-				var existMedia = ViewModel.MediaList.FirstOrDefault(x => x.Filename == viewModel.MediaItemOriginal.Filename);
+				var existMedia = ViewModel.MediaList.FirstOrDefault(x => x == viewModel.MediaItem || x.Filename == viewModel.MediaItemOriginal.Filename);
 				if (existMedia != null)
 					ViewModel.MediaList.Remove(existMedia);
 			}

@@ -205,6 +205,10 @@ public class SiteAndStockTests
         app.Answer("Leave");
         Assert.Contains($"<image {thumb}>", app.Screen);
         Assert.True(File.Exists(Path.Combine(app.Documents, thumb)));
+        // Passed on a second look, a till drops its photo.
+        app.Tap("Till 2");
+        app.TapUnder("Scanner Passed Deactivation Test?", skip: 1);
+        app.Tap("Save");
         app.Swipe("Till 2");
         app.Tap("Delete");
         Assert.DoesNotContain("Till 2", app.Screen);
