@@ -144,16 +144,16 @@ namespace telbevo
                         }
 
                         // The push token is sent to the server only when this preference is set.
-                        if (Preferences.Get("pref12", false))
+                        if (Preferences.Get(Constants.PREF_PushTokenNeedsUploading, false))
                         {
-                            await this._pushService.UpdateTokenToServerAsync(Preferences.Get("pref11", string.Empty));
+                            await this._pushService.UpdateTokenToServerAsync(Preferences.Get(Constants.PREF_PushToken, string.Empty));
                         }
                     });
                 }
 
                 // This check runs even when save permissions are refused, using whatever value was
                 // stored before.
-                if (!Preferences.Get("pref14", false))
+                if (!Preferences.Get(Constants.PREF_VanStockSetup, false))
                 {
                     CallDisplayAlertFromMainThread("Note", "Initial Van Stock has not been set, please visit [Menu > Van Stock] to setup.", "Ok");
                 }
@@ -923,7 +923,7 @@ namespace telbevo
                             case 8:
                                 // The same preference is set to 0 before going to the login page
                                 // in ShowNeedToReconnectMessageAsync.
-                                Preferences.Set("pref2", 0);
+                                Preferences.Set(Constants.PREF_EngineerId, 0);
                                 await Shell.Current.GoToAsync($"//{nameof(LoginPage)}", CreateNavParameters(new LoginViewModel(), "model"));
                                 break;
                         }
@@ -980,7 +980,7 @@ namespace telbevo
                             {
                                 // This preference is read in BuildContentAsync to decide whether
                                 // to show the van stock note.
-                                Preferences.Set("pref14", r.IsVanStockSetup);
+                                Preferences.Set(Constants.PREF_VanStockSetup, r.IsVanStockSetup);
 
                                 if (r.CsoListApp.Length > 0)
                                 {
@@ -1032,7 +1032,7 @@ namespace telbevo
             // A missing value defaults to one day before now, so adding a day gives exactly now
             // and the session is not counted as expired. A stored time from 25 hours ago gives one
             // hour ago, which is before now, so it is expired.
-            var isAuthExpired = Preferences.Get("pref7", now.AddDays(-1)).AddDays(1) < now;
+            var isAuthExpired = Preferences.Get(Constants.PREF_LastRefreshToken, now.AddDays(-1)).AddDays(1) < now;
 
             // Double check
             if (isAuthExpired)
@@ -1052,7 +1052,7 @@ namespace telbevo
             {
                 if (await DisplayAlert("Info", "Your session has expired, to regain server connectivity tap [Reconnect]", "Reconnect", "Sign out later"))
                 {
-                    Preferences.Set("pref2", 0);
+                    Preferences.Set(Constants.PREF_EngineerId, 0);
                     await Shell.Current.GoToAsync($"//{nameof(LoginPage)}", CreateNavParameters(new LoginViewModel(), "model"));
                 }
             });

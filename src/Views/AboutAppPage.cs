@@ -20,7 +20,7 @@ public class AboutAppPage : BasePage<AboutAppViewModel>
     /// </summary>
     protected override Task PreContentBuiltAsync(IDictionary<string, object> query)
     {
-        ViewModel.PushNotif = Preferences.Get("pref10", true);
+        ViewModel.PushNotif = Preferences.Get(Constants.PREF_PushNotifications, true);
         return Task.CompletedTask;
     }
     protected override async Task BuildContentAsync()

@@ -152,7 +152,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
         List<CalendarHolidaysServerPostModel> NewPostingList = [];
         // The engineer id comes from the stored preference and defaults to 0 when nothing is
         // saved, so posts made before that key is set carry EngineerId 0.
-        int UserId = Preferences.Get("pref2", 0);
+        int UserId = Preferences.Get(Constants.PREF_EngineerId, 0);
         
         foreach (DateTime day in EachDay(startDate, endDate))
         {
@@ -169,7 +169,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
     private static CalendarNotesServerPostModel[] CreateNewArrayOfNotes(DateTime startDate, DateTime endDate, string location, int timeReference)
     {
         List<CalendarNotesServerPostModel> NewPostingList = [];
-        int UserId = Preferences.Get("pref2", 0);
+        int UserId = Preferences.Get(Constants.PREF_EngineerId, 0);
 
         foreach (DateTime day in EachDay(startDate, endDate))
         {

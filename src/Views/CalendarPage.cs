@@ -111,7 +111,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
                 [
                     new CalendarHolidaysServerPostModel
                     {
-                        EngineerId = Preferences.Get("pref2", 0),
+                        EngineerId = Preferences.Get(Constants.PREF_EngineerId, 0),
                         HolidayDate = x.Date,
                     }
                 ];
@@ -127,7 +127,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
                 [
                     new CalendarNotesServerPostModel 
                     {
-                        EngineerId = Preferences.Get("pref2", 0), 
+                        EngineerId = Preferences.Get(Constants.PREF_EngineerId, 0), 
                         Date = x.Date,
                         Location = x.Details[..x.Details.LastIndexOf('\n')],
                         TimeReference = x.TimeOfDayRef

@@ -1,5 +1,6 @@
 using telbevo.Services;
 using telbevo.ViewModels;
+using telbevo.Data;
 using telbevo.Helpers;
 
 namespace telbevo.Views;
@@ -28,7 +29,7 @@ public partial class LoadingPage : ContentPage
 
         // A stored id above zero only means a sign-in happened before; the server check below
         // still decides, so a stale token falls through to the login screen.
-        bool loggedIn = Preferences.Get("pref2", 0) > 0;
+        bool loggedIn = Preferences.Get(Constants.PREF_EngineerId, 0) > 0;
 
         if (loggedIn)
         {

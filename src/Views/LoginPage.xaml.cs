@@ -175,7 +175,7 @@ public class LoginPage : BasePage<LoginViewModel>
                             {
                                 // The token is stored before the profile request because that
                                 // request is sent with includeToken set.
-                                Preferences.Set("pref4", ret.Val);
+                                Preferences.Set(Constants.PREF_Jwt, ret.Val);
 
                                 bool engOk = await SetEngineerAsync(loginUser.Email);
 
@@ -191,7 +191,7 @@ public class LoginPage : BasePage<LoginViewModel>
                                 valid = true;
                                 // The sign-in time is recorded only after both the token and the
                                 // engineer profile were stored.
-                                Preferences.Set("pref7", DateTime.UtcNow);
+                                Preferences.Set(Constants.PREF_LastRefreshToken, DateTime.UtcNow);
                                 await UpdateStatusPopupForDismisalAsync("");
 
                                 MainThread.BeginInvokeOnMainThread(async () =>
@@ -244,9 +244,9 @@ public class LoginPage : BasePage<LoginViewModel>
 
                 if (engResp != null)
                 {
-                    Preferences.Set("pref8", engResp.Email);
-                    Preferences.Set("pref2", engResp.Id);
-                    Preferences.Set("pref9", engResp.Name);
+                    Preferences.Set(Constants.PREF_Email, engResp.Email);
+                    Preferences.Set(Constants.PREF_EngineerId, engResp.Id);
+                    Preferences.Set(Constants.PREF_Name, engResp.Name);
                     success = engResp.Id > 0;
                 }
             }

@@ -294,11 +294,11 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         BusyHelper.IsNotBusyNow();
 
         // restore the last scroll position
-        if (Preferences.Get("pref17", 0d) != 0d)
+        if (Preferences.Get(Constants.PREF_ScrollViewScrollPositionY, 0d) != 0d)
         {
             await Task.Delay(200);
-            await ViewModel.ReportScrollView.ScrollToAsync(0, Preferences.Get("pref17", 0d), false);
-            Preferences.Set("pref17", 0d);
+            await ViewModel.ReportScrollView.ScrollToAsync(0, Preferences.Get(Constants.PREF_ScrollViewScrollPositionY, 0d), false);
+            Preferences.Set(Constants.PREF_ScrollViewScrollPositionY, 0d);
         }
 
         await UpdateStatusPopupForDismisalAsync(string.Empty);
@@ -478,7 +478,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
                 // Scroll position is stored before the editable view is removed so returning from
                 // review can restore it.
-                Preferences.Set("pref17", ViewModel.ReportScrollView.ScrollY);
+                Preferences.Set(Constants.PREF_ScrollViewScrollPositionY, ViewModel.ReportScrollView.ScrollY);
                 ViewModel.TitleViewMenuIconVisible = false;
                 await MainThread.InvokeOnMainThreadAsync(RemoveContentAsync);
 
@@ -701,7 +701,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     // file's own name, so picking the same file twice for one report produces the
                     // same local path and FileMode.Create overwrites it; a change to the same file
                     // keeps that path when the original is deleted.
-                    mediaItem.Filename = $"{ViewModel.ReportData.CsoNumber}_{Preferences.Get("pref2", 0)}_{Path.GetFileName(videoResult.FullPath)}";
+                    mediaItem.Filename = $"{ViewModel.ReportData.CsoNumber}_{Preferences.Get(Constants.PREF_EngineerId, 0)}_{Path.GetFileName(videoResult.FullPath)}";
                     string localPath = _fileService.GetFullPath(mediaItem.Filename);
 
                     using (Stream sourceStream = await videoResult.OpenReadAsync())
@@ -863,7 +863,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
 
     private async Task SaveScrollPositionAndRemoveScrollViewAsync()
     {
-        Preferences.Set("pref17", ViewModel.ReportScrollView.ScrollY);
+        Preferences.Set(Constants.PREF_ScrollViewScrollPositionY, ViewModel.ReportScrollView.ScrollY);
 
         await RemoveContentAsync();
     } // end of SaveScrollPositionAndRemoveScrollViewAsync

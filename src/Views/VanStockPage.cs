@@ -33,9 +33,9 @@ public class VanStockPage : BasePage<VanStockViewModel>
 			}
 		});
 
-		// pref14 is set after a successful submission, and from then on quantities are shown
-		// read-only and saving is blocked.
-		var readOnly = Preferences.Get("pref14", false);
+		// PREF_VanStockSetup is set after a successful submission, and from then on quantities are
+		// shown read-only and saving is blocked.
+		var readOnly = Preferences.Get(Constants.PREF_VanStockSetup, false);
 
 		var collectionView = new CollectionView
 		{
@@ -111,8 +111,9 @@ public class VanStockPage : BasePage<VanStockViewModel>
 
 	protected override async Task ExecuteTitleIconTappedAsync()
 	{
-		// Once pref14 is true, the save icon does nothing, so stock is submitted only once.
-		if (BusyHelper.IsBusy() || Preferences.Get("pref14", false))
+		// Once PREF_VanStockSetup is true, the save icon does nothing, so stock is submitted only
+		// once.
+		if (BusyHelper.IsBusy() || Preferences.Get(Constants.PREF_VanStockSetup, false))
 			return;
 
 		await ShowStatusAsync("Submitting Van Stock...", false);
@@ -123,14 +124,14 @@ public class VanStockPage : BasePage<VanStockViewModel>
 		});
 		// result[0] reports whether the submission started, and result[1] whether this call posted
 		// the data. A result that already existed also counts as success and leaves, but does not
-		// set pref14.
+		// set PREF_VanStockSetup.
 		if (result[0]) // init success
 		{
 			var msg = string.Empty;
 			if (result[1])			// post success
 			{
 				msg = "Van stock was submitted successfully.";
-				Preferences.Set("pref14", true);
+				Preferences.Set(Constants.PREF_VanStockSetup, true);
 			}
 			else					// already posted
 			{
