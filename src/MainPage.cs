@@ -532,13 +532,13 @@ namespace telbevo
                                                 RMA_CSOReferenceNo = csoDowloaded.RMA_CSOReferenceNo,
                                                 RMA_Equipment = csoDowloaded.RMA_Equipment,
                                                 RMA_SerialNo = csoDowloaded.RMA_SerialNo,
-                                                RMA_EquipmentRemoved = csoDowloaded.RMA_Collections ? (csoDowloaded.RMA_EquipmentRemoved ? 11 : 10) : 00,
+                                                RMA_EquipmentRemoved = csoDowloaded.RMA_Collections ? (csoDowloaded.RMA_EquipmentRemoved ? Constants.BtnIntYes : Constants.BtnIntNo) : 0,
                                                 RMA_LocationInStore = csoDowloaded.RMA_LocationInStore,
-                                                RMA_PinkLabelCompleted = csoDowloaded.RMA_Collections ? (csoDowloaded.RMA_PinkLabelCompleted ? 11 : 10) : 00,
+                                                RMA_PinkLabelCompleted = csoDowloaded.RMA_Collections ? (csoDowloaded.RMA_PinkLabelCompleted ? Constants.BtnIntYes : Constants.BtnIntNo) : 0,
                                                 CD_Name = csoDowloaded.CD_Name,
                                                 CD_Position = csoDowloaded.CD_Position,
                                                 CD_Phone = csoDowloaded.CD_Phone,
-                                                CD_HardCopyRequested = csoDowloaded.CD_HardCopyRequested ? 11 : 10,
+                                                CD_HardCopyRequested = csoDowloaded.CD_HardCopyRequested ? Constants.BtnIntYes : Constants.BtnIntNo,
                                                 CD_DateDate = csoDowloaded.DateOfEventsStart,
                                                 EquipmentType = csoDowloaded.EquipmentType ?? string.Empty,
                                                 RequestSiteEquipment = csoDowloaded.RequestSiteEquipment,
@@ -869,10 +869,10 @@ namespace telbevo
                         // release the busy flag afterwards, the others navigate.
                         switch (i)
                         {
-                            case 9:
+                            case EnumMenuActions.MainCreateNewReport:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(CreateReportPage)}", CreateNavParameters(new CreateReportViewModel(), "model"));
                                 break;
-                            case 1:
+                            case EnumMenuActions.MainDownloadReports:
                                 #region Check for downloadable
 
                                 await Task.Run(async () =>
@@ -884,7 +884,7 @@ namespace telbevo
 
                                 #endregion
                                 break;
-                            case 2:
+                            case EnumMenuActions.MainUploadCsoReports:
                                 #region Check for resubmit
 
                                 await Task.Run(async () =>
@@ -896,7 +896,7 @@ namespace telbevo
 
                                 #endregion
                                 break;
-                            case 3:
+                            case EnumMenuActions.MainUnblockCsoReports:
                                 #region Unblock blocked reports
 
                                 await Task.Run(async () =>
@@ -908,19 +908,19 @@ namespace telbevo
 
                                 #endregion
                                 break;
-                            case 4:
+                            case EnumMenuActions.MainCalendar:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(CalendarPage)}", CreateNavParameters(new CalendarViewModel(), "model"));
                                 break;
-                            case 5:
+                            case EnumMenuActions.MainFileRepository:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(FileRepositoryPage)}", CreateNavParameters(new FileRepositoryViewModel(), "model"));
                                 break;
-                            case 6:
+                            case EnumMenuActions.MainVanStock:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(VanStockPage)}", CreateNavParameters(new VanStockViewModel(), "model"));
                                 break;
-                            case 7:
+                            case EnumMenuActions.MainAboutApp:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(AboutAppPage)}", CreateNavParameters(new AboutAppViewModel(), "model"));
                                 break;
-                            case 8:
+                            case EnumMenuActions.MainSignOut:
                                 // The same preference is set to 0 before going to the login page
                                 // in ShowNeedToReconnectMessageAsync.
                                 Preferences.Set(Constants.PREF_EngineerId, 0);

@@ -118,9 +118,9 @@ public abstract class BasePage<T> : ContentPage, IQueryAttributable where T : Ba
             var size = new Size(300d, display.Height / display.Density);
             // Only ids 1 and 2 create a popup; any other id leaves the previous popup, or none, in
             // POPUP_Menu.
-            if (menuId == 1)
+            if (menuId == EnumMenuTypes.Main)
                 POPUP_Menu = new MainMenuPopup(_themeService, size);
-            else if (menuId == 2)
+            else if (menuId == EnumMenuTypes.Report)
                 POPUP_Menu = new ReportMenuPopup(_themeService, size);
 
             // The flag is cleared only by the Closed handler, so a second toggle while open closes
@@ -177,8 +177,8 @@ public abstract class BasePage<T> : ContentPage, IQueryAttributable where T : Ba
         {
             var actionButton = CreateActionButton();
 
-            var delText = new Label { StyleClass = Constants.CLASS_ActionButtonText, Text = "Del" };
-            var delIcon = new Label { StyleClass = Constants.CLASS_ActionButtonIcon, Text = "\uE90C" };
+            var delText = new Label { StyleClass = Constants.CLASS_ActionButtonText, Text = Constants.STRING_Del };
+            var delIcon = new Label { StyleClass = Constants.CLASS_ActionButtonIcon, Text = Constants.STRING_DelIcon };
             var delButton = new Border
             {
                 StyleClass = Constants.CLASS_ActionButtonDel,
@@ -255,7 +255,7 @@ public abstract class BasePage<T> : ContentPage, IQueryAttributable where T : Ba
     {
         ((Grid)Content).Add(view, 0, 2);
         // The delay gives the new content time to lay out before callers continue.
-        await Task.Delay(400);
+        await Task.Delay(Constants.CONTENT_AddDelay);
     }
 
     protected async Task RemoveContentAsync()
@@ -264,7 +264,7 @@ public abstract class BasePage<T> : ContentPage, IQueryAttributable where T : Ba
         if (Content is Grid grid && grid.Children.Count == 3)
         {
             grid.RemoveAt(2);
-            await Task.Delay(200);
+            await Task.Delay(Constants.CONTENT_RemoveDelay);
         }
     }
 

@@ -105,7 +105,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
 
             // Type 1 is a holiday and type 2 is a note. Any other type posts nothing, but the list
             // is still reloaded.
-            if (x.Type == 1) //Holidays
+            if (x.Type == EnumCalendarEntryTypes.Holiday)
             {
                 CalendarHolidaysServerPostModel[] NewPostingArray =
                 [
@@ -118,7 +118,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
 
                 posted = await _calendarService.PostToServerForUpdateOrRemoveAsync(NewPostingArray, API_RemoveHolidays);
             }
-            else if (x.Type == 2) //Notes
+            else if (x.Type == EnumCalendarEntryTypes.Note)
             {
                 // Deleting a note sends the same fields that were used to create it: the note text
                 // (Details without its last line, the time of day) as Location and TimeOfDayRef as
@@ -273,7 +273,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
             {
                 // Type 3 rows get no swipe view, so they cannot be deleted. All other types get
                 // the delete swipe.
-                return calendarItem.Type == 3 ? CannotDeleteTemplate : CanDeleteTemplate;   
+                return calendarItem.Type == EnumCalendarEntryTypes.Job ? CannotDeleteTemplate : CanDeleteTemplate;   
             }
             // Returns null for items that are not CalendarTimelineModel, so such items get no
             // template.

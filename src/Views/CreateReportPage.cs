@@ -187,9 +187,8 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 	{
 		// Type 255 skips both the scope question and the asbestos question and goes straight to
 		// the Cso entry.
-		if (ViewModel.ReportData.ReportType == 255)
+		if (ViewModel.ReportData.ReportType == EnumReportTypes.Unskilled)
 		{
-			ViewModel.ReportData.ReportType = 255;
 			ViewModel.ReportData.ScopeOfWorks_Items = [
 				new () { Text = "Kit Deinstallation" },
 				new () { Text = "Kit Removal" },
@@ -258,7 +257,7 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 		}
 
 		ViewModel.TitleViewIconText = "Save";
-		ViewModel.TitleViewIcon = "\uE914";
+		ViewModel.TitleViewIcon = Constants.ICON_Check;
 		ViewModel.TitleViewIconVisible = true;
 
 		// Focus is set after the content is added, so the entry is already on the page when it
@@ -316,7 +315,7 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 		        {
 		            // Queueing happens only after both saves succeed, so nothing is queued that is
 		            // not on the device.
-		            await _serverQueueService.AddToAndProcessQueueAsync(ViewModel.ReportData.CsoNumber, 1);
+		            await _serverQueueService.AddToAndProcessQueueAsync(ViewModel.ReportData.CsoNumber, EnumQueueTypes.MarkAsDownloaded);
 		        }
 
 		    }
@@ -346,11 +345,11 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 		{
 			// Ids 1, 2 and 17 leave the customer name empty; any other id above 2 copies the
 			// template name.
-			ViewModel.ReportData.CustomerName = x.Id > 2 && x.Id != 17 ? x.Name : string.Empty;
+			ViewModel.ReportData.CustomerName = x.Id > EnumReportTypes.Generic && x.Id != EnumReportTypes.JobLog ? x.Name : string.Empty;
 			// Id 19 is stored as report type 255, which Step2ScopeOfWorksAsync treats as the kit
 			// report with fixed scope items.
 			ViewModel.ReportData.ReportType = x.Id == 19 ?
-				(byte)255 : x.Id;
+				EnumReportTypes.Unskilled : x.Id;
 
 			await Step2ScopeOfWorksAsync();
 
@@ -379,7 +378,7 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 	{
 		if (!BusyHelper.IsBusy())
 		{
-			ViewModel.ReportData.IsAsbestosPresent = x.Value == "Yes";
+			ViewModel.ReportData.IsAsbestosPresent = x.Value == Constants.BtnTextYes;
 
 			// Local reports continue to Cso entry; server-scheduled reports already carry a Cso
 			// and are saved and queued instead.

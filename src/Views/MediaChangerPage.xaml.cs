@@ -33,8 +33,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
     {
         // Media type 7 is treated as video here and in the layout below; every other value is
         // shown as a photo.
-        string p = ViewModel.MediaItem.MediaType == 7 ? "Video" : "Photo";
-        ViewModel.TitleViewTitle = p + STRING_Editor;
+        ViewModel.TitleViewTitle = (ViewModel.MediaItem.MediaType == EnumReportMediaTypes.Video ? "Video" : "Photo") + STRING_Editor;
 
         return Task.CompletedTask;
     }
@@ -57,7 +56,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
         // The height is capped at the width so the image area stays no taller than it is wide.
         maxH = Math.Min(maxW, maxH);
 
-        bool isVideo = ViewModel.MediaItem.MediaType == 7;
+        bool isVideo = ViewModel.MediaItem.MediaType == EnumReportMediaTypes.Video;
 
         Border socialView = _elementService.CreateMultipleButtonTextWithIconsQuestion("What would you like to do?",
             [STRING_Remove, "Change"],
@@ -84,7 +83,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
             Children = { mainImage }
         };
 
-        if (ViewModel.MediaItem.MediaType == 7)
+        if (ViewModel.MediaItem.MediaType == EnumReportMediaTypes.Video)
         {
             imageGrid.Add(new Border()
             {
@@ -150,7 +149,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
         new Command<CommandButtonModel>(async (x) =>
         {
             // Remove maps to 2; any other button, here Change, maps to 1.
-            ViewModel.ChangerAction = x.Value == STRING_Remove ? 2 : 1;
+            ViewModel.ChangerAction = x.Value == STRING_Remove ? EnumMediaChangerActions.Remove : EnumMediaChangerActions.Change;
             await Shell.Current.GoToAsync("..", CreateNavParameters(ViewModel, "MediaChangerPage"));
         });
 

@@ -67,7 +67,7 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
                 BorderMedia = ViewModel.MediaItem.BorderMedia,
                 Filename = ViewModel.MediaItem.Filename,
                 FilenameThumb = ViewModel.MediaItem.FilenameThumb,
-                MediaType = 6,
+                MediaType = EnumReportMediaTypes.PhotoBraberaScannerGun,
                 JsonLines = ViewModel.MediaItem.JsonLines,
                 MediaIndex = ViewModel.MediaItem.MediaIndex,
                 MediaSource = ViewModel.MediaItem.MediaSource
@@ -143,7 +143,7 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
             string.Empty, "Add Scanner Photo",
             ViewModel.CommandMediaAdd,
             CommandMediaEdit,
-            6,
+            EnumReportMediaTypes.PhotoBraberaScannerGun,
             ViewModel.CsoNumber,
             Array.Empty<MediaItemViewModel>(), true, -1,
             nameof(ViewModel.BraberaItem) + "." + nameof(ViewModel.BraberaItem.DeactivationTestPassedInt),
@@ -187,7 +187,7 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
 
         try
         {
-            if (ViewModel.MediaItem.MediaSource == 0)
+            if (ViewModel.MediaItem.MediaSource == EnumMediaSources.Gallery)
             {
                 //  Gallery
                 photo = await MediaPicker.PickPhotoAsync();
@@ -213,7 +213,7 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
                     if (image != null)
                     {
                         // Width caps are 1000 for the stored image and 200 for the thumbnail.
-                        using var imageMax500Wide = image.Downsize(1000);
+                        using var imageMax1000Wide = image.Downsize(1000);
 
                         using var thumbImage = image.Downsize(200, true);
 
@@ -227,12 +227,12 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
                         }
 
                         ViewModel.MediaItem.Filename =
-                            _fileService.GetRandomFilename(ViewModel.CsoNumber, 1);
+                            _fileService.GetRandomFilename(ViewModel.CsoNumber, EnumFileTypes.Jpg);
 
                         ViewModel.MediaItem.FilenameThumb =
-                            _fileService.GetRandomFilename(ViewModel.CsoNumber, 1);
+                            _fileService.GetRandomFilename(ViewModel.CsoNumber, EnumFileTypes.Jpg);
 
-                        await _fileService.SaveImageAsync(imageMax500Wide,
+                        await _fileService.SaveImageAsync(imageMax1000Wide,
                             ViewModel.MediaItem.Filename, ImageFormat.Jpeg, 0.9f);
 
                         await _fileService.SaveImageAsync(thumbImage,
@@ -311,8 +311,8 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
         if (await VerifySavePermissionsAsync() == false)
             return;
 
-        //  Nothing signed check
-        if (ViewModel.BraberaItem.DeactivationTestPassedInt == MAX_TillCount &&
+        //  A failed test needs a photo
+        if (ViewModel.BraberaItem.DeactivationTestPassedInt == Constants.BtnIntNo &&
             ViewModel.MediaItem.Filename == string.Empty)
         {
             CallDisplayAlertFromMainThread("Validation Error", "Missing photo of scanner gun that failed deactivation test.", "Ok");
@@ -334,8 +334,8 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
             }
         }
 
-        // The value 11 is treated as a pass, so any photo is detached before saving.
-        if (ViewModel.BraberaItem.DeactivationTestPassedInt == 11)
+        // A pass needs no photo, so any photo is detached before saving.
+        if (ViewModel.BraberaItem.DeactivationTestPassedInt == Constants.BtnIntYes)
         {
             ViewModel.MediaItem.Filename = ViewModel.MediaItem.FilenameThumb = string.Empty;
         }
@@ -545,13 +545,13 @@ public class ReportBraberaInspectionEditPage : BasePage<ReportBraberaInspectionE
                     {
                         //  This is on a background thread, must release the busy state immediately
                         BusyHelper.IsNotBusyImmediately();
-                        await MediaAddTappedAsync(new MediaItemViewModel { MediaSource = 0 });
+                        await MediaAddTappedAsync(new MediaItemViewModel { MediaSource = EnumMediaSources.Gallery });
                     }
                     else if (string.Equals(action, Action_Camera, StringComparison.Ordinal))
                     {
                         //  This is on a background thread, must release the busy state immediately
                         BusyHelper.IsNotBusyImmediately();
-                        await MediaAddTappedAsync(new MediaItemViewModel { MediaSource = 1 });
+                        await MediaAddTappedAsync(new MediaItemViewModel { MediaSource = EnumMediaSources.Camera });
                     }
                     else if (string.Equals(action, "Remove", StringComparison.Ordinal))
                     {

@@ -81,7 +81,7 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 			{
 				list.Add(new BraberaListViewModel
 				{
-					DeactivationTestPassedInt = ViewModel.ReportList[i].DeactivationTestPassed ? 11 : 10,
+					DeactivationTestPassedInt = ViewModel.ReportList[i].DeactivationTestPassed ? Constants.BtnIntYes : Constants.BtnIntNo,
 					TillNumber = ViewModel.ReportList[i].TillNumber,
 					TillNumberText = ViewModel.ReportList[i].TillNumber < TillCSD ? $"{BraberaTillCSDFirstPart}{ViewModel.ReportList[i].TillNumber}" : BraberaTillCSDName,
 					ThumbnailSource = _fileService.GetFullPath(ViewModel.ReportList[i].Thumbnail),
@@ -97,14 +97,14 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 	{
 		// Both templates wrap the row in a swipe-to-delete view; they differ only in whether the
 		// thumbnail is shown.
-		var template1 = new DataTemplate(() => { return _swipeViewService.CreateSingleDeleteSwipeView(GetGridDataTemplate(withImage: true), CommandDelete); });
-		var template2 = new DataTemplate(() => { return _swipeViewService.CreateSingleDeleteSwipeView(GetGridDataTemplate(withImage: false), CommandDelete); });
+		var photoTemplate = new DataTemplate(() => { return _swipeViewService.CreateSingleDeleteSwipeView(GetGridDataTemplate(withImage: true), CommandDelete); });
+		var noPhotoTemplate = new DataTemplate(() => { return _swipeViewService.CreateSingleDeleteSwipeView(GetGridDataTemplate(withImage: false), CommandDelete); });
 
 		var collectionView = new CollectionView
 		{
 			StyleClass = Constants.CLASS_Default,
 			ItemsSource = ViewModel.List,
-			ItemTemplate = new TillDataTemplateSelector { NoPhotoTemplate = template2, PhotoTemplate = template1 }
+			ItemTemplate = new TillDataTemplateSelector { NoPhotoTemplate = noPhotoTemplate, PhotoTemplate = photoTemplate }
 		};
 		// ItemsSource is bound as well as assigned, because ViewModel.List is replaced with a new
 		// collection rather than edited in place, and the bound view has to follow that swap.
@@ -154,15 +154,15 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 		labelTill.StyleClass = CLASS_TillReport;
 		labelTill.SetBinding(Label.TextProperty, nameof(BraberaListViewModel.TillNumberText));
 
-		var span1 = new Span { FontFamily = "FontIcons" };
-		var span2 = new Span();
+		var iconSpan = new Span { FontFamily = Constants.FONT_FontIcons };
+		var textSpan = new Span();
 
 		// The pass test is an exact match against 11, so any other value shows the failed icon,
 		// colour and text.
-		span1.SetBinding(Span.TextProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = 11, TrueObject = "\uE914 ", FalseObject = "\uE90C " }));
-		span1.SetBinding(Span.TextColorProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = 11, TrueObject = colorGreen, FalseObject = colorRed}));
+		iconSpan.SetBinding(Span.TextProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = Constants.BtnIntYes, TrueObject = "\uE914 ", FalseObject = "\uE90C " }));
+		iconSpan.SetBinding(Span.TextColorProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = Constants.BtnIntYes, TrueObject = colorGreen, FalseObject = colorRed}));
 
-		span2.SetBinding(Span.TextProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = 11, TrueObject = STRING_Passed, FalseObject = STRING_Failed }));
+		textSpan.SetBinding(Span.TextProperty, new Binding(nameof(BraberaListViewModel.DeactivationTestPassedInt), converter: new IntToObjectConverter { TrueValue = Constants.BtnIntYes, TrueObject = STRING_Passed, FalseObject = STRING_Failed }));
 		
 		var labelTest = new Label();
 		labelTest.StyleClass = CLASS_TillReport;
@@ -170,8 +170,8 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 		{
 			Spans =
 				{
-					span1,
-					span2
+					iconSpan,
+					textSpan
 				}
 		};
 
@@ -258,8 +258,7 @@ public class ReportBraberaInspectionPage : BasePage<ReportBraberaInspectionViewM
 
 			// Passed tills use the template without a photo, and every other value gets the photo
 			// template.
-			var template = model.DeactivationTestPassedInt == 11 ? NoPhotoTemplate : PhotoTemplate;
-			return template;
+			return model.DeactivationTestPassedInt == Constants.BtnIntYes ? NoPhotoTemplate : PhotoTemplate;
 		}
 	}
 	/// <summary>

@@ -47,7 +47,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         _templateVerifyService = templateVerifyService;
         _validationService = validationService;
 
-        _elementService.ValidationListType = 1;
+        _elementService.ValidationListType = EnumValidationListTypes.Report;
     }
 
     #endregion Constructors
@@ -198,13 +198,13 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     // The inspection list and its media of type 6 are replaced wholesale from the
                     // returned page, so entries removed there are also removed here.
                     ViewModel.ReportData.BraberaInspection = [];
-                    ViewModel.ReportData.MediaList.RemoveAll(x => x.MediaType == 6); // others get added below
+                    ViewModel.ReportData.MediaList.RemoveAll(x => x.MediaType == EnumReportMediaTypes.PhotoBraberaScannerGun); // others get added below
                     ViewModel.ReportData.MediaList.AddRange(tillModel.MediaList);
 
                     for (int i = 0; i < tillModel.List.Count; i++)
                         ViewModel.ReportData.BraberaInspection.Add(new BraberaModel
                         {
-                            DeactivationTestPassed = tillModel.List[i].DeactivationTestPassedInt == 11,
+                            DeactivationTestPassed = tillModel.List[i].DeactivationTestPassedInt == Constants.BtnIntYes,
                             TillNumber = tillModel.List[i].TillNumber,
                             Filename = tillModel.List[i].FilenameSource,
                             Thumbnail = tillModel.List[i].ThumbnailSource,
@@ -394,7 +394,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     if (ViewModel.ReportData.RMA_Collections == true) ViewModel.ReportData.GroupRmaVisibility = allValid;
 
                     // default to previous EndDate
-                    if (!ViewModel.ReportData.MediaList.Any(x => x.MediaType == 9)) ViewModel.ReportData.DateOfEventsEnd = DateTime.Now;
+                    if (!ViewModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.SignatureCustomer)) ViewModel.ReportData.DateOfEventsEnd = DateTime.Now;
 
                     // Validation: Is job duration right? between 1 min and 12 hours
                     if (allValid && SpecialValidations.Any(x => x.SpecialValidation == EnumSpecialValidations.JobDuration))
@@ -402,7 +402,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                         double totalMinutes = (ViewModel.ReportData.DateOfEventsEnd - ViewModel.ReportData.DateOfEventsStart).TotalMinutes;
                         // The duration must be 1 to 720 minutes; outside that range only a warning
                         // is shown and allValid stays true, so submission continues.
-                        if (totalMinutes > 720 || totalMinutes < 1)
+                        if (totalMinutes > Constants.TwelveHoursInMinutes || totalMinutes < 1)
                         {
                             CallDisplayAlertFromMainThread("Validation Warning",
                                 $"{(totalMinutes < 1 ? "Can't end a job before it started." : "Job duration is over 12 hours, please check job start time.")}\n{ViewModel.ReportData.DateOfEventsStart:dd MMM HH:mm} to {ViewModel.ReportData.DateOfEventsEnd:dd MMM HH:mm}"
@@ -414,9 +414,9 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     if (allValid && SpecialValidations.Any(x => x.SpecialValidation == EnumSpecialValidations.SiteEquipment))
                     {
                         // Equipment passes if at least one item of type 1 or type 2 exists.
-                        if (!ViewModel.ReportData.SiteEquipments.Any(x => x.EquipmentTypeId == 1)) // has no Access Control
+                        if (!ViewModel.ReportData.SiteEquipments.Any(x => x.EquipmentTypeId == EnumSiteEquipmentType.Antenna))
                         {
-                            if (!ViewModel.ReportData.SiteEquipments.Any(x => x.EquipmentTypeId == 2)) // and no Barriers
+                            if (!ViewModel.ReportData.SiteEquipments.Any(x => x.EquipmentTypeId == EnumSiteEquipmentType.Deactivation))
                             {
 
                                 CallDisplayAlertFromMainThread("Validation Error", "Site Equipement information is missing", "Ok");
@@ -828,7 +828,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
         EnumReportMediaTypes.PhotoAsbestos => 1,
         EnumReportMediaTypes.PhotoJob => 8,
         EnumReportMediaTypes.PhotoSystemSetting => 4,
-        0 => 0,
+        EnumReportMediaTypes.Unknown => 0,
         EnumReportMediaTypes.NedapFirmwareUpdates => 2,
         _ => 1,
     };
@@ -919,8 +919,8 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                                 BusyHelper.IsNotBusyNow();
                             }
                             break;
-                        // Menu value 23 leaves for the main page without saving.
-                        case 23:
+                        // Leaves for the main page without saving.
+                        case EnumMenuActions.ReportExit:
                             await ShowStatusAsync(txtExiting, false);
                             await RemoveContentAsync();
                             await Shell.Current.GoToAsync("//MainPage", CreateNavParameters(new MainPageViewModel(), "model"));

@@ -47,7 +47,7 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
         // Selects which validation list the element service fills for this page;
         // ValidationListSiteEquipment is read after the build.
-        _elementService.ValidationListType = 3;
+        _elementService.ValidationListType = EnumValidationListTypes.SiteEquipment;
     }
 
     // Events
@@ -129,8 +129,8 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
         int equipmentType = ViewModel.SelectedItem.EquipmentTypeId switch
         {
-            1 => EnumPickerTypes.SiteGlobalAntennaLocation, // Main Switchboard
-            2 => EnumPickerTypes.SiteGlobalDeactivationLocation, // Sub Switchboard
+            EnumSiteEquipmentType.Antenna => EnumPickerTypes.SiteGlobalAntennaLocation,
+            EnumSiteEquipmentType.Deactivation => EnumPickerTypes.SiteGlobalDeactivationLocation,
             _ => EnumPickerTypes.SiteGlobalOthersLocation // Other
         };
 
@@ -147,7 +147,7 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
         // Option01 and Option02 mean different things by type: a main switchboard stores aisle
         // width and door type, other types store only the connected details in Option01.
-        if (ViewModel.SelectedItem.EquipmentTypeId == 1)
+        if (ViewModel.SelectedItem.EquipmentTypeId == EnumSiteEquipmentType.Antenna)
         {
             // This is a 'main switchboard'
 
