@@ -21,42 +21,15 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   private readonly IFileService _fileService;
   private readonly IJsonService _jsonService;
   private readonly IRestService _restService;
-  private static readonly string[] CLASS_FileRepo = new string[1]
-  {
-    "FileRepo"
-  };
-  private static readonly string[] CLASS_FileRepoHeader = new string[1]
-  {
-    "FileRepoHeader"
-  };
-  private static readonly string[] CLASS_FileRepoFolderIcon = new string[1]
-  {
-    "FileRepoFolderIcon"
-  };
-  private static readonly string[] CLASS_FileRepoFolderText = new string[1]
-  {
-    "FileRepoFolderText"
-  };
-  private static readonly string[] CLASS_FileRepoFileIcon = new string[1]
-  {
-    "FileRepoFileIcon"
-  };
-  private static readonly string[] CLASS_FileRepoFileText = new string[1]
-  {
-    "FileRepoFileText"
-  };
-  private static readonly string[] CLASS_FileRepoFileSize = new string[1]
-  {
-    "FileRepoFileSize"
-  };
-  private static readonly string[] CLASS_FileRepoGoBackFolderIcon = new string[1]
-  {
-    "FileRepoGoBackFolderIcon"
-  };
-  private static readonly string[] CLASS_FileRepoGoBackFolderText = new string[1]
-  {
-    "FileRepoGoBackFolderText"
-  };
+  private static readonly string[] CLASS_FileRepo = ["FileRepo"];
+  private static readonly string[] CLASS_FileRepoHeader = ["FileRepoHeader"];
+  private static readonly string[] CLASS_FileRepoFolderIcon = ["FileRepoFolderIcon"];
+  private static readonly string[] CLASS_FileRepoFolderText = ["FileRepoFolderText"];
+  private static readonly string[] CLASS_FileRepoFileIcon = ["FileRepoFileIcon"];
+  private static readonly string[] CLASS_FileRepoFileText = ["FileRepoFileText"];
+  private static readonly string[] CLASS_FileRepoFileSize = ["FileRepoFileSize"];
+  private static readonly string[] CLASS_FileRepoGoBackFolderIcon = ["FileRepoGoBackFolderIcon"];
+  private static readonly string[] CLASS_FileRepoGoBackFolderText = ["FileRepoGoBackFolderText"];
   /// <summary>
   /// Flat list of every folder and file from the server. Folders have FileId 0. Files have FileId
   /// &gt; 0 and belong to FolderId. It stays empty when the fetch or parse fails.
@@ -67,24 +40,24 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   private const string LoaderMsgOpeningFolder = "Opening folder...";
   private const string LoaderMsgNothingFound = "Nothing found.";
   private const string ERROR_FetchingFile = "Error fetching file";
-  private const string FOLDER_FileRpo = "repo";
+  private const string FOLDER_FileRepo = "repo";
   private ICommand FileTappedCommand
   {
     get
     {
       // A new Command is built on each property read, so each template instance gets its own
       // command object.
-      return (ICommand) new Command<FileRepositoryPageListModel>(new Action<FileRepositoryPageListModel>(async model =>
+      return new Command<FileRepositoryPageListModel>(async model =>
       {
         // Busy is cleared at the end of this handler, and the download errors are caught, so the
         // flag is released on every path shown here.
         if (BusyHelper.IsBusy())
           return;
-        await this.ShowStatusAsync("Opening file...");
-        string directoryPath = this.GetAndCreateDirectoryIfNotFound();
+        await this.ShowStatusAsync(LoaderMsgOpening);
+        this.GetAndCreateDirectoryIfNotFound();
         // The file is cached per folder, at repo/<FolderId>/<name><ext>, where the first-load
         // clean-up looks for it.
-        string destinationFilePath = Directory.CreateDirectory(this._fileService.GetFullPath(Path.Combine("repo", model.FolderId.ToString()))).FullName;
+        string destinationFilePath = Directory.CreateDirectory(this._fileService.GetFullPath(Path.Combine(FOLDER_FileRepo, model.FolderId.ToString()))).FullName;
         string path = Path.Combine(destinationFilePath, model.Name + model.FileExt);
         // A cached copy is opened without a download.
         if (this._fileService.CheckPath(path))
@@ -93,38 +66,38 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
         }
         else
         {
-          await this.ShowStatusAsync("Fetching files...");
+          await this.ShowStatusAsync(LoaderMsgFetching);
           // The download runs off the UI thread. The lambda returns false on any exception,
           // including a failed request or a file that cannot be written.
-          if (!await Task.Run<bool>(async () =>
+          if (!await Task.Run(async () =>
           {
-            bool flag = true;
+            bool downloaded = true;
             try
             {
-              using Stream source = await this._restService.GetFileStreamAsync($"{"CsoReport/"}GetFileInRepo/{model.FileId}", true);
+              using Stream source = await this._restService.GetFileStreamAsync($"{ApiCsoReport}GetFileInRepo/{model.FileId}", true);
               // File.Create truncates an existing file. A failed copy deletes its partial file, so
               // a later tap downloads it again.
               using (FileStream destination = File.Create(path))
-                await source.CopyToAsync((Stream) destination);
+                await source.CopyToAsync(destination);
             }
             catch
             {
-              flag = false;
+              downloaded = false;
               this._fileService.DeletePath(path);
             }
-            return flag;
+            return downloaded;
           }))
           {
-            await this.UpdateStatusPopupForDismisalAsync("Error fetching file");
+            await this.UpdateStatusPopupForDismisalAsync(ERROR_FetchingFile);
           }
           else
           {
-            await this.ShowStatusAsync("Opening file...");
+            await this.ShowStatusAsync(LoaderMsgOpening);
             await this.OpenFileAsync(path);
           }
         }
         BusyHelper.IsNotBusyNow();
-      }));
+      });
     }
   }
 
@@ -132,12 +105,12 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   {
     get
     {
-      return (ICommand) new Command<FileRepositoryPageListModel>(new Action<FileRepositoryPageListModel>(async model =>
+      return new Command<FileRepositoryPageListModel>(async model =>
       {
         if (BusyHelper.IsBusy())
           return;
         await this.OpenFolderByIdAsync(model);
-      }));
+      });
     }
   }
 
@@ -145,15 +118,15 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   {
     get
     {
-      return (ICommand) new Command<FileRepositoryViewModel>(new Action<FileRepositoryViewModel>(async x =>
+      return new Command<FileRepositoryViewModel>(async x =>
       {
         if (BusyHelper.IsBusy())
           return;
         // The parent folder is found by GoBackId among folder entries. At root level none matches,
         // so null is passed and the view resets to the root. More than one match would make
         // SingleOrDefault throw.
-        await this.OpenFolderByIdAsync(((IEnumerable<FileRepositoryPageListModel>) this.ALL_FileRepoItems).SingleOrDefault<FileRepositoryPageListModel>((Func<FileRepositoryPageListModel, bool>) (b => b.FolderId == this.ViewModel.GoBackId && b.FileId == 0)));
-      }));
+        await this.OpenFolderByIdAsync(this.ALL_FileRepoItems.SingleOrDefault(b => b.FolderId == this.ViewModel.GoBackId && b.FileId == 0));
+      });
     }
   }
 
@@ -181,18 +154,18 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
 
   protected override async Task BuildContentAsync()
   {
-    await this.ShowStatusAsync("Fetching files...");
+    await this.ShowStatusAsync(LoaderMsgFetching);
     // The fetch and the first list build run on a worker thread. If the fetch fails,
     // ALL_FileRepoItems stays as it was and the list shows "Nothing found."
-    await Task.Run((Func<Task>) (async () =>
+    await Task.Run(async () =>
     {
       string directoryPath = this.GetAndCreateDirectoryIfNotFound();
       try
       {
-        HttpResponseMessage responseAsync = await this._restService.GetResponseAsync("CsoReport/GetFilesInRepoV2", true);
-        if (responseAsync.IsSuccessStatusCode)
+        HttpResponseMessage response = await this._restService.GetResponseAsync("CsoReport/GetFilesInRepoV2", true);
+        if (response.IsSuccessStatusCode)
         {
-          string objStr = await responseAsync.Content.ReadAsStringAsync();
+          string objStr = await response.Content.ReadAsStringAsync();
           this.ALL_FileRepoItems = this._jsonService.TryDeserializeArray<FileRepositoryPageListModel>(objStr);
         }
       }
@@ -202,57 +175,57 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
       // This runs even after a failed fetch, so the status popup is always dismissed and busy is
       // cleared.
       await this.UpdateFileRepositoryListViewAsync(directoryPath, 0, true);
-    }));
-    DataTemplate fileTemplate = new DataTemplate((Func<object>) (() =>
+    });
+    DataTemplate fileTemplate = new DataTemplate(() =>
     {
-      Label iconLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFileIcon) };
-      Label nameLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFileText) };
+      Label iconLabel = new Label() { StyleClass = CLASS_FileRepoFileIcon };
+      Label nameLabel = new Label() { StyleClass = CLASS_FileRepoFileText };
       nameLabel.SetBinding(Label.TextProperty, "Name");
-      Label sizeLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFileSize) };
+      Label sizeLabel = new Label() { StyleClass = CLASS_FileRepoFileSize };
       sizeLabel.SetBinding(Label.TextProperty, "FileSize");
-      BoxView divider = new BoxView() { StyleClass = ((IList<string>) Constants.CLASS_Default) };
-      Grid.SetColumnSpan((BindableObject) divider, 3);
+      BoxView divider = new BoxView() { StyleClass = Constants.CLASS_Default };
+      Grid.SetColumnSpan(divider, 3);
       TapGestureRecognizer tapGesture = new TapGestureRecognizer()
       {
         Command = this.FileTappedCommand
       };
       tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
-      Grid grid = new Grid() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepo) };
-      grid.Children.Add((IView) iconLabel);
-      grid.Children.Add((IView) nameLabel);
-      grid.Children.Add((IView) sizeLabel);
-      grid.Children.Add((IView) divider);
-      grid.GestureRecognizers.Add((IGestureRecognizer) tapGesture);
+      Grid grid = new Grid() { StyleClass = CLASS_FileRepo };
+      grid.Children.Add(iconLabel);
+      grid.Children.Add(nameLabel);
+      grid.Children.Add(sizeLabel);
+      grid.Children.Add(divider);
+      grid.GestureRecognizers.Add(tapGesture);
       return grid;
-    }));
-    DataTemplate folderTemplate = new DataTemplate((Func<object>) (() =>
+    });
+    DataTemplate folderTemplate = new DataTemplate(() =>
     {
-      Label iconLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFolderIcon) };
-      Label nameLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFolderText) };
+      Label iconLabel = new Label() { StyleClass = CLASS_FileRepoFolderIcon };
+      Label nameLabel = new Label() { StyleClass = CLASS_FileRepoFolderText };
       nameLabel.SetBinding(Label.TextProperty, "Name");
-      Label secondIconLabel = new Label() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoFolderIcon) };
-      BoxView divider = new BoxView() { StyleClass = ((IList<string>) Constants.CLASS_Default) };
-      Grid.SetColumnSpan((BindableObject) divider, 3);
+      Label secondIconLabel = new Label() { StyleClass = CLASS_FileRepoFolderIcon };
+      BoxView divider = new BoxView() { StyleClass = Constants.CLASS_Default };
+      Grid.SetColumnSpan(divider, 3);
       TapGestureRecognizer tapGesture = new TapGestureRecognizer()
       {
         Command = this.FolderTappedCommand
       };
       tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
-      Grid grid = new Grid() { StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepo) };
-      grid.Children.Add((IView) iconLabel);
-      grid.Children.Add((IView) nameLabel);
-      grid.Children.Add((IView) secondIconLabel);
-      grid.Children.Add((IView) divider);
-      grid.GestureRecognizers.Add((IGestureRecognizer) tapGesture);
+      Grid grid = new Grid() { StyleClass = CLASS_FileRepo };
+      grid.Children.Add(iconLabel);
+      grid.Children.Add(nameLabel);
+      grid.Children.Add(secondIconLabel);
+      grid.Children.Add(divider);
+      grid.GestureRecognizers.Add(tapGesture);
       return grid;
-    }));
+    });
     Label goBackIconLabel = new Label()
     {
-      StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoGoBackFolderIcon)
+      StyleClass = CLASS_FileRepoGoBackFolderIcon
     };
     Label goBackTextLabel = new Label()
     {
-      StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoGoBackFolderText)
+      StyleClass = CLASS_FileRepoGoBackFolderText
     };
     goBackTextLabel.SetBinding(Label.TextProperty, "GoBackFolderName");
     TapGestureRecognizer goBackGesture = new TapGestureRecognizer()
@@ -262,40 +235,40 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
     goBackGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
     Grid header = new Grid()
     {
-      StyleClass = ((IList<string>) FileRepositoryPage.CLASS_FileRepoHeader),
+      StyleClass = CLASS_FileRepoHeader,
       BackgroundColor = Colors.DarkSlateGray
     };
-    header.Children.Add((IView) goBackIconLabel);
-    header.Children.Add((IView) goBackTextLabel);
-    header.GestureRecognizers.Add((IGestureRecognizer) goBackGesture);
+    header.Children.Add(goBackIconLabel);
+    header.Children.Add(goBackTextLabel);
+    header.GestureRecognizers.Add(goBackGesture);
     // The header appears only inside a folder, where GoBackFolderName is non-empty. Root level and
     // the "nothing found" reset hide it.
-    header.SetBinding(VisualElement.IsVisibleProperty, "GoBackFolderName", converter: ((IValueConverter) new TrueIfStringIsNotEmptyConverter()));
+    header.SetBinding(VisualElement.IsVisibleProperty, "GoBackFolderName", converter: new TrueIfStringIsNotEmptyConverter());
     CollectionView collectionView = new CollectionView()
     {
-      StyleClass = ((IList<string>) Constants.CLASS_Default),
-      ItemsSource = ((IEnumerable) this.ViewModel.List),
-      ItemTemplate = ((DataTemplate) new FileRepositoryPage.FileRepoDataTemplateSelector()
+      StyleClass = Constants.CLASS_Default,
+      ItemsSource = this.ViewModel.List,
+      ItemTemplate = new FileRepoDataTemplateSelector()
       {
         FileTemplate = fileTemplate,
         FolderTemplate = folderTemplate
-      })
+      }
     };
     // ItemsSource is re-bound to "List" because the view model replaces the collection instead of
     // mutating it.
     collectionView.SetBinding(ItemsView.ItemsSourceProperty, "List");
-    collectionView.BindingContext = (object) this.ViewModel;
-    Grid x = new Grid()
+    collectionView.BindingContext = this.ViewModel;
+    Grid layout = new Grid()
     {
       RowDefinitions = {
         new RowDefinition() { Height = GridLength.Auto },
         new RowDefinition() { Height = GridLength.Star }
       }
     };
-    x.Children.Add((IView) header);
-    x.Children.Add((IView) collectionView);
-    x.SetRow((IView) collectionView, 1);
-    await this.AddContentAsync((View) x);
+    layout.Children.Add(header);
+    layout.Children.Add(collectionView);
+    layout.SetRow(collectionView, 1);
+    await this.AddContentAsync(layout);
     await this.UpdateStatusPopupForDismisalAsync("");
   }
 
@@ -311,7 +284,7 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
 
   private string GetAndCreateDirectoryIfNotFound()
   {
-    string path = this._fileService.GetFullPath("repo");
+    string path = this._fileService.GetFullPath(FOLDER_FileRepo);
     if (!Directory.Exists(path))
       Directory.CreateDirectory(path);
     return path;
@@ -323,7 +296,7 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
     // after the viewer closes; a file no app can open says so.
     try
     {
-      await MainThread.InvokeOnMainThreadAsync((Func<Task>) (async () => await Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(fullPath) })));
+      await MainThread.InvokeOnMainThreadAsync(async () => await Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(fullPath) }));
     }
     catch
     {
@@ -340,7 +313,7 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
   private async Task OpenFolderByIdAsync(FileRepositoryPageListModel model)
   {
     int loadFolderId;
-    await this.ShowStatusAsync("Opening folder...");
+    await this.ShowStatusAsync(LoaderMsgOpeningFolder);
     if (model != null)
     {
       this.ViewModel.GoBackId = model.FolderParentId;
@@ -354,7 +327,7 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
       loadFolderId = 0;
     }
     // An empty directoryPath is passed because it is only read when firstLoad is true.
-    await Task.Run((Func<Task>) (async () => await this.UpdateFileRepositoryListViewAsync(string.Empty, loadFolderId, false)));
+    await Task.Run(async () => await this.UpdateFileRepositoryListViewAsync(string.Empty, loadFolderId, false));
   }
 
   private async Task UpdateFileRepositoryListViewAsync(
@@ -362,21 +335,21 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
     int folderId,
     bool firstLoad)
   {
-    bool flag = false;
+    bool isEmpty = false;
     if (this.ALL_FileRepoItems.Length != 0)
     {
       if (firstLoad)
       {
         // On first load, cached files not matched by a current server entry are deleted. A match
         // means the path ends in "<FolderId>/<Name><FileExt>". Delete failures are ignored.
-        string[] strArray = Directory.GetFiles(directoryPath, "*.*", SearchOption.AllDirectories);
-        for (int index = 0; index < strArray.Length; ++index)
+        string[] cachedFiles = Directory.GetFiles(directoryPath, "*.*", SearchOption.AllDirectories);
+        for (int index = 0; index < cachedFiles.Length; ++index)
         {
-          if (!((IEnumerable<FileRepositoryPageListModel>) this.ALL_FileRepoItems).Any<FileRepositoryPageListModel>((Func<FileRepositoryPageListModel, bool>) (x => x.FileId > 0 && strArray[index].EndsWith(Path.Combine(x.FolderId.ToString(), x.Name + x.FileExt), StringComparison.Ordinal))))
+          if (!this.ALL_FileRepoItems.Any(x => x.FileId > 0 && cachedFiles[index].EndsWith(Path.Combine(x.FolderId.ToString(), x.Name + x.FileExt), StringComparison.Ordinal)))
           {
             try
             {
-              File.Delete(strArray[index]);
+              File.Delete(cachedFiles[index]);
             }
             catch
             {
@@ -387,19 +360,19 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
       // The items shown for folderId are its files (FileId > 0) plus its subfolders (FileId 0
       // whose FolderParentId equals folderId). For example, folderId 0 shows root files and
       // top-level folders.
-      List<FileRepositoryPageListModel> list = ((IEnumerable<FileRepositoryPageListModel>) this.ALL_FileRepoItems).Where<FileRepositoryPageListModel>((Func<FileRepositoryPageListModel, bool>) (x => x.FolderId == folderId && x.FileId > 0 || x.FolderParentId == folderId && x.FileId == 0)).ToList<FileRepositoryPageListModel>();
-      this.ViewModel.List = new ObservableCollection<FileRepositoryPageListModel>((IEnumerable<FileRepositoryPageListModel>) list);
-      flag = list.Count == 0;
+      List<FileRepositoryPageListModel> list = this.ALL_FileRepoItems.Where(x => x.FolderId == folderId && x.FileId > 0 || x.FolderParentId == folderId && x.FileId == 0).ToList();
+      this.ViewModel.List = new ObservableCollection<FileRepositoryPageListModel>(list);
+      isEmpty = list.Count == 0;
     }
     else
-      flag = true;
+      isEmpty = true;
     // An empty result resets navigation to root state, so the back header hides.
-    if (flag)
+    if (isEmpty)
     {
       this.ViewModel.GoBackId = 0;
       this.ViewModel.GoBackFolderName = string.Empty;
     }
-    await this.UpdateStatusPopupForDismisalAsync(flag ? "Nothing found." : string.Empty);
+    await this.UpdateStatusPopupForDismisalAsync(isEmpty ? LoaderMsgNothingFound : string.Empty);
     BusyHelper.IsNotBusyNow();
   }
 
@@ -413,7 +386,7 @@ public class FileRepositoryPage : BasePage<FileRepositoryViewModel>
     {
       // An entry with a non-empty FileExt is treated as a file. Null or empty means folder. Other
       // item types get no template.
-      return !(item is FileRepositoryPageListModel repositoryPageListModel) ? (DataTemplate) null : (!(repositoryPageListModel.FileExt?.Length > 0) ? this.FolderTemplate : this.FileTemplate);
+      return item is FileRepositoryPageListModel model ? (model.FileExt?.Length > 0 ? this.FileTemplate : this.FolderTemplate) : null;
     }
   }
 }

@@ -46,9 +46,8 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
     this.ViewModel.TitleViewIconVisible = true;
     this.ViewModel.StatusActivityVisible = false;
     this.ViewModel.StatusMessageVisible = false;
-    // This matches TITLEVIEW_Title. It is restored each time the page is shown, replacing the
-    // success text.
-    this.ViewModel.LabelInfo = "Please insert your email above, then click [Submit].\n\nAn email with a link to create a new password will be sent to your registered email address.";
+    // Restored each time the page is shown, replacing the success text.
+    this.ViewModel.LabelInfo = TITLEVIEW_Title;
     return Task.CompletedTask;
   }
 
@@ -57,12 +56,12 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
     Label labelInfo = new Label();
     labelInfo.SetBinding(Label.TextProperty, "LabelInfo");
     VerticalStackLayout stackLayout = new VerticalStackLayout() { Spacing = 20.0 };
-    stackLayout.Children.Add((IView) this._elementService.CreateQuestionEntry("Enter your email for password reset", "Email", true, null, "", TextAlignment.Center, null, "", true, false, false, null, 3900, false, null));
-    stackLayout.Children.Add((IView) labelInfo);
-    await this.AddContentAsync((View) new ScrollView()
+    stackLayout.Children.Add(this._elementService.CreateQuestionEntry(STRING_EnterEmail, "Email", horizontalTextAlignment: TextAlignment.Center));
+    stackLayout.Children.Add(labelInfo);
+    await this.AddContentAsync(new ScrollView()
     {
-      StyleClass = ((IList<string>) Constants.CLASS_Default),
-      Content = (View) stackLayout
+      StyleClass = Constants.CLASS_Default,
+      Content = stackLayout
     });
   }
 
@@ -76,31 +75,31 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
     {
       // Emails shorter than 4 characters are rejected before the validator runs.
       if (this.ViewModel.Email.Length < 4 || !this._validationService.ValidateEmail(borderEmail))
-        this._validationService.ApplyFailedValidationOnView((View) borderEmail, "Invalid Email Entered");
+        this._validationService.ApplyFailedValidationOnView(borderEmail, "Invalid Email Entered");
       else if (this._validationService.ValidateEmail(borderEmail))
       {
-        await this.ShowStatusAsync("Authenticating...");
+        await this.ShowStatusAsync(STRING_Authenticating);
         bool success = false;
         CommonValModel model = new CommonValModel { Val = ViewModel.Email.Trim() };
-        await Task.Run((Func<Task>) (async () =>
+        await Task.Run(async () =>
         {
           try
           {
             string json = this._jsonService.TrySerializeModel<CommonValModel>(model);
-            HttpResponseMessage httpResponseMessage = await this._restService.PostResponseAsync("Common/ForgotPassword/", json, false);
+            HttpResponseMessage response = await this._restService.PostResponseAsync(API_PasswordReset, json, false);
             // Only a 200 response counts as success. Other statuses and exceptions leave success
             // false, and the generic connection message is shown.
-            if (httpResponseMessage.StatusCode == HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
-              success = httpResponseMessage.IsSuccessStatusCode;
-              this.CallDisplayAlertFromMainThread("Success!", "Please check your email and follow the instructions.", "Ok");
+              success = response.IsSuccessStatusCode;
+              this.CallDisplayAlertFromMainThread(STRING_Success, STRING_CheckEmail, "Ok");
               StringBuilder stringBuilder = new StringBuilder();
-              stringBuilder.Append("Success!");
+              stringBuilder.Append(STRING_Success);
               stringBuilder.Append(Environment.NewLine);
-              stringBuilder.Append("Please check your email and follow the instructions.");
+              stringBuilder.Append(STRING_CheckEmail);
               stringBuilder.Append(Environment.NewLine);
               stringBuilder.Append(Environment.NewLine);
-              stringBuilder.Append("If you do not get an email, please ensure you have been registered.");
+              stringBuilder.Append(STRING_NoEmail);
               this.ViewModel.LabelInfo = stringBuilder.ToString();
               // After success the submit icon is hidden to prevent repeat requests.
               this.ViewModel.TitleViewIconVisible = !success;
@@ -110,7 +109,7 @@ public class ForgotPasswordPage : BasePage<ForgotPasswordViewModel>
           catch
           {
           }
-        }));
+        });
         if (!success)
           await this.UpdateStatusPopupForDismisalAsync("Unable to connect to server. Save your work, and try again.");
       }

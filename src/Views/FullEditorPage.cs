@@ -25,9 +25,9 @@ public class FullEditorPage : BasePage<FullEditorViewModel>
       BindingContext = this.ViewModel.BindingContext
     };
     editor.SetBinding(Editor.TextProperty, this.ViewModel.ReportBindingText);
-    await this.AddContentAsync((View) new ScrollView()
+    await this.AddContentAsync(new ScrollView()
     {
-      Content = ((View) editor)
+      Content = editor
     });
     // Focus is set after the content is added so the keyboard opens straight away.
     editor.Focus();
