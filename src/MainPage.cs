@@ -861,13 +861,11 @@ namespace telbevo
                 {
                     if (!BusyHelper.IsBusy())
                     {
-                        var i = m.Value;
-
                         ToggleMenu(ViewModel.MenuId);
 
                         // Menu entries are chosen by number; 1 to 3 run off the main thread and
                         // release the busy flag afterwards, the others navigate.
-                        switch (i)
+                        switch (m.Value)
                         {
                             case EnumMenuActions.MainCreateNewReport:
                                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}/{nameof(CreateReportPage)}", CreateNavParameters(new CreateReportViewModel(), "model"));
@@ -968,7 +966,7 @@ namespace telbevo
                 case NetworkAccess.Internet:
                     try
                     {
-                        var response = (await this._restService.GetResponseAsync("CsoReport/InitAppV8", true));
+                        var response = await this._restService.GetResponseAsync("CsoReport/InitAppV8", true);
                         var resp = await response.Content.ReadAsStringAsync() ?? string.Empty;
 
                         // A body of one character or less is treated as no data.

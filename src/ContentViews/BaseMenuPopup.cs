@@ -60,12 +60,12 @@ namespace telbevo.ContentViews
                     // The divider spans both columns of the row grid.
                     Grid.SetColumnSpan(line, 2);
 
-                    Grid m = new() { StyleClass = Constants.CLASS_Menu };
-                    m.Children.Add(icon);
-                    m.Children.Add(text);
-                    m.Children.Add(line);
+                    Grid row = new() { StyleClass = Constants.CLASS_Menu };
+                    row.Children.Add(icon);
+                    row.Children.Add(text);
+                    row.Children.Add(line);
 
-                    return m;
+                    return row;
                 })
             };
             view.SetBinding(ItemsView.ItemsSourceProperty, nameof(ViewModel.MenuList));
@@ -86,7 +86,6 @@ namespace telbevo.ContentViews
                     // Selection is broadcast through the strong messenger instead of a return
                     // value, so the receiver must handle MenuMessage and close the popup.
                     StrongReferenceMessenger.Default.Send(new MenuMessage(x));
-                    return;
                 });
             }
         }

@@ -233,14 +233,14 @@ public class CalendarPage : BasePage<CalendarViewModel>
             }
         };        
 
-        BoxView bov = new()
+        BoxView separator = new()
         {
             StyleClass = Constants.CLASS_Default,
             VerticalOptions = LayoutOptions.End
         };
         // The separator spans three columns so it can run under the date, the icon and the
         // details.
-        Grid.SetColumnSpan(bov, 3);
+        Grid.SetColumnSpan(separator, 3);
 
         TapGestureRecognizer t = new()
         {
@@ -257,7 +257,7 @@ public class CalendarPage : BasePage<CalendarViewModel>
                 dateLabel,
                 iconBorder,
                 detailsTimeVSL,
-                bov
+                separator
             },
             GestureRecognizers = { t }
         };

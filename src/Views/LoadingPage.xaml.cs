@@ -20,9 +20,6 @@ public partial class LoadingPage : ContentPage
         BusyHelper.IsBusy();
     }
 
-    /// <summary>
-    /// OnNavigatedTo
-    /// </summary>
     protected override async void OnNavigatedTo(NavigatedToEventArgs args)
     {
         base.OnNavigatedTo(args);

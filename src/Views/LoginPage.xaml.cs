@@ -35,17 +35,11 @@ public class LoginPage : BasePage<LoginViewModel>
         _validationService = validationService;
     }
 
-    /// <summary>
-    /// PreContentBuiltAsync
-    /// </summary>
     protected override Task PreContentBuiltAsync(IDictionary<string, object> query)
     {
         return Task.CompletedTask;
     }
 
-    /// <summary>
-    /// BuildContentAsync
-    /// </summary>
     protected override async Task BuildContentAsync()
     {
         Border forgotView = new Border()
@@ -58,7 +52,7 @@ public class LoginPage : BasePage<LoginViewModel>
                 StyleClass = CLASS_ButtonText,
                 Text = "Forgot Password?"
             },
-            GestureRecognizers = { new TapGestureRecognizer() { Command = CommandForgortPassword } }
+            GestureRecognizers = { new TapGestureRecognizer() { Command = CommandForgotPassword } }
         };
 
         Label versionLabel = new Label()
@@ -115,9 +109,6 @@ public class LoginPage : BasePage<LoginViewModel>
         }
     }
 
-    /// <summary>
-    /// ExecuteTitleIconTaped
-    /// </summary>
     protected override async Task ExecuteTitleIconTappedAsync()
     {
         if (!BusyHelper.IsBusy())
@@ -258,19 +249,13 @@ public class LoginPage : BasePage<LoginViewModel>
         return success;
     }
 
-    /// <summary>
-    /// Commands
-    /// </summary>
-
-    private ICommand CommandForgortPassword =>
+    // Commands
+    private ICommand CommandForgotPassword =>
         new Command(async () =>
         {
             await Shell.Current.GoToAsync("//LoginPage/ForgotPasswordPage", CreateNavParameters(new ForgotPasswordViewModel()));
         });
 
-    /// <summary>
-    /// LoginModel
-    /// </summary>
     public class LoginModel
     {
         public string Email { get; set; } = string.Empty;

@@ -26,9 +26,6 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
         _fileService = fileService;
     }
 
-    /// <summary>
-    /// PreContentBuiltAsync
-    /// </summary>
     protected override Task PreContentBuiltAsync(IDictionary<string, object> query)
     {
         // Media type 7 is treated as video here and in the layout below; every other value is
@@ -38,9 +35,6 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
         return Task.CompletedTask;
     }
 
-    /// <summary>
-    /// BuildContentAsync
-    /// </summary>
     protected override async Task BuildContentAsync()
     {
         // This page's required fields belong to no validation list (0 records nothing), so they
@@ -58,7 +52,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
 
         bool isVideo = ViewModel.MediaItem.MediaType == EnumReportMediaTypes.Video;
 
-        Border socialView = _elementService.CreateMultipleButtonTextWithIconsQuestion("What would you like to do?",
+        Border actionButtons = _elementService.CreateMultipleButtonTextWithIconsQuestion("What would you like to do?",
             [STRING_Remove, "Change"],
                                         CommandAction,
             [
@@ -104,7 +98,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
             StyleClass = Constants.CLASS_Default,
             Children =
             {
-                socialView, imageGrid
+                actionButtons, imageGrid
             }
         };
 
@@ -113,9 +107,6 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
         await AddContentAsync(pageScroll);
     }
 
-    /// <summary>
-    /// ExecuteTitleIconTapped
-    /// </summary>
     protected override async Task ExecuteTitleIconTappedAsync()
     {
         if (!BusyHelper.IsBusy())
@@ -142,9 +133,7 @@ public class MediaChangerPage : BasePage<MediaChangerViewModel>
     }
 
 
-    /// <summary>
-    /// Commands
-    /// </summary>
+    // Commands
     public ICommand CommandAction =>
         new Command<CommandButtonModel>(async (x) =>
         {

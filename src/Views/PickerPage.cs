@@ -17,7 +17,6 @@ namespace telbevo.Views
 
         string? OriginalItems;
 
-        //==============================================================0
         public PickerPage(
             IComparerService comparerService,
             IJsonService jsonService,
@@ -29,7 +28,6 @@ namespace telbevo.Views
 
             OriginalItems = string.Empty;
         }
-        //==============================================================1
         class PickerDataTemplateSelector : DataTemplateSelector
         {
             public DataTemplate? ItemTemplate { get; set; }
@@ -50,7 +48,6 @@ namespace telbevo.Views
                     : null;
             }
         }
-        //==============================================================2 override
         protected override async Task BuildContentAsync()
         {
             // Snapshot of the list as it stood on entry; LeaveRequestedWithoutSavingAsync rebuilds
@@ -159,7 +156,6 @@ namespace telbevo.Views
 
             await AddContentAsync(PickerCV);
         }
-        //==============================================================3 override
         protected override async Task ExecuteTitleIconTappedAsync()
         {
             if (BusyHelper.IsBusy())
@@ -171,7 +167,6 @@ namespace telbevo.Views
             await Shell.Current.GoToAsync("..",
                 CreateNavParameters(ViewModel, nameof(PickerPage)));
         }
-        //==============================================================4 override
         protected override async ValueTask<bool> LeaveRequestedWithoutSavingAsync()
         {
             if (BusyHelper.IsBusy())
@@ -217,7 +212,6 @@ namespace telbevo.Views
             // its own.
             return false;
         }
-        //==============================================================5 override
         protected override bool OnBackButtonPressed()
         {
             // Returning true stops the default back handling; the confirm flow runs afterwards on
@@ -228,14 +222,12 @@ namespace telbevo.Views
             });
             return true;
         }
-        //==============================================================6
         bool IsOtherSelected()
         {
             // Matches the literal entry text "Other", so renaming that entry disables the
             // custom-text prompt.
             return ViewModel.Items.Any(x => x.Text == "Other" && x.Selected);
         }
-        //==============================================================7
         #region Commands
         internal ICommand CommandTapped
             => new Command<PickerItemViewModel>(async (item) =>

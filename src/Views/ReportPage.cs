@@ -446,11 +446,9 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     }
 
                     // Validate rest of the report fields
-                    if ((allValid && !_validationService.CheckRegularValidation(ValidationList.Validations, ViewModel)))
+                    if (allValid && !_validationService.CheckRegularValidation(ValidationList.Validations, ViewModel))
                     {
-                        string addon = string.Empty;
-
-                        CallDisplayAlertFromMainThread("Validation Error", "Some items are missing, please see items marked in red." + addon, "Ok");
+                        CallDisplayAlertFromMainThread("Validation Error", "Some items are missing, please see items marked in red.", "Ok");
                     }
                     // Review Report
                     else if (allValid)
@@ -577,7 +575,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
             }
             else
             {
-                CallDisplayAlertFromMainThread("Error", $"Maximum number of media items reached.", "Ok");
+                CallDisplayAlertFromMainThread("Error", "Maximum number of media items reached.", "Ok");
                 BusyHelper.IsNotBusyNow();
             }
         }
@@ -705,12 +703,11 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     string localPath = _fileService.GetFullPath(mediaItem.Filename);
 
                     using (Stream sourceStream = await videoResult.OpenReadAsync())
-                    using (FileStream outSteam = new FileStream(localPath, FileMode.Create))
+                    using (FileStream outStream = new FileStream(localPath, FileMode.Create))
                     {
-                        await sourceStream.CopyToAsync(outSteam);
+                        await sourceStream.CopyToAsync(outStream);
                     }
 
-                    bool chk = File.Exists(localPath);
                     double fileSize = new FileInfo(localPath).Length / CONVERT_ByteToMb;
 
                     // MAX_FileSizeMb is 11 while the message speaks of 10 MB, so a file of 10.5 MB
@@ -885,10 +882,8 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                 // spamming server requests Acknowledge, Picker, etc.
                 if (!BusyHelper.IsBusy())
                 {
-                    int enumValue = m.Value;
-
                     ToggleMenu(ViewModel.MenuId);
-                    switch (enumValue)
+                    switch (m.Value)
                     {
                         case EnumMenuActions.ReportSave:
 

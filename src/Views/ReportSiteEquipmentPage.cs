@@ -170,7 +170,7 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
         ViewModel.SV = new()
         {
             StyleClass = Constants.CLASS_Default,
-            Content = GetOutterBorder(list)
+            Content = GetOuterBorder(list)
         };
 
         await AddContentAsync(ViewModel.SV);
@@ -272,7 +272,7 @@ public class ReportSiteEquipmentPage : BasePage<ReportSiteEquipmentViewModel>, I
 
     // Helpers
 
-    VerticalStackLayout GetOutterBorder(List<Border> borders)
+    VerticalStackLayout GetOuterBorder(List<Border> borders)
     {
         var vsl = new VerticalStackLayout { StyleClass = Constants.CLASS_DefaultSpacing };
 

@@ -97,7 +97,7 @@ public class ReportUploadPage :
         ViewModel.LblInfo = "Processing Worksheet Data...";
         // Holds the outcome appended to the tracker line for this report: the success text or the
         // reason it was not submitted.
-        string Result = string.Empty;
+        string outcome = string.Empty;
         ReportData? LoadedReport = _dataService.LoadReportV2ByCso(reportListItem.CsoNumber);
 
         if (LoadedReport is not null)
@@ -267,33 +267,33 @@ public class ReportUploadPage :
                                 {
                                     ViewModel.StatusMessage = "Report Submitted";
                                     ViewModel.LblInfo = $"Successfully submitted cso report {LoadedReport.CsoNumber}";
-                                    Result = "Successfully submitted";
+                                    outcome = "Successfully submitted";
                                     // Local data for this report is deleted only after the server
                                     // returns a positive ReportId; every other outcome keeps it
                                     // for a later retry.
                                     await _dataService.DeleteAllByCsoAsync(LoadedReport.CsoNumber, false);
                                 }
-                                else { Result = serverResponse.Message; }
+                                else { outcome = serverResponse.Message; }
                             }
-                            else { Result = ERROR_GenericServer; }
+                            else { outcome = ERROR_GenericServer; }
                         }
                         else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             // Unauthorized is reported separately because retrying will not help
                             // until the engineer signs in again.
-                            Result = "Login Expired, signout and in again of the app to re-upload the report.";
+                            outcome = "Login Expired, signout and in again of the app to re-upload the report.";
                         }
-                        else { Result = response?.ReasonPhrase ?? ERROR_GenericServer; }
+                        else { outcome = response?.ReasonPhrase ?? ERROR_GenericServer; }
                     }
-                    catch (Exception ex) { Result = $"Server Communication Failed, {ex.Message}"; }
+                    catch (Exception ex) { outcome = $"Server Communication Failed, {ex.Message}"; }
                 }
-                else { Result = "A media item failed to load, unblock the report and check media items."; }
+                else { outcome = "A media item failed to load, unblock the report and check media items."; }
             }
-            else { Result = "Can't Create MultipartContent, try to unblock the report and resubmit."; }
+            else { outcome = "Can't Create MultipartContent, try to unblock the report and resubmit."; }
         }
-        else { Result = "Can't Load, try to unblock the report and resubmit."; }
+        else { outcome = "Can't Load, try to unblock the report and resubmit."; }
 
-        ViewModel.CsoTracker.Add($"{reportListItem.CsoNumber.ToString()} : {Result}");
+        ViewModel.CsoTracker.Add($"{reportListItem.CsoNumber.ToString()} : {outcome}");
         ViewModel.ReportList.RemoveAt(ViewModel.ReportList.Count - 1);
 
         await StartProcessAsync();

@@ -139,25 +139,25 @@ public class ReportVanStockUsagePage :
             // True here means the entries differ from what was saved. With no saved list the
             // baseline is all zeros of the same length, so a page where every field is left blank
             // counts as unchanged.
-            var validation = !await Task.Run(() =>
+            var saveChanges = !await Task.Run(() =>
             {
                 var newVals = ViewModel.List.OrderBy(x => x.InventoryEquipmentId).Select(x => int.TryParse(x.Quantity, out int result) ? result : 0).ToArray();
-                var originalvals = ViewModel.VanStockData.EquipmentList.OrderBy(x => x.InventoryEquipmentId).Select(x => x.Quantity).ToArray();
-                if (originalvals.Length == 0)
+                var originalVals = ViewModel.VanStockData.EquipmentList.OrderBy(x => x.InventoryEquipmentId).Select(x => x.Quantity).ToArray();
+                if (originalVals.Length == 0)
                 {
-                    originalvals = new int[newVals.Length];
+                    originalVals = new int[newVals.Length];
                 }
-                return _comparerService.AreIntArraysEqual(originalvals, newVals);
+                return _comparerService.AreIntArraysEqual(originalVals, newVals);
             });
 
-            if (validation)
+            if (saveChanges)
             {
-                // The alert returns true for "Leave", so validation stays true only when the user
+                // The alert returns true for "Leave", so saveChanges stays true only when the user
                 // picks "Save".
-                validation = !await DisplayAlert("Confirm", "Leave without saving changes?", "Leave", "Save");
+                saveChanges = !await DisplayAlert("Confirm", "Leave without saving changes?", "Leave", "Save");
             }
 
-            if (validation)
+            if (saveChanges)
             {
                 // The busy flag is cleared at once so ExecuteTitleIconTappedAsync passes its busy
                 // check and saves.
