@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Microsoft.Maui.Graphics;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.ViewModels;
 
@@ -64,7 +65,7 @@ namespace telbevo.Services
                     DateStringDay = x.StartDate.ToString(FORMAT_Day) + Environment.NewLine,
                     Details = $"{x.DetailSiteName}\n{x.DetailSiteAddress1},{x.DetailSiteCity}\nCso: {x.CsoNumber} : {x.DetailJob}\nAttending: {x.EngNames}",
                     Time = x.StartDate.ToString("HH:mm"),
-                    Type = 3,
+                    Type = EnumCalendarEntryTypes.Job,
                     IconColor = iconColor,
                 }).ToList();
 
@@ -107,7 +108,7 @@ namespace telbevo.Services
                 DateStringDay = x.HolidayDate.ToString(FORMAT_Day) + Environment.NewLine,
                 Icon = "\uE92C",
                 Details = STRING_Holiday,
-                Type = 1,
+                Type = EnumCalendarEntryTypes.Holiday,
                 IconBgColor = Colors.DarkOliveGreen,
             }).ToList();
             items.AddRange(holidaysMods);
@@ -123,7 +124,7 @@ namespace telbevo.Services
                 Icon = "\uE92B",
                 Details = x.Location + "\n" + ConvertEnumCalendarNotesTimeReference(x.TimeRef),
                 TimeOfDayRef = x.TimeRef,
-                Type = 2,
+                Type = EnumCalendarEntryTypes.Note,
                 IconBgColor = Colors.DarkGoldenrod,
             }).ToList();
             items.AddRange(notesMods);

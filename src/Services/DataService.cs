@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Threading.Tasks;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.ViewModels;
 
@@ -26,7 +27,7 @@ namespace telbevo.Services
             _restService = restService;
         }
 
-        #region Main Csoappf Methods
+        #region Main CsoListOnApp Methods
 
         public bool MarkReportAsReady(int cso)
         {
@@ -170,8 +171,8 @@ namespace telbevo.Services
 
         public SiteEquipmentGlobalListForAppModel[] LoadSiteEquipmentGlobalList()
         {
-            string filename = LoadJsonFile(GetSiteEquipmentGlobalFileName);
-            SiteEquipmentGlobalListForAppModel[] models = _jsonService.TryDeserializeArray<SiteEquipmentGlobalListForAppModel>(filename);
+            string json = LoadJsonFile(GetSiteEquipmentGlobalFileName);
+            SiteEquipmentGlobalListForAppModel[] models = _jsonService.TryDeserializeArray<SiteEquipmentGlobalListForAppModel>(json);
 
             return models;
         }
@@ -239,7 +240,7 @@ namespace telbevo.Services
                 // The prefix ends with the engineer value and an underscore, so deleting job 12
                 // never matches files of job 123 or of another engineer, since "12_5_" is not a
                 // prefix of "123_5_".
-                string csoCompareString = $"{csoString}{Preferences.Get("pref2", 0)}{STRING_Underscore}";
+                string csoCompareString = $"{csoString}{Preferences.Get(Constants.PREF_EngineerId, 0)}{STRING_Underscore}";
                 if (filename.StartsWith(csoCompareString))
                 {
                     _fileService.DeletePath(filePaths[i]);
@@ -313,8 +314,8 @@ namespace telbevo.Services
 
         public ReportTypeListViewModel[] LoadReportTypeList()
         {
-            string filename = LoadJsonFile(GetReportTypeFileName);
-            ReportTypeListViewModel[] arr = _jsonService.TryDeserializeArray<ReportTypeListViewModel>(filename);
+            string json = LoadJsonFile(GetReportTypeFileName);
+            ReportTypeListViewModel[] arr = _jsonService.TryDeserializeArray<ReportTypeListViewModel>(json);
 
             return arr;
         }
@@ -386,18 +387,18 @@ namespace telbevo.Services
         /// </summary>
         private static string GetFullReportName(int cso)
         {
-            return $"{cso}{STRING_Underscore}{Preferences.Get("pref2", 0)}{STRING_Underscore}{fileBaseReport}{fileExt}";
+            return $"{cso}{STRING_Underscore}{Preferences.Get(Constants.PREF_EngineerId, 0)}{STRING_Underscore}{fileBaseReport}{fileExt}";
         }
 
         /// <summary>
         /// The shared list files carry pref2 directly with no separator, e.g. "csolistapp7.txt", so
         /// each engineer keeps their own copy on the same device.
         /// </summary>
-        private static string GetCsoListAppName => $"{fileCsoListApp}{Preferences.Get("pref2", 0)}{fileExt}";
+        private static string GetCsoListAppName => $"{fileCsoListApp}{Preferences.Get(Constants.PREF_EngineerId, 0)}{fileExt}";
 
-        private static string GetReportTypeFileName => $"{fileReportType}{Preferences.Get("pref2", 0)}{fileExt}";
+        private static string GetReportTypeFileName => $"{fileReportType}{Preferences.Get(Constants.PREF_EngineerId, 0)}{fileExt}";
 
-        private static string GetSiteEquipmentGlobalFileName => $"{fileSiteEquGlobal}{Preferences.Get("pref2", 0)}{fileExt}";
+        private static string GetSiteEquipmentGlobalFileName => $"{fileSiteEquGlobal}{Preferences.Get(Constants.PREF_EngineerId, 0)}{fileExt}";
 
         private static string EncodeIntoBase64(string text)
         {
@@ -408,8 +409,7 @@ namespace telbevo.Services
         private static string DecodeFromBase64(string encodedText)
         {
             byte[] encodedBytes = Convert.FromBase64String(encodedText);
-            byte[] decodedBytes = encodedBytes;
-            return System.Text.Encoding.UTF8.GetString(decodedBytes);
+            return System.Text.Encoding.UTF8.GetString(encodedBytes);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace telbevo.Services
         private static readonly string[] CLASS_SectionButton = ["SectionButton"];
         private static readonly string[] CLASS_PickerHolder = ["Entry", "PickerHolder"];
         private static readonly string[] OPTIONS_StringNoYes = ["No", "Yes"];
-        private static readonly int[] OPTIONS_IntNoYes = [10, 11];
+        private static readonly int[] OPTIONS_IntNoYes = [BtnIntNo, BtnIntYes];
         private const string EVENT_Focused = "Focused";
         private const string EVENT_Unfocused = "Unfocused";
         private const string EVENT_SelectedIndexChanged = "SelectedIndexChanged";
@@ -362,18 +362,18 @@ namespace telbevo.Services
                 // MediaSource 0 is passed by the gallery button and 1 by the capture button. The
                 // add command tells the two apart this way and uses BorderMedia and MediaIndex to
                 // locate the element.
-                MediaItemViewModel mids = new()
+                MediaItemViewModel galleryItem = new()
                 {
                     MediaType = mediaType,
                     BorderMedia = parent,
-                    MediaSource = 0,
+                    MediaSource = EnumMediaSources.Gallery,
                     MediaIndex = groupIndex
                 };
-                MediaItemViewModel midc = new()
+                MediaItemViewModel captureItem = new()
                 {
                     MediaType = mediaType,
                     BorderMedia = parent,
-                    MediaSource = 1,
+                    MediaSource = EnumMediaSources.Camera,
                     MediaIndex = groupIndex
                 };
 
@@ -384,10 +384,10 @@ namespace telbevo.Services
                 };
                 // Media type 7 gets a recorder icon and label in place of a camera; every other
                 // type uses the camera.
-                Label buttonCapture = GetMediaButtonLabel(mediaType == 7 
-                    ? "\ue911" 
+                Label buttonCapture = GetMediaButtonLabel(mediaType == EnumReportMediaTypes.Video 
+                    ? FONT_ICON_Video 
                     : "\ue910", 
-                    mediaType == 7 
+                    mediaType == EnumReportMediaTypes.Video 
                     ? STRING_Recorder 
                     : STRING_Camera, 
                     CLASS_ButtonMedia);
@@ -397,7 +397,7 @@ namespace telbevo.Services
                     TapGestureRecognizer tgrMediaItemsSource = new()
                     {
                         Command = commandAdd,
-                        CommandParameter = mids
+                        CommandParameter = galleryItem
                     };
 
                     buttonGallery.GestureRecognizers.Add(tgrMediaItemsSource);
@@ -405,7 +405,7 @@ namespace telbevo.Services
                     TapGestureRecognizer tgrCaptureItemSource = new()
                     {
                         Command = commandAdd,
-                        CommandParameter = midc
+                        CommandParameter = captureItem
                     };
 
                     buttonCapture.GestureRecognizers.Add(tgrCaptureItemSource);
@@ -1114,7 +1114,7 @@ namespace telbevo.Services
             {
                 View = border,
                 RegularValidation = EnumRegularValidations.EntryPicker,
-                IsPickerEquipmentType = pickerType == 2
+                IsPickerEquipmentType = pickerType == EnumPickerTypes.EquipmentType
             });
 
             return border;
@@ -1158,7 +1158,7 @@ namespace telbevo.Services
 
         #region SECTIONS
         public Grid CreateSectionHeader(string text, bool isToggle = false, string bindVisibility = "", 
-            int toggleType = 1, ICommand commandGroupVisibility = null, 
+            int toggleType = EnumSectionTypeToggles.ShowHide, ICommand commandGroupVisibility = null, 
             string checkboxBinding = "", ICommand commandCheckbox = null)
         {
             Label labelTitle = GetBasicLabel(text, CLASS_Section);
@@ -1198,7 +1198,7 @@ namespace telbevo.Services
 
                 // The checkbox is added only for toggle type 0 with a binding path; the default
                 // type 1 never gets one. Its command receives the binding path.
-                if (toggleType == 0 && checkboxBinding.Length > 0)
+                if (toggleType == EnumSectionTypeToggles.Checkbox && checkboxBinding.Length > 0)
                 {
                     CheckBox checkbox = new()
                     {
@@ -1373,13 +1373,13 @@ namespace telbevo.Services
             // set before building a form.
             switch (ValidationListType)
             {
-                case 1:
+                case EnumValidationListTypes.Report:
                     ValidationListReport.Validations.Add(model);
                     break;
-                case 2:
+                case EnumValidationListTypes.CalendarAddEvent:
                     ValidationListCalendarAddEvent.Validations.Add(model);
                     break;
-                case 3:
+                case EnumValidationListTypes.SiteEquipment:
                     ValidationListSiteEquipment.Validations.Add(model);
                     break;
             }

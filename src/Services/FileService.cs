@@ -1,3 +1,5 @@
+using telbevo.Data;
+
 namespace telbevo.Services;
 
 /// <summary>
@@ -65,13 +67,13 @@ public class FileService : IFileService
     /// </summary>
     public string GetRandomFilename(int cso, int fileType)
 	{
-		string extension = (fileType == 1) ? ".jpg" : ".png";
+		string extension = (fileType == EnumFileTypes.Jpg) ? Constants.StringExtJPG : Constants.StringExtPNG;
 
-		return $"{cso}_{Preferences.Get("pref2", 0)}_{Guid.NewGuid():N}{extension}";
+		return $"{cso}_{Preferences.Get(Constants.PREF_EngineerId, 0)}_{Guid.NewGuid():N}{extension}";
 	}
 	#endregion
 			
-	#region Decipher from Dependency
+	#region Check and delete
 	/// <summary>
 	/// Any exception while resolving or checking the path is reported as the file not existing.
 	/// </summary>
@@ -114,7 +116,7 @@ public class FileService : IFileService
     }
 	#endregion
 	
-	#region Decipher in rest
+	#region Save and copy
 	/// <summary>
 	/// FileMode.Create overwrites an existing file of the same name; exceptions are not caught
 	/// here.
@@ -135,7 +137,7 @@ public class FileService : IFileService
 	/// </summary>
 	public async Task<string> SaveImageFromDrawingViewAsync(Stream stream, int cso)
 	{
-	    string filePath = GetFullPath(GetRandomFilename(cso, 0));
+	    string filePath = GetFullPath(GetRandomFilename(cso, EnumFileTypes.Png));
 	    
 	    try
         { 

@@ -1,5 +1,6 @@
 using Android.App;
 using Firebase.Messaging;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.Services;
@@ -19,8 +20,8 @@ public class FirebaseService : FirebaseMessagingService
     {
         base.OnNewToken(token);
 
-        Preferences.Set("pref11", token);
-        Preferences.Set("pref12", true);
+        Preferences.Set(Constants.PREF_PushToken, token);
+        Preferences.Set(Constants.PREF_PushTokenNeedsUploading, true);
     }
 
     public override void OnMessageReceived(RemoteMessage message)

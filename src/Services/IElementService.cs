@@ -59,7 +59,7 @@ namespace telbevo.Services
         /// <summary>
         /// toggleType defaults to 1, which is ShowHide.
         /// </summary>
-        Grid CreateSectionHeader(string text, bool isToggle = false, string bindVisibility = "", int toggleType = 1, ICommand commandGroupVisibility = null, string checkboxBinding = "", ICommand commandCheckbox = null);
+        Grid CreateSectionHeader(string text, bool isToggle = false, string bindVisibility = "", int toggleType = Data.EnumSectionTypeToggles.ShowHide, ICommand commandGroupVisibility = null, string checkboxBinding = "", ICommand commandCheckbox = null);
         Grid CreateSectionSubHeaderWithButton<T>(string text, string buttonText, string buttonIcon, ICommand command, T commandParameter);        
         VerticalStackLayout CreateGroupStack(string bindSectionVisibility = "");
         Border GetBorderWithQuestionAndView(string question, View view);

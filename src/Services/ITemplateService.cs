@@ -11,6 +11,6 @@ namespace telbevo.Services
         /// <summary>
         /// This builds the site equipment section on the given report model.
         /// </summary>
-        void CreatetSiteEquipmentSection(ReportViewModel reportModel);
+        void CreateSiteEquipmentSection(ReportViewModel reportModel);
     }
 }

@@ -5,6 +5,7 @@ using AndroidX.Core.Content;
 using Firebase.Messaging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
+using telbevo.Data;
 
 namespace telbevo.Services
 {
@@ -39,7 +40,7 @@ namespace telbevo.Services
             bool isSubscribed = false;
             // Once the flag is stored the whole check is skipped, so a permission revoked later is
             // not noticed here, and the user's own choice on the About page is kept.
-            if (!Preferences.ContainsKey("pref10")) //only run if not answered already
+            if (!Preferences.ContainsKey(Constants.PREF_PushNotifications)) //only run if not answered already
             {
                 var activity = Platform.CurrentActivity ?? throw new NullReferenceException("Current activity is null");
                 // The request is asynchronous: its answer reaches MainActivity
@@ -53,7 +54,7 @@ namespace telbevo.Services
                 else
                 {
                     // Already granted: the flag is stored in step with the topic subscription.
-                    Preferences.Set("pref10", !isSubscribed);
+                    Preferences.Set(Constants.PREF_PushNotifications, !isSubscribed);
                     FirebaseMessaging.Instance.SubscribeToTopic("cso");
                 }
             }

@@ -1,3 +1,5 @@
+using telbevo.Data;
+
 namespace telbevo.Services;
 
 /// <summary>
@@ -24,14 +26,14 @@ public class PushService : IPushService
     /// </summary>
     public async Task<bool> UpdateTokenToServerAsync(string token)
     {
-		int eng = Preferences.Get("pref2", 0);
+		int eng = Preferences.Get(Constants.PREF_EngineerId, 0);
         bool needsUploading = false;
 
         if (token.Length > 0 && eng > 0)
 		{
 			// Uploads only when the token differs from pref11 or a previous attempt left pref12
 			// set.
-			if (token != Preferences.Get("pref11", string.Empty) || Preferences.Get("pref12", false))
+			if (token != Preferences.Get(Constants.PREF_PushToken, string.Empty) || Preferences.Get(Constants.PREF_PushTokenNeedsUploading, false))
             {
                 // Never true here, since the outer check already requires eng > 0.
                 if (eng == 0)
@@ -59,7 +61,7 @@ public class PushService : IPushService
                 }
 
                 //If success reset preference otherwise result will be used for next request
-                Preferences.Set("pref12", needsUploading);
+                Preferences.Set(Constants.PREF_PushTokenNeedsUploading, needsUploading);
             }
         }
 
@@ -70,7 +72,7 @@ public class PushService : IPushService
     /// </summary>
     public void ChangeSubscription(bool subscribe)
     {
-        Preferences.Set("pref10", subscribe);
+        Preferences.Set(Constants.PREF_PushNotifications, subscribe);
         if (subscribe) new PushSubscriptionService().Subscribe(); else new PushSubscriptionService().Unsubscribe();
 	}
 

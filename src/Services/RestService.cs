@@ -38,14 +38,14 @@ public class RestService : IRestService
             if (httpResponseMessage.IsSuccessStatusCode)
             {
                 string result = await httpResponseMessage.Content.ReadAsStringAsync();
-                CommonValModel? o = _jsonService.TryDeserializeModel<CommonValModel?>(result);
+                CommonValModel? token = _jsonService.TryDeserializeModel<CommonValModel?>(result);
 
-                // Stores the refreshed token in pref4 with its UTC time; an empty value is treated
+                // Stores the refreshed token in PREF_Jwt with its UTC time; an empty value is treated
                 // as failure.
-                if (o?.Val.Length > 0)
+                if (token?.Val.Length > 0)
                 {
-                    Preferences.Set("pref4", o.Val);
-                    Preferences.Set("pref7", DateTime.UtcNow);
+                    Preferences.Set(Constants.PREF_Jwt, token.Val);
+                    Preferences.Set(Constants.PREF_LastRefreshToken, DateTime.UtcNow);
                     success = true;
                 }
             }
@@ -108,7 +108,7 @@ public class RestService : IRestService
     {
         if (isOn)
         {
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(STRING_Bearer, Preferences.Get("pref4", string.Empty));
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(STRING_Bearer, Preferences.Get(Constants.PREF_Jwt, string.Empty));
         }
         else
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using telbevo.Data;
 
 namespace telbevo.Services;
 
@@ -24,11 +25,11 @@ public class ServerQueueService : IServerQueueService
     /// Any queueType other than 1 starts with an empty pending string and skips sending unless
     /// itemId is added.
     /// </summary>
-    public async Task AddToAndProcessQueueAsync(int itemId, int queueType = 1)
+    public async Task AddToAndProcessQueueAsync(int itemId, int queueType = EnumQueueTypes.MarkAsDownloaded)
     {
 	    string pendingString;
 
-	    if (queueType == 1)
+	    if (queueType == EnumQueueTypes.MarkAsDownloaded)
         {
 		    pendingString = Preferences.Get(queuePendingMarkAsDownloaded, string.Empty);
 	    }

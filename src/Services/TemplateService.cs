@@ -19,7 +19,7 @@ namespace telbevo.Services
         private const string STRING_Edit = "Edit";
         private const string STRING_Antennas = "Antennas";
         private const string STRING_Deactivations = "Deactivations";
-        private const string SSTRING_Connected = "Connected";
+        private const string STRING_Connected = "Connected";
         private const string STRING_Position = "Position";
 
         //================================================
@@ -63,7 +63,7 @@ namespace telbevo.Services
                 
 
             //---------------
-            if (_reportModel.ReportData.ReportType == 3 && !_reportModel.ReportData.IsAsbestosPresent) // abort report
+            if (_reportModel.ReportData.ReportType == EnumReportTypes.Mirovo && !_reportModel.ReportData.IsAsbestosPresent) // abort report
             {
                 // The abort branch shows only this warning, the four essential fields, a signature
                 // and customer details. No job details, media or resolution are built.
@@ -86,7 +86,7 @@ namespace telbevo.Services
                 ReportDataProperty("CustomerAddress"), true, _reportModel.CommandFullEditorTapped, _reportModel, "", true));
 
             //---------------
-            if (_reportModel.ReportData.ReportType == 3 && !_reportModel.ReportData.IsAsbestosPresent) // abort report
+            if (_reportModel.ReportData.ReportType == EnumReportTypes.Mirovo && !_reportModel.ReportData.IsAsbestosPresent) // abort report
             {
                 // On this path the engineer signature is placed straight after the essential
                 // fields. On the skilled path it sits inside RESOLUTION instead.
@@ -126,7 +126,7 @@ namespace telbevo.Services
                     // Unskilled reports reuse the ScopeOfWorks property under a different label.
                     // The -1 index marks a report-level picker rather than a per-job-detail one.
                     _stackJobDetails.Add(_elementService.CreateTextPickerRequest("Work Done",
-                        ReportDataProperty("ScopeOfWorks"), 1,
+                        ReportDataProperty("ScopeOfWorks"), EnumPickerTypes.ScopeOfWorks,
                         _reportModel.CommandOnPickerFocused, -1, true, true, "Make a selection..."));
 
                     // The answer is stored in CD_HardCopyRequested, the same property the skilled
@@ -148,13 +148,13 @@ namespace telbevo.Services
 
                     //------ parent section for images
                     reportLayout.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true,
-                        ReportDataProperty("GroupMediaVisibility"), 1, _reportModel.CommandSectionShowHide));
+                        ReportDataProperty("GroupMediaVisibility"), EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 
                     // The variable is reused for a new stack. The previous stack was already added
                     // to reportLayout, so reassigning it does not remove anything.
                     _stackJobDetails = _elementService.CreateGroupStack(ReportDataProperty("GroupMediaVisibility"));
                     _stackJobDetails.Add(_elementService.CreateMediaButton("Job Photos (up to 8)", Constants.FONT_ICON_Image, "Add Job Photos",
-                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 2,
+                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoJob,
                         _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
 
                     //--------
@@ -172,11 +172,11 @@ namespace telbevo.Services
                 {
                     //----------- scope of work
                     _stackJobDetails.Add(_elementService.CreateTextPickerRequest("Scope of Works",
-                        ReportDataProperty("ScopeOfWorks"), 1,
+                        ReportDataProperty("ScopeOfWorks"), EnumPickerTypes.ScopeOfWorks,
                         _reportModel.CommandOnPickerFocused, -1, true));
 
                     _stackJobDetails.Add(_elementService.CreateTextPickerRequest("Equipment Type",
-                        ReportDataProperty("EquipmentType"), 2,
+                        ReportDataProperty("EquipmentType"), EnumPickerTypes.EquipmentType,
                         _reportModel.CommandOnPickerFocused, -1, true,
                         true, "Make a selection..."));
 
@@ -231,7 +231,7 @@ namespace telbevo.Services
 
                         _stackJobDetails.Add(_elementService.CreateSectionHeader(
                             _reportModel.ReportData.JobDetails[j].EquipmentType, true,
-                            _stackJobDetail_Visibility_Property_Name, 1, _reportModel.CommandSectionShowHide));
+                            _stackJobDetail_Visibility_Property_Name, EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 
                         // The header and this stack are bound to the same visibility path, so the
                         // header toggles this equipment type's section.
@@ -244,7 +244,7 @@ namespace telbevo.Services
                         // Picker id 3 together with j tells the focus command which list to show
                         // and which job detail to write to.
                         _stackJobDetail.Add(_elementService.CreateTextPickerRequest("System Configuration",
-                            ReportDataJobDetailsIndexProperty("SystemConfiguration", j), 3,
+                            ReportDataJobDetailsIndexProperty("SystemConfiguration", j), EnumPickerTypes.SystemConfiguration,
                             _reportModel.CommandOnPickerFocused, j, true));
 
                         _stackJobDetail.Add(_elementService.CreateQuestionEntry("Location of Equipment",
@@ -299,7 +299,7 @@ namespace telbevo.Services
                             _stackJobDetail.Add(_elementService.CreateMediaButton(
                                 "Firmware Version Photos",
                                 "\uE917", "Add Before & After Update",
-                                _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 10,
+                                _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.NedapFirmwareUpdates,
                                 _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, true, j,
                                 ReportDataJobDetailsIndexProperty("NedapHasFirmwareBeenUpdated", j),
                                 new TrueIfBtnIntYesConverter(), 2));
@@ -350,7 +350,7 @@ namespace telbevo.Services
                             // SystemVerified yes answer, as does the store rep confirmation below.
                             _stackJobDetail.Add(_elementService.CreateMediaButton("System Online Verified Photo", "\uE917",
                                 "Add Verification Photo",
-                                _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 11,
+                                _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.NedapSystemVerified,
                                 _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, true,
                                 j, ReportDataJobDetailsIndexProperty("SystemVerified", j), new TrueIfBtnIntYesConverter()));
 
@@ -378,7 +378,7 @@ namespace telbevo.Services
 
                         //------------- works
                         _stackJobDetail.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported",
-                            ReportDataJobDetailsIndexProperty("Works_FaultReported", j), 4,
+                            ReportDataJobDetailsIndexProperty("Works_FaultReported", j), EnumPickerTypes.WorksFaultReported,
                             _reportModel.CommandOnPickerFocused, j, true));
 
                         //------------
@@ -390,18 +390,18 @@ namespace telbevo.Services
 
                     //================================================
                     reportLayout.Add(_elementService.CreateSectionHeader("RESOLUTION", true,
-                        ReportDataProperty("GroupResolutionVisibility"), 1, _reportModel.CommandSectionShowHide));
+                        ReportDataProperty("GroupResolutionVisibility"), EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
                     
                     //------------
                     var _stackResolution = _elementService.CreateGroupStack(ReportDataProperty("GroupResolutionVisibility"));
 
                     _stackResolution.Add(_elementService. CreateTextPickerRequest("Works / Job Status",
-                        ReportDataProperty("Work_JobStatus"), 5,
+                        ReportDataProperty("Work_JobStatus"), EnumPickerTypes.WorksJobStatus,
                         _reportModel.CommandOnPickerFocused, -1, true));
 
-                    // The van stock question is shown only when the local preference "pref14" is
+                    // The van stock question is shown only when the local preference PREF_VanStockSetup is
                     // true. It defaults to false when the key is unset.
-                    if (Preferences.Get("pref14", false))
+                    if (Preferences.Get(Constants.PREF_VanStockSetup, false))
                     {
                         _stackResolution.Add(_elementService.CreateYesNoButtonQuestion("Any Equipment from Van Stock to Deduct?", _reportModel.CommandYesNoButton,
                             ReportDataProperty("HasVanStockBeenUsed")));
@@ -430,7 +430,7 @@ namespace telbevo.Services
 
                     //--------------------------------- RMA
                     reportLayout.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", true,
-                        ReportDataProperty("GroupRmaVisibility"), 0, _reportModel.CommandSectionShowHide,
+                        ReportDataProperty("GroupRmaVisibility"), EnumSectionTypeToggles.Checkbox, _reportModel.CommandSectionShowHide,
                         ReportDataProperty("RMA_Collections"), _reportModel.CommandSectionCheckbox));
                     // The RMA header takes a checkbox bound to RMA_Collections. Each field below
                     // is gated by that flag, except Location in-Store.
@@ -477,7 +477,7 @@ namespace telbevo.Services
 
                     //------ customer details
                     reportLayout.Add(_elementService.CreateSectionHeader("CUSTOMER DETAILS", true,
-                        ReportDataProperty("GroupCustomerVisibility"), 1, _reportModel.CommandSectionShowHide));
+                        ReportDataProperty("GroupCustomerVisibility"), EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 
                     // Customer details repeat the abort branch fields and add the hard copy
                     // question.
@@ -512,15 +512,15 @@ namespace telbevo.Services
                         specialValidations.Add(new SpecialValidationModel() { SpecialValidation = EnumSpecialValidations.SiteEquipment});
 
                         reportLayout.Add(_elementService.CreateSectionHeader("Site Equipment".ToUpper(), true,
-                        ReportDataProperty("GroupSiteEquipmentVisibility"), 1, _reportModel.CommandSectionShowHide));
+                        ReportDataProperty("GroupSiteEquipmentVisibility"), EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 
-                        // The stack is stored on the view model so CreatetSiteEquipmentSection can
+                        // The stack is stored on the view model so CreateSiteEquipmentSection can
                         // fill it, and can be called again later against the same stack.
                         _reportModel.StackSiteEquipment =
                         _elementService.CreateGroupStack(ReportDataProperty("GroupSiteEquipmentVisibility"));
                         // This call only appends. A second call adds a duplicate set of rows
                         // unless StackSiteEquipment is replaced or cleared first.
-                        CreatetSiteEquipmentSection(_reportModel);
+                        CreateSiteEquipmentSection(_reportModel);
 
                         reportLayout.Add(_reportModel.StackSiteEquipment);
                     }
@@ -536,7 +536,7 @@ namespace telbevo.Services
                             ["In-Store System", "PDF Version"], _reportModel.CommandPrirodexRiskTypeChoice));
 
                         _stackJobDetails.Add(_elementService.CreateMediaButton("Risk Assessment Form Photo", Constants.FONT_ICON_Media, "Add Form Photo",
-                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 5, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, true));
+                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoPrirodex, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, true));
 
                         // This question is shown only when Prirodex_HowRiskAssessmentComplete
                         // equals "PDF Version" exactly.
@@ -558,7 +558,7 @@ namespace telbevo.Services
 
                         //------
                         _stackJobDetails.Add(_elementService.CreateMediaButton("Maintenance Form Photo", Constants.FONT_ICON_Media, "Add Form Photo",
-                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 4, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, false));
+                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoGarderenForm, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, false));
 
                         var _garderenImageReason = _elementService.CreateQuestionEntry("A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason:",
                             ReportDataProperty("Garderen_FormReason"), false, null);
@@ -596,7 +596,7 @@ namespace telbevo.Services
 
                     //------ parent section for images
                     reportLayout.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true,
-                        ReportDataProperty("GroupMediaVisibility"), 1, _reportModel.CommandSectionShowHide));
+                        ReportDataProperty("GroupMediaVisibility"), EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 
                     _stackJobDetails = _elementService.CreateGroupStack(ReportDataProperty("GroupMediaVisibility"));
 
@@ -605,18 +605,18 @@ namespace telbevo.Services
                         // The last argument is true only for the aborted report type, so this
                         // photo's flag depends on the report type.
                         _stackJobDetails.Add(_elementService.CreateMediaButton("Photo of Asbestos Register", Constants.FONT_ICON_Asbestos, "Add Asbestos Photo",
-                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 1, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList,
+                            _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoAsbestos, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList,
                             _reportModel.ReportData.ReportType == EnumReportTypes.Mirovo));
                     }
 
                     _stackJobDetails.Add(_elementService.CreateMediaButton("Job Photos (up to 8)", Constants.FONT_ICON_Image, "Add Job Photos",
-                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 2, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
+                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoJob, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
 
                     _stackJobDetails.Add(_elementService.CreateMediaButton("System Setting Screens Photos (up to 4)", "\uE917", "Add Screen Photos",
-                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 3, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
+                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoSystemSetting, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
 
                     _stackJobDetails.Add(_elementService.CreateMediaButton("Add Video (up to 10 seconds long)", Constants.FONT_ICON_Video, "Add Short Video",
-                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, 7, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
+                        _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.Video, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList));
 
                     //--------
                     reportLayout.Add(_stackJobDetails);
@@ -629,7 +629,7 @@ namespace telbevo.Services
         }
 
         //================================================
-        public void CreatetSiteEquipmentSection(ReportViewModel reportModel)
+        public void CreateSiteEquipmentSection(ReportViewModel reportModel)
         {
             // The intro line appears only for requested inventories. The change question at the
             // end appears only when no inventory was requested, so exactly one of the two is
@@ -683,7 +683,7 @@ namespace telbevo.Services
                         $"{siteEquipments[i].Type} (qty. {siteEquipments[i].Quantity})",
                         siteEquipments[i].Location +
                         Environment.NewLine + (equipmentTypeId == 1 ? "Aisle Width " + siteEquipments[i].Option01 + "mm" :
-                        SSTRING_Connected + " " + siteEquipments[i].Option01) +
+                        STRING_Connected + " " + siteEquipments[i].Option01) +
                         (equipmentTypeId == 1 ? Environment.NewLine + "Door Type " + siteEquipments[i].Option02 : string.Empty),
                         true, STRING_Edit, Constants.ICON_Edit, reportModel.SiteEquipmentOnOpenActionCommand,
                         new SiteEquipmentButtonModel() 

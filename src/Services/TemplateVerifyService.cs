@@ -21,7 +21,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 	private const string STRING_Edit = "Edit";
 	private const string STRING_Antennas = "Antennas";
 	private const string STRING_Deactivations = "Deactivations";
-	private const string SSTRING_Connected = "Connected";
+	private const string STRING_Connected = "Connected";
 	private const string STRING_Position = "Position";
 	private const string FORMAT_DateTimeJobDuration = "ddd, d MMM HH:mm";
 
@@ -55,8 +55,8 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 
 			stack.Add(_elementService.CreateSectionHeader("JOB DETAILS"));
 			VerticalStackLayout group = _elementService.CreateGroupStack();
-			group.Add(_elementService.CreateTextPickerRequest("Scope of Works", ReportDataProperty(nameof(ReportData.ScopeOfWorks)), pickerType: 1));
-			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(ReportData.EquipmentType)), pickerType: 2, null, -1, true, true));
+			group.Add(_elementService.CreateTextPickerRequest("Scope of Works", ReportDataProperty(nameof(ReportData.ScopeOfWorks)), pickerType: EnumPickerTypes.ScopeOfWorks));
+			group.Add(_elementService.CreateTextPickerRequest("Equipment Type", ReportDataProperty(nameof(ReportData.EquipmentType)), pickerType: EnumPickerTypes.EquipmentType, null, -1, true, true));
 
 			// This early return ends the page here, so nothing below it is built, the approval
 			// section and signatures included, until at least one equipment type is chosen. An
@@ -85,7 +85,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 					{
 						EquipmentType = _reportModel.ReportData.EquipmentType_Items[i].Text
 					});
-				else if (!isSelected & isJobDetails)
+				else if (!isSelected && isJobDetails)
 					_reportModel.ReportData.JobDetails.Remove(_reportModel.ReportData.JobDetails.First(x => x.EquipmentType == _reportModel.ReportData.EquipmentType_Items[i].Text));
 			}
 
@@ -98,10 +98,10 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 				string JobDetailsIndexVisible = ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SectionVisible), i);
 
 				#region BASIC_INFO
-				group.Add(_elementService.CreateSectionHeader(_reportModel.ReportData.JobDetails[i].EquipmentType, true, JobDetailsIndexVisible, toggleType: 1, _reportModel.CommandSectionShowHide));
+				group.Add(_elementService.CreateSectionHeader(_reportModel.ReportData.JobDetails[i].EquipmentType, true, JobDetailsIndexVisible, toggleType: EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 				VerticalStackLayout subGroup = _elementService.CreateGroupStack(JobDetailsIndexVisible);
 				subGroup.Add(_elementService.CreateQuestionEntry("Equipment Make and Model", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.EquipmentMakeAndModel), i)));
-				subGroup.Add(_elementService.CreateTextPickerRequest("System Configuration", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemConfiguration), i), pickerType: 3, groupIndex: i));
+				subGroup.Add(_elementService.CreateTextPickerRequest("System Configuration", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.SystemConfiguration), i), pickerType: EnumPickerTypes.SystemConfiguration, groupIndex: i));
 				subGroup.Add(_elementService.CreateQuestionEntry("Location of Equipment", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.LocationOfEquipment), i)));
 
 				
@@ -144,7 +144,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 						Constants.FONT_ICON_Image, "Add Before & After Update",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 10,
+						mediaType: EnumReportMediaTypes.NedapFirmwareUpdates,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList,
 						isRequired: true,
@@ -188,7 +188,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 						Constants.FONT_ICON_Image, "Add Verification Photo",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 11,
+						mediaType: EnumReportMediaTypes.NedapSystemVerified,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList,
 						isRequired: true,
@@ -217,7 +217,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 				}
 				#endregion 
 
-				subGroup.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.Works_FaultReported), i), pickerType: 4, groupIndex: i));
+				subGroup.Add(_elementService.CreateTextPickerRequest("Works / Fault Reported", ReportDataJobDetailsIndexProperty(nameof(JobDetailsPerEquipmentTypeViewModel.Works_FaultReported), i), pickerType: EnumPickerTypes.WorksFaultReported, groupIndex: i));
 				#endregion
 
 				group.Add(subGroup);
@@ -229,9 +229,9 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			// Resolution, media and each equipment section collapse through
 			// CommandSectionShowHide. The visibility flag for each lives on the view model, so it
 			// outlasts a rebuild.
-			stack.Add(_elementService.CreateSectionHeader("RESOLUTION", true, ReportDataProperty(nameof(ReportData.GroupResolutionVisibility)), toggleType: 1, _reportModel.CommandSectionShowHide));
+			stack.Add(_elementService.CreateSectionHeader("RESOLUTION", true, ReportDataProperty(nameof(ReportData.GroupResolutionVisibility)), toggleType: EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupResolutionVisibility)));
-			group.Add(_elementService.CreateTextPickerRequest("Works / Job Status", ReportDataProperty(nameof(ReportData.Work_JobStatus)), pickerType: 5));
+			group.Add(_elementService.CreateTextPickerRequest("Works / Job Status", ReportDataProperty(nameof(ReportData.Work_JobStatus)), pickerType: EnumPickerTypes.WorksJobStatus));
 			group.Add(_elementService.CreateQuestionEditor("Engineer Comments", ReportDataProperty(nameof(ReportData.EngineerComments))));
 			stack.Add(group);
 			#endregion
@@ -239,7 +239,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			#region RMA_INFO
 			// This header is not collapsible. Its valueText binds to RMA_Collections, and that
 			// same value drives the visibility of the RMA fields below.
-			stack.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", false, ReportDataProperty(nameof(ReportData.GroupRmaVisibility)), toggleType: 1, checkboxBinding: ReportDataProperty("RMA_Collections")));
+			stack.Add(_elementService.CreateSectionHeader("RMA / COLLECTIONS", false, ReportDataProperty(nameof(ReportData.GroupRmaVisibility)), toggleType: EnumSectionTypeToggles.ShowHide, checkboxBinding: ReportDataProperty("RMA_Collections")));
 			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupRmaVisibility)));
 			group.Add(_elementService.CreateReminderLabel("A photo of the RMA part and its serial number should be attached to the report.", ReportDataProperty("RMA_Collections")));
 			group.Add(_elementService.CreateQuestionEntry("CSO Reference No", ReportDataProperty(nameof(ReportData.RMA_CSOReferenceNo)),
@@ -266,7 +266,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 					Constants.FONT_ICON_Media, "Add Form Photo",
 					commandAdd: null,
 					commandMediaEditTapped: null,
-					mediaType: 5,
+					mediaType: EnumReportMediaTypes.PhotoPrirodex,
 					csoNumber: _reportModel.ReportData.CsoNumber,
 					photoItems: _reportModel.ReportData.MediaList,
 					isRequired: true));
@@ -295,7 +295,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 					Constants.FONT_ICON_Media, "Add Form Photo",
 					commandAdd: null,
 					commandMediaEditTapped: null,
-					mediaType: 4,
+					mediaType: EnumReportMediaTypes.PhotoGarderenForm,
 					csoNumber: _reportModel.ReportData.CsoNumber,
 					photoItems: _reportModel.ReportData.MediaList));
 				Border plainEntry = _elementService.CreateQuestionEntry("A photo of the Garderen Maintenance Form is Required, if it can not be added to this report, indicate a reason:", ReportDataProperty(nameof(ReportData.Garderen_FormReason)), isRequired: false);
@@ -315,7 +315,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 					Constants.FONT_ICON_Chip, "Add PCB Photo",
 					commandAdd: null,
 					commandMediaEditTapped: null,
-					mediaType: 12,
+					mediaType: EnumReportMediaTypes.PhotoBraberaRxTxFault,
 					csoNumber: _reportModel.ReportData.CsoNumber,
 					photoItems: _reportModel.ReportData.MediaList,
 					isRequired: true,
@@ -326,58 +326,58 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			#endregion
 
 			#region MEDIA_INFO
-			stack.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true, ReportDataProperty(nameof(ReportData.GroupMediaVisibility)), toggleType: 1, _reportModel.CommandSectionShowHide));
+			stack.Children.Add(_elementService.CreateSectionHeader("PHOTOS & VIDEOS", true, ReportDataProperty(nameof(ReportData.GroupMediaVisibility)), toggleType: EnumSectionTypeToggles.ShowHide, _reportModel.CommandSectionShowHide));
 			group = _elementService.CreateGroupStack(ReportDataProperty(nameof(ReportData.GroupMediaVisibility)));
 
 			// Every media button in this section is added only when MediaList already holds an
 			// item of that media type. An empty MediaList gives an empty section.
 			if (_reportModel.ReportData.IsAsbestosPresent)
 			{
-				if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 1))
+				if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.PhotoAsbestos))
 				{
 					// This button is set active only for yearly maintenance reports.
 					group.Add(_elementService.CreateMediaButton("Photo of Asbestos Register",
 						Constants.FONT_ICON_Asbestos, "Add Asbestos Photo",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 1,
+						mediaType: EnumReportMediaTypes.PhotoAsbestos,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList,
 						isRequired: _reportModel.ReportData.ReportType == EnumReportTypes.Mirovo));
 				}
 			}
-			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 2))
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.PhotoJob))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("Job Photos (up to 8)",
 						Constants.FONT_ICON_Image, "Add Job Photos",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 2,
+						mediaType: EnumReportMediaTypes.PhotoJob,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList));
 
 			}
-			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 3))
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.PhotoSystemSetting))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("System Setting Screens Photos (up to 4)",
 						Constants.FONT_ICON_Image, "Add Screen Photos",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 3,
+						mediaType: EnumReportMediaTypes.PhotoSystemSetting,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList));
 
 			}
-			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == 7))
+			if (_reportModel.ReportData.MediaList.Any(x => x.MediaType == EnumReportMediaTypes.Video))
 			{
 				group.Add(
 					_elementService.CreateMediaButton("Add Video (up to 10 seconds long)",
 						Constants.FONT_ICON_Video, "Add Short Video",
 						commandAdd: null,
 						commandMediaEditTapped: null,
-						mediaType: 7,
+						mediaType: EnumReportMediaTypes.Video,
 						csoNumber: _reportModel.ReportData.CsoNumber,
 						photoItems: _reportModel.ReportData.MediaList));
 
@@ -434,7 +434,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 		}
 
 		// Only the first item of the approval signature type is checked.
-		string? sigCheck = _reportModel.ReportData.MediaList.Where(x => x.MediaType == 9).Select(x => x.Filename).FirstOrDefault();
+		string? sigCheck = _reportModel.ReportData.MediaList.Where(x => x.MediaType == EnumReportMediaTypes.SignatureCustomer).Select(x => x.Filename).FirstOrDefault();
 		
 		// A null or empty filename counts as unsigned, so the verify button appears only after the
 		// approval signature has a file.

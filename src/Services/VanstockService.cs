@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Net;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.ViewModels;
 
@@ -51,7 +52,7 @@ public class VanstockService : IVanstockService
     {
         var model = new EngAppVanStockModel
         {
-            EngineerId = Preferences.Get("pref2", 0),
+            EngineerId = Preferences.Get(Constants.PREF_EngineerId, 0),
             EquipmentList = vanStockCollection.Select(x => new EngAppEquipmentList { InventoryEquipmentId = x.InventoryEquipmentId, Quantity = x.Quantity }).ToArray()
         };
 

@@ -184,7 +184,7 @@ public class ReportPage : BasePage<ReportViewModel>, IQueryAttributable
                     _elementService.ValidationListReport.Validations.RemoveAll(x => cleared.Contains(x.View));
                     ViewModel.StackSiteEquipment.Children.Clear();
                     _elementService.ValidationListType = EnumValidationListTypes.Report;
-                    _templateService.CreatetSiteEquipmentSection(ViewModel);
+                    _templateService.CreateSiteEquipmentSection(ViewModel);
                 }
             }
         } // end of ReportSiteEquipmentPage
