@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo;
@@ -17,7 +18,7 @@ public partial class App : Application
         base.OnResume();
 
         // Only refresh while the main page is showing; other pages get no resume message.
-        if (Preferences.Get("pref2", 0) > 0)
+        if (Preferences.Get(Constants.PREF_EngineerId, 0) > 0)
         {
             if (Shell.Current.CurrentPage is MainPage)
             {

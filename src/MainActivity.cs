@@ -4,6 +4,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using CommunityToolkit.Maui;
+using telbevo.Data;
 
 namespace telbevo;
 
@@ -26,13 +27,13 @@ public class MainActivity : MauiAppCompatActivity
             case 1:
                 // Only the first permission of each request code is recorded, as a bool
                 // preference; any extra permissions in the same request are ignored.
-                Microsoft.Maui.Storage.Preferences.Set("pref18", grantResults[0]==Permission.Granted);
+                Microsoft.Maui.Storage.Preferences.Set(Constants.PREF_PermissionAndroidReadImages, grantResults[0]==Permission.Granted);
                 // Video is asked for only now: Android takes one request at a time.
                 if (AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadMediaVideo) != Permission.Granted)
                     AndroidX.Core.App.ActivityCompat.RequestPermissions(this, new[] { Android.Manifest.Permission.ReadMediaVideo }, 2);
                 return;
             case 2:
-                Microsoft.Maui.Storage.Preferences.Set("pref19", grantResults[0]==Permission.Granted);
+                Microsoft.Maui.Storage.Preferences.Set(Constants.PREF_PermissionAndroidReadVideos, grantResults[0]==Permission.Granted);
                 return;
             case 3:
                 // The notifications answer: push notifications of new jobs follow it.

@@ -31,8 +31,6 @@ public static class MauiProgram
 
         builder.Services.AddSingleton<IRestService, RestService>();
 
-        builder.Services.AddSingleton<IRestService, RestService>();
-
         // Scoped services resolved from the app's root provider live as long as the app, so these
         // act like singletons unless a scope is created explicitly.
         builder.Services.AddScoped<ICalendarService, CalendarService>();

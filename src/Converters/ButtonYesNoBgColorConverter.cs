@@ -14,11 +14,11 @@ public class ButtonYesNoBgColorConverter : IValueConverter
         // Both the value and the parameter must be boxed ints; anything else throws.
         var processValue        = (int)value!;
         var buttonInt           = (int)parameter!;
-        var buttonIsAes         = buttonInt == Constants.BtnIntYes;
+        var buttonIsYes         = buttonInt == Constants.BtnIntYes;
         // Any parameter other than Yes counts as the No button here.
-        var buttonIsNo          = !buttonIsAes;
+        var buttonIsNo          = !buttonIsYes;
 
-        if (processValue == Constants.BtnIntYes && buttonIsAes)
+        if (processValue == Constants.BtnIntYes && buttonIsYes)
         {
             // The button matching the current answer is filled in; every other case is
             // transparent.

@@ -12,7 +12,7 @@ public class ButtonYesNoLabelIconShowConverter : IValueConverter
     {
         var processValue        = (int)value!;
         var buttonInt           = (int)parameter!;
-        var buttonIsAes         = buttonInt == Constants.BtnIntYes;
+        var buttonIsYes         = buttonInt == Constants.BtnIntYes;
         // Unlike the background converter, a parameter that is neither code gets no icon.
         var buttonIsNo          = buttonInt == Constants.BtnIntNo;
 
@@ -21,7 +21,7 @@ public class ButtonYesNoLabelIconShowConverter : IValueConverter
             return Constants.STRING_DelIcon + " ";
         }
 
-        if (processValue == Constants.BtnIntYes && buttonIsAes)
+        if (processValue == Constants.BtnIntYes && buttonIsYes)
         {
             return Constants.ICON_Check + " ";
         }

@@ -11,7 +11,7 @@ namespace telbevo.Converters
         {
             // The value must be a boxed int, since a null or other type throws. This is true only
             // for 10, the value the yes/no buttons store for "No".
-            return (int)value == 10;
+            return (int)value == Constants.BtnIntNo;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -11,7 +11,7 @@ namespace telbevo.Converters
         {
             // The value must be a boxed int. This is true only for 11, the value the yes/no
             // buttons store for "Yes".
-            return (int)value == 11;
+            return (int)value == Constants.BtnIntYes;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -45,7 +45,7 @@ internal static class Constants
     /// </summary>
     internal const string STRING_SessionExpired                 = "Your session has expired, to regain server connectivity tap [Reconnect]";
     internal const string STRING_Reconnect                      = "Reconnect";
-    internal const string STING_Later                           = "Sign out later";
+    internal const string STRING_Later                          = "Sign out later";
     internal const string STRING_RequestOther                   = "Enter other ";
     internal const string STRING_ReportApproved                 = "Service report has been reviewed & approved";
     internal const string STRING_Del                            = "Del";

@@ -580,7 +580,7 @@ namespace telbevo.Services
                         //------
                         _stackJobDetails.Add(_elementService.CreateSingleButtonCountWithText("Scanner Gun List by Tills", ReportDataProperty("Brabera_ListCount"),
                             " Tills Inspected",
-                            _reportModel.CommandBraberaTilsInspection));
+                            _reportModel.CommandBraberaTillsInspection));
 
                         _stackJobDetails.Add(_elementService.CreateYesNoButtonQuestion("Is this an RX / TX board fault?", _reportModel.CommandYesNoButton,
                             ReportDataProperty("Brabera_RxTxFault")));

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.Services;
 
@@ -23,7 +24,7 @@ public class CalendarAddEventViewModel : BaseViewModel
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconVisible = true;
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         RequiresBackArrow = true;
     }
 

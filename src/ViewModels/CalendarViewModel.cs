@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Graphics;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels;
@@ -24,7 +25,7 @@ public class CalendarViewModel : BaseViewModel
     {
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconText = TITLEVIEW_IconText;
-        TitleViewIcon = "\uE90A";
+        TitleViewIcon = Constants.ICON_Add;
         TitleViewIconVisible = true;
         RequiresBackArrow = true;
     }

@@ -1,4 +1,5 @@
 using Microsoft.Maui.Controls;
+using telbevo.Data;
 
 namespace telbevo.ViewModels;
 
@@ -7,7 +8,7 @@ public class ForgotPasswordViewModel : BaseViewModel
     #region [    TITLEVIEW UI    ]
     private const string TITLEVIEW_Title = "Password reset";
     private const string TITLEVIEW_IconText = "Submit";
-    private const string TITLEVIEW_Icon = "\uE914";
+    private const string TITLEVIEW_Icon = Constants.ICON_Check;
     #endregion
 
     private string _Email = string.Empty;

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Graphics;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels;
@@ -9,7 +10,7 @@ public class MainPageViewModel : BaseViewModel
     #region [    TITLEVIEW UI    ]
     private const string TITLEVIEW_Title = "Jobs Overview";
     private const string TITLEVIEW_IconText = "Report";
-    private const string TITLEVIEW_Icon = "\uE90A";
+    private const string TITLEVIEW_Icon = Constants.ICON_Add;
     #endregion
 
     private ObservableCollection<CsoListView> _List = [];
@@ -52,6 +53,6 @@ public class MainPageViewModel : BaseViewModel
         TitleViewIcon = TITLEVIEW_Icon;
         TitleViewMenuIconVisible = true;
         // Marks this page as menu entry 1.
-        MenuId = 1;
+        MenuId = EnumMenuTypes.Main;
     }
 }

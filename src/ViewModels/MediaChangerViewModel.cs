@@ -1,4 +1,5 @@
 using Microsoft.Maui.Controls;
+using telbevo.Data;
 
 namespace telbevo.ViewModels;
 
@@ -14,7 +15,7 @@ public class MediaChangerViewModel : BaseViewModel
 
     public MediaChangerViewModel()
     {
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         TitleViewIconText = "Ok";
         TitleViewIconVisible = true;
     }

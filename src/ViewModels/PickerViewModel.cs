@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using telbevo.Data;
 
 namespace telbevo.ViewModels;
 
@@ -29,7 +30,7 @@ public class PickerViewModel : BaseViewModel
     {
         TitleViewIconVisible = true;
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         RequiresBackArrow = true;
         // Leaving the picker without saving asks for confirmation.
         GoBackNeedsLeaveWarning = true;

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using System.Windows.Input;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.Services;
 using Microsoft.Maui.Storage;
@@ -35,7 +36,7 @@ public class ReportBraberaInspectionEditViewModel : BaseViewModel
     /// <summary>
     /// Media type 6 matches the filter the worksheet uses to pick inspection media for this flow.
     /// </summary>
-    public MediaItemViewModel MediaItem { get; set; } = new MediaItemViewModel { MediaType = 6 };
+    public MediaItemViewModel MediaItem { get; set; } = new MediaItemViewModel { MediaType = EnumReportMediaTypes.PhotoBraberaScannerGun };
 
     #endregion Properties
 
@@ -47,7 +48,7 @@ public class ReportBraberaInspectionEditViewModel : BaseViewModel
 
         TitleViewIconVisible = true;
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         RequiresBackArrow = true;
         GoBackNeedsLeaveWarning = true;
     }
@@ -76,7 +77,7 @@ public class ReportBraberaInspectionEditViewModel : BaseViewModel
 
         // Uses the same encoding as the worksheet: 11 for an ordinal "Yes", 10 for anything else,
         // including null.
-        BraberaItem.DeactivationTestPassedInt = string.Equals(x.Value, "Yes", StringComparison.Ordinal) ? 11 : 10;
+        BraberaItem.DeactivationTestPassedInt = string.Equals(x.Value, Constants.BtnTextYes, StringComparison.Ordinal) ? Constants.BtnIntYes : Constants.BtnIntNo;
     });
 
     [JsonIgnore]

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Text.Json.Serialization;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Graphics;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels;
@@ -38,7 +39,7 @@ public class ReportBraberaInspectionViewModel : BaseViewModel
     {
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconText = TITLEVIEW_IconText;
-        TitleViewIcon = "\uE90A";
+        TitleViewIcon = Constants.ICON_Add;
         TitleViewIconVisible = true;
         RequiresBackArrow = true;
         GoBackNeedsLeaveWarning = true;

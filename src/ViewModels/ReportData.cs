@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Microsoft.Maui.Storage;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels
@@ -71,7 +72,7 @@ namespace telbevo.ViewModels
         /// Read once when the report is constructed; a later change to the stored preference does
         /// not update an existing report.
         /// </summary>
-        public int EngineerId { get; set; } = Preferences.Get("pref2", 0);
+        public int EngineerId { get; set; } = Preferences.Get(Constants.PREF_EngineerId, 0);
         /// <summary>
         /// Yes/no style answers in this class are held as ints rather than bools, so any value
         /// other than the expected codes passes through unchecked.

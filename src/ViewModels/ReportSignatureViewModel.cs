@@ -1,3 +1,4 @@
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels;
@@ -26,7 +27,7 @@ public class ReportSignatureViewModel : BaseViewModel
     public ReportSignatureViewModel()
     {
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         TitleViewIconVisible = true;
         RequiresBackArrow = true;
         GoBackNeedsLeaveWarning = true;

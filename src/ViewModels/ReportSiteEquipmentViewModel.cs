@@ -1,6 +1,7 @@
 using System.Text.Json.Serialization;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
+using telbevo.Data;
 using telbevo.Models;
 using telbevo.Services;
 
@@ -24,7 +25,7 @@ public class ReportSiteEquipmentViewModel : BaseViewModel
     public ReportSiteEquipmentViewModel(IJsonService jsonService, IValidationService validationService)
     {
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         TitleViewIconVisible = true;
         RequiresBackArrow = true;
         GoBackNeedsLeaveWarning = true;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using telbevo.Data;
 using telbevo.Models;
 
 namespace telbevo.ViewModels;
@@ -40,7 +41,7 @@ public class ReportUploadViewModel : BaseViewModel
     {
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconText = "Ok";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         TitleViewIconVisible = false;
         StatusActivityVisible = StatusMessageVisible = true;
         StatusMessage = STATUS_Message;

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Text.Json.Serialization;
+using telbevo.Data;
 using telbevo.Models;
 using Microsoft.Maui.Controls;
 
@@ -48,7 +49,7 @@ public class ReportVanStockUsageViewModel : BaseViewModel
         //order is important
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         TitleViewIconVisible = true;
         StatusActivityVisible = StatusMessageVisible = true;
         StatusMessage = "Loading...";

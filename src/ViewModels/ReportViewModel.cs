@@ -63,7 +63,7 @@ public class ReportViewModel : BaseViewModel
         StatusMessage = STATUS_Loading;
 
         // Menu id 2 selects which hamburger menu entry this page represents.
-        MenuId = 2;
+        MenuId = EnumMenuTypes.Report;
     }
 
     #endregion Init
@@ -89,7 +89,7 @@ public class ReportViewModel : BaseViewModel
         }
 
         // pass instance over via dict
-        var dict = CreateNavParameters(new MediaChangerViewModel { ChangerAction = 0, MediaItem = x, CsoNumber = ReportData.CsoNumber });
+        var dict = CreateNavParameters(new MediaChangerViewModel { ChangerAction = EnumMediaChangerActions.Nothing, MediaItem = x, CsoNumber = ReportData.CsoNumber });
         await Shell.Current.GoToAsync("//ReportPage/MediaChangerPage", dict);
     });
 
@@ -109,17 +109,17 @@ public class ReportViewModel : BaseViewModel
         // verification cannot apply.
         if (x.PropertyName.EndsWith("SystemOnline"))
         {
-            if (ReportData.JobDetails[x.JobIndex].SystemOnline == 10)
+            if (ReportData.JobDetails[x.JobIndex].SystemOnline == Constants.BtnIntNo)
             {
                 ReportData.JobDetails[x.JobIndex].SystemVerified = 0;
             }
         }
         else if (x.PropertyName.EndsWith(nameof(ReportData.HasVanStockBeenUsed)))
         {
-            if (ReportData.HasVanStockBeenUsed == 11)
+            if (ReportData.HasVanStockBeenUsed == Constants.BtnIntYes)
             {
                 // The van stock page opens only when pref14 is on and nothing else is busy.
-                if (Preferences.Get("pref14", false))
+                if (Preferences.Get(Constants.PREF_VanStockSetup, false))
                 {
                     if (!BusyHelper.IsBusy())
                     {
@@ -136,7 +136,7 @@ public class ReportViewModel : BaseViewModel
                     }
                 }
             }
-            else if (ReportData.HasVanStockBeenUsed == 10)
+            else if (ReportData.HasVanStockBeenUsed == Constants.BtnIntNo)
             {
                 // Answering No discards any stock already recorded for this report.
                 ReportData.VanStockData = new EngAppVanStockWithCsoIdsModel();
@@ -154,17 +154,17 @@ public class ReportViewModel : BaseViewModel
         {
             // Each picker type maps to its backing list; types 3 and 4 need model.Index to select
             // the job. Unknown types get an empty list.
-            var db = model.PickerType switch
+            var items = model.PickerType switch
             {
-                1 => ReportData.ScopeOfWorks_Items,
-                2 => ReportData.EquipmentType_Items,
-                3 => ReportData.JobDetails[model.Index].SystemConfiguration_Items,
-                4 => ReportData.JobDetails[model.Index].Works_FaultReported_Items,
-                5 => ReportData.Work_JobStatus_Items,
+                EnumPickerTypes.ScopeOfWorks => ReportData.ScopeOfWorks_Items,
+                EnumPickerTypes.EquipmentType => ReportData.EquipmentType_Items,
+                EnumPickerTypes.SystemConfiguration => ReportData.JobDetails[model.Index].SystemConfiguration_Items,
+                EnumPickerTypes.WorksFaultReported => ReportData.JobDetails[model.Index].Works_FaultReported_Items,
+                EnumPickerTypes.WorksJobStatus => ReportData.Work_JobStatus_Items,
                 _ => Array.Empty<PickerItemViewModel>(),
             };
 
-            var dict = CreateNavParameters(new PickerViewModel(db)
+            var dict = CreateNavParameters(new PickerViewModel(items)
             {
                 PickerType = model.PickerType,
                 IsMultiSelect = model.IsMultiselect,
@@ -218,7 +218,7 @@ public class ReportViewModel : BaseViewModel
         _validationService.ApplyMultipleButtonsSelectedVisual((FlexLayout)x.View, x.Value);
     });
 
-    public ICommand CommandBraberaTilsInspection => new Command<CommandButtonModel>(async x =>
+    public ICommand CommandBraberaTillsInspection => new Command<CommandButtonModel>(async x =>
     {
         if (!BusyHelper.IsBusy())
         {
@@ -226,7 +226,7 @@ public class ReportViewModel : BaseViewModel
             {
                 ReportList = ReportData.BraberaInspection,
                 CsoNumber = ReportData.CsoNumber,
-                MediaList = ReportData.MediaList.Where(b => b.MediaType == 6).ToList()
+                MediaList = ReportData.MediaList.Where(b => b.MediaType == EnumReportMediaTypes.PhotoBraberaScannerGun).ToList()
             }));
             _validationService.ResetValidationOnView((Border)((VisualElement)x.View).Parent.Parent);
         }
@@ -300,7 +300,7 @@ public class ReportViewModel : BaseViewModel
         var (obj, propInfo) = _validationService.GetCurrentObjectAndPropertyInfo(propertyName, this);
 
         // Only an exact "Yes" gives 11; any other value, including null, gives 10.
-        propInfo?.SetValue(obj, newValue == "Yes" ? 11 : 10);
+        propInfo?.SetValue(obj, newValue == Constants.BtnTextYes ? Constants.BtnIntYes : Constants.BtnIntNo);
     }
 
     #endregion From Property Name

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Storage;
+using telbevo.Data;
 
 namespace telbevo.ViewModels;
 
@@ -28,10 +29,10 @@ public class VanStockViewModel : BaseViewModel
     {
         TitleViewTitle = TITLEVIEW_Title;
         TitleViewIconText = "Save";
-        TitleViewIcon = "\uE914";
+        TitleViewIcon = Constants.ICON_Check;
         // The save icon is shown only when pref14 is off; with pref14 on, stock is recorded per
         // report instead.
-        TitleViewIconVisible = Preferences.Get("pref14", false) ? false : true;
+        TitleViewIconVisible = !Preferences.Get(Constants.PREF_VanStockSetup, false);
         RequiresBackArrow = true;
     }
 }
