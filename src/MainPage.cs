@@ -554,9 +554,9 @@ namespace telbevo
                                                 rd.CD_HardCopyRequested = 0;
                                                 rd.ScopeOfWorks_Items = new PickerItemViewModel[]
                                                 {
-                                                    new PickerItemViewModel { Text = "Kit Deinstallation", Selected = rd.ScopeOfWorks.Contains("Kit Deinstallation") },
-                                                    new PickerItemViewModel { Text = "Kit Removal", Selected = rd.ScopeOfWorks.Contains("Kit Removal") },
-                                                    new PickerItemViewModel { Text = "Kit Delivery", Selected = rd.ScopeOfWorks.Contains("Kit Delivery") }
+                                                    new PickerItemViewModel { Text = Constants.STRING_KitDeinstallation, Selected = rd.ScopeOfWorks.Contains(Constants.STRING_KitDeinstallation) },
+                                                    new PickerItemViewModel { Text = Constants.STRING_KitRemoval, Selected = rd.ScopeOfWorks.Contains(Constants.STRING_KitRemoval) },
+                                                    new PickerItemViewModel { Text = Constants.STRING_KitDelivery, Selected = rd.ScopeOfWorks.Contains(Constants.STRING_KitDelivery) }
                                                 };
                                             }
 

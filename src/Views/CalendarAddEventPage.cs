@@ -59,7 +59,7 @@ public class CalendarAddEventPage : BasePage<CalendarAddEventViewModel>
         var DateBorder = _elementService.CreateDatePickerRange(QUESTION_DateHeader, QUESTION_StartDate, QUESTION_EndDate, nameof(ViewModel.StartDate), nameof(ViewModel.EndDate));
         // The position of each entry is what ViewModel.TimeOfDayCommand receives, so the order AM,
         // PM, All day must match the TimeReference values the server expects.
-        string[] TimeOfDays = [ "AM", "PM", "All day" ];
+        string[] TimeOfDays = [ EnumCalendarTimeOfDayStringOptions.AM, EnumCalendarTimeOfDayStringOptions.PM, EnumCalendarTimeOfDayStringOptions.AllDay ];
         var TimeOfDayButtons = _elementService.CreateMultipleButtonTextQuestion(QUESTION_TimeOfDay, TimeOfDays, ViewModel.TimeOfDayCommand, -1, true);
 
         TimeOfDayButtons.SetBinding(VisualElement.IsVisibleProperty, CreateNoteVisibilityBinding());

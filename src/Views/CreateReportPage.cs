@@ -190,9 +190,9 @@ public class CreateReportPage : BasePage<CreateReportViewModel>
 		if (ViewModel.ReportData.ReportType == EnumReportTypes.Unskilled)
 		{
 			ViewModel.ReportData.ScopeOfWorks_Items = [
-				new () { Text = "Kit Deinstallation" },
-				new () { Text = "Kit Removal" },
-				new () { Text = "Kit Delivery" }
+				new () { Text = Constants.STRING_KitDeinstallation },
+				new () { Text = Constants.STRING_KitRemoval },
+				new () { Text = Constants.STRING_KitDelivery }
 			];
 
 			await Step4CsoNumberAsync();

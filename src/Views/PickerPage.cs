@@ -226,7 +226,7 @@ namespace telbevo.Views
         {
             // Matches the literal entry text "Other", so renaming that entry disables the
             // custom-text prompt.
-            return ViewModel.Items.Any(x => x.Text == "Other" && x.Selected);
+            return ViewModel.Items.Any(x => x.Text == Constants.STRING_Other && x.Selected);
         }
         #region Commands
         internal ICommand CommandTapped
@@ -259,11 +259,11 @@ namespace telbevo.Views
                 // Turning "Other" on asks for text; a blank or cancelled prompt adds nothing,
                 // while "Other" itself stays selected.
                 if (!otherIsSelected
-                    && item.Text == "Other")
+                    && item.Text == Constants.STRING_Other)
                 {
                     string? newOther = await DisplayPromptAsync(
-                        "Other",
-                        $"Enter other {ViewModel.TitleViewTitle}");
+                        Constants.STRING_Other,
+                        $"{Constants.STRING_RequestOther}{ViewModel.TitleViewTitle}");
 
                     if (!string.IsNullOrWhiteSpace(newOther))
                     {

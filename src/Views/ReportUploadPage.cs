@@ -122,7 +122,7 @@ public class ReportUploadPage :
                 DateOfEventsEnd = DateTime.SpecifyKind(LoadedReport.DateOfEventsEnd, DateTimeKind.Unspecified),
                 DateOfEventsStart = DateTime.SpecifyKind(LoadedReport.DateOfEventsStart, DateTimeKind.Unspecified),
                 Prirodex_IsPDFEmailed = LoadedReport.Prirodex_IsPDFEmailed == Constants.BtnIntYes,
-                Prirodex_IsPDFForm = LoadedReport.Prirodex_HowRiskAssessmentComplete == "PDF Version",
+                Prirodex_IsPDFForm = LoadedReport.Prirodex_HowRiskAssessmentComplete == Constants.STRING_PdfVersion,
                 EngineerComments = LoadedReport.EngineerComments,
                 EngineerId = LoadedReport.EngineerId,
                 EquipmentType = LoadedReport.EquipmentType,
