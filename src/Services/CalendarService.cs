@@ -134,9 +134,9 @@ namespace telbevo.Services
         /// </summary>
         private static string ConvertEnumCalendarNotesTimeReference(int timeRef) => timeRef switch
         {
-            1 => "AM",
-            2 => "PM",
-            3 => "All day",
+            1 => EnumCalendarTimeOfDayStringOptions.AM,
+            2 => EnumCalendarTimeOfDayStringOptions.PM,
+            3 => EnumCalendarTimeOfDayStringOptions.AllDay,
             _ => string.Empty,
         };
         #endregion Private Methods

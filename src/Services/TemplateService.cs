@@ -533,7 +533,7 @@ namespace telbevo.Services
                         reportLayout.Add(_elementService.CreateSectionHeader("Prirodex Requirements"));
                         _stackJobDetails = _elementService.CreateGroupStack();
                         _stackJobDetails.Add(_elementService.CreateMultipleButtonTextQuestion("How was the Risk Assessment Completed?",
-                            ["In-Store System", "PDF Version"], _reportModel.CommandPrirodexRiskTypeChoice));
+                            ["In-Store System", Constants.STRING_PdfVersion], _reportModel.CommandPrirodexRiskTypeChoice));
 
                         _stackJobDetails.Add(_elementService.CreateMediaButton("Risk Assessment Form Photo", Constants.FONT_ICON_Media, "Add Form Photo",
                             _reportModel.CommandMediaAdd, _reportModel.CommandMediaEdit, EnumReportMediaTypes.PhotoPrirodex, _reportModel.ReportData.CsoNumber, _reportModel.ReportData.MediaList, true));
@@ -545,7 +545,7 @@ namespace telbevo.Services
                             _reportModel.CommandYesNoButton,
                             ReportDataProperty("Prirodex_IsPDFEmailed"), null, -1, true,
                             ReportDataProperty("Prirodex_HowRiskAssessmentComplete"),
-                            new CompareConverter() { ComparingValue = "PDF Version", ComparisonOperator = CompareConverter.OperatorType.Equal }));
+                            new CompareConverter() { ComparingValue = Constants.STRING_PdfVersion, ComparisonOperator = CompareConverter.OperatorType.Equal }));
 
                         reportLayout.Add(_stackJobDetails);
                     }

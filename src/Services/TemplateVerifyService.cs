@@ -261,7 +261,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 			{
 				stack.Add(_elementService.CreateSectionHeader("Prirodex Requirements"));
 				group = _elementService.CreateGroupStack();
-				group.Add(_elementService.CreateMultipleButtonTextQuestion("How was the Risk Assessment Completed?", ["In-Store System", "PDF Version"]));
+				group.Add(_elementService.CreateMultipleButtonTextQuestion("How was the Risk Assessment Completed?", ["In-Store System", Constants.STRING_PdfVersion]));
 				group.Add(_elementService.CreateMediaButton("Risk Assessment Form Photo",
 					Constants.FONT_ICON_Media, "Add Form Photo",
 					commandAdd: null,
@@ -279,7 +279,7 @@ public class TemplateVerifyService(IElementService elementService) : ITemplateVe
 					isRequired: true,
 					converterVisibility: new CompareConverter()
 					{
-						ComparingValue = "PDF Version",
+						ComparingValue = Constants.STRING_PdfVersion,
 						ComparisonOperator = CompareConverter.OperatorType.Equal,
 					}));
 				stack.Add(group);
