@@ -68,7 +68,7 @@ public class CalendarAddEventViewModel : BaseViewModel
     /// </summary>
     internal ICommand TimeOfDayCommand => new Command<CommandButtonModel>(x =>
     {
-        TimeOfDay = x.Value == "AM" ? 1 : (x.Value == "PM" ? 2 : 3);
+        TimeOfDay = x.Value == EnumCalendarTimeOfDayStringOptions.AM ? 1 : (x.Value == EnumCalendarTimeOfDayStringOptions.PM ? 2 : 3);
         // The cast requires the button's View to be a FlexLayout holding the group of buttons.
         _validationService.ApplyMultipleButtonsSelectedVisual((FlexLayout)x.View, x.Value);
     });

@@ -103,7 +103,7 @@ public class ReportSiteEquipmentViewModel : BaseViewModel
     /// </summary>
     private static void MoveOtherToLastPosition(PickerItemViewModel[] arr)
     {
-        var otherItem = arr.FirstOrDefault(x => x.Text == "Other");
+        var otherItem = arr.FirstOrDefault(x => x.Text == Constants.STRING_Other);
         if (otherItem == null) return;
 
         var index = Array.IndexOf(arr, otherItem);
