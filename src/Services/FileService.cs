@@ -23,7 +23,7 @@ public class FileService : IFileService
 
         try
         {
-            path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+            path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
             if (!Directory.Exists(path))
             {
